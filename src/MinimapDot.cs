@@ -1,0 +1,68 @@
+using UnityEngine;
+
+public class MinimapDot : NGBehaviour 
+{
+	
+	[System.NonSerialized]
+	public Character target;
+	public UISprite sprite;
+	public UISprite playerSprite;
+
+
+
+	/// <summary>
+	/// Runs in LateUpdate so it reads the target's position after it has moved this frame.
+	/// </summary>
+	void LateUpdate()
+	{
+		if(target)
+		{
+			if(sprite)
+			{
+				// Hides the dot while its target is inactive and skips the position update.
+				if(!target.cachedGameObject.activeSelf)
+				{
+					if(NGUITools.GetActive(sprite.cachedGameObject))
+					{
+						NGUITools.SetActive(sprite.cachedGameObject, false);
+					}
+					
+					return;
+				}else
+				{
+					if(!NGUITools.GetActive(sprite.cachedGameObject))
+					{
+						NGUITools.SetActive(sprite.cachedGameObject, true);
+					}
+				}
+			}
+			
+			
+			Vector3 spawnPos = target.cachedTransform.position;
+			// Confine the radar to a square.
+			spawnPos.x = Mathf.Clamp(spawnPos.x, -playAreaSizeX, playAreaSizeX);
+			
+			spawnPos.z = Mathf.Clamp(spawnPos.z, -playAreaSizeY, playAreaSizeY);
+			
+			
+			
+			// World x and z are clamped to ±25, scaled to -1..1, then to ±115 UI units; world z
+			// becomes UI y. For example, x = 10 gives 46.
+			spawnPos.x = spawnPos.x/playAreaSizeX;
+			spawnPos.z = spawnPos.z/playAreaSizeY;
+			
+			spawnPos.y = spawnPos.z;
+			spawnPos.z = 0;
+			
+			spawnPos.x = spawnPos.x * mapAreaSizeX;
+			spawnPos.y = spawnPos.y * mapAreaSizeY;
+
+			cachedTransform.localPosition = spawnPos;
+		}
+	}
+
+	const float playAreaSizeX = 25; // edge to edge = 50 units x and z  assuming a 50x50 unit large map area.
+	const float playAreaSizeY = 25;
+	const float mapAreaSizeX = 115; // the mini radar 2d interface sized area given in the NGUI editor.
+	const float mapAreaSizeY = 115;
+}

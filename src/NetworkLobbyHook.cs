@@ -1,0 +1,40 @@
+using UnityEngine.Networking;
+
+/// <summary>
+/// Copies lobby identity onto the spawned squad. playerIndex doubles as the team number.
+/// </summary>
+public class NetworkLobbyHook : LobbyHook
+{
+    public override void OnLobbyServerSceneLoadedForPlayer(NetworkManager manager, UnityEngine.GameObject lobbyPlayer, UnityEngine.GameObject gamePlayer)
+    {
+        LobbyPlayer lobby = lobbyPlayer.GetComponent<LobbyPlayer>();
+        Squad s = gamePlayer.GetComponent<Squad>();
+        s.NetworkplayerIndex = lobby.playerIndex;
+        s.Network_team = lobby.playerIndex;
+        s.name = "Squad_" + lobby.playerName;
+        s.NetworkplayerName = lobby.playerName;
+        s.NetworkplayerXP = lobby.playerXP;
+        s.NetworkisAuthorSquad = true;
+
+        // Index 0 fills slot 0. Any other index fills slot 1.
+        if (lobby.playerIndex == 0)
+        {
+            MatchManager.initname0 = lobby.playerName;
+            MatchManager.initxp0 = lobby.playerXP;
+        }
+        else
+        {
+            MatchManager.initname1 = lobby.playerName;
+            MatchManager.initxp1 = lobby.playerXP;
+        }
+
+        // The team name command is sent only when a MatchManager exists and this side has
+        // authority over it.
+        if (MatchManager.instance && MatchManager.instance.hasAuthority)
+        {
+            MatchManager.instance.CallCmdSetTeamName(lobby.playerIndex, lobby.playerName);
+        }
+
+        return;
+    }
+}
