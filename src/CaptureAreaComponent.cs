@@ -406,22 +406,22 @@ public class CaptureAreaComponent : NGNetworkBehaviour
             {
                 if (m_currentTeamOwner == 0)
                 {
-                    MatchManager.instance.Networkteam0scorecapincrease = MatchManager.instance.team0scorecapincrease + 1;
+                    MatchManager.instance.team0scorecapincrease = MatchManager.instance.team0scorecapincrease + 1;
                     if (m_previousTeamOwner == 1)
-                        MatchManager.instance.Networkteam1scorecapincrease = MatchManager.instance.team1scorecapincrease - 1;
+                        MatchManager.instance.team1scorecapincrease = MatchManager.instance.team1scorecapincrease - 1;
                 }
                 else if (m_currentTeamOwner == 1)
                 {
-                    MatchManager.instance.Networkteam1scorecapincrease = MatchManager.instance.team1scorecapincrease + 1;
+                    MatchManager.instance.team1scorecapincrease = MatchManager.instance.team1scorecapincrease + 1;
                     if (m_previousTeamOwner == 0)
-                        MatchManager.instance.Networkteam0scorecapincrease = MatchManager.instance.team0scorecapincrease - 1;
+                        MatchManager.instance.team0scorecapincrease = MatchManager.instance.team0scorecapincrease - 1;
                 }
                 else if (m_currentTeamOwner == -1)
                 {
                     if (m_previousTeamOwner == 0)
-                        MatchManager.instance.Networkteam0scorecapincrease = MatchManager.instance.team0scorecapincrease - 1;
+                        MatchManager.instance.team0scorecapincrease = MatchManager.instance.team0scorecapincrease - 1;
                     else if (m_previousTeamOwner == 1)
-                        MatchManager.instance.Networkteam1scorecapincrease = MatchManager.instance.team1scorecapincrease - 1;
+                        MatchManager.instance.team1scorecapincrease = MatchManager.instance.team1scorecapincrease - 1;
                 }
             }
         }

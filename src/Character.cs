@@ -308,7 +308,7 @@ public class Character : NGNetworkBehaviour, IHealth, IWeapon, ITeam
 
             return _canMove;
         }
-        set { Network_canMove = value; }
+        set { _canMove = value; }
     }
 
     void UpdateAudio()

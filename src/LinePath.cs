@@ -231,7 +231,7 @@ public class LinePath : MonoBehaviour
             NavMeshHit navHit;
             // A point is kept only if the ground hit lies within 2 units of the navmesh, in any
             // area. The snapped navmesh position is what gets stored.
-            if (ToolKit.TraceGround(traceRay, ref hit) && NavMesh.SamplePosition(hit.point, out navHit, 2.0f, -1))
+            if (ToolKit.TraceGround(traceRay, out hit) && NavMesh.SamplePosition(hit.point, out navHit, 2.0f, -1))
             {
                 Vector3 finalDragPos = navHit.position;
                 if (dragCoordinates.Count > 0)

@@ -9,12 +9,12 @@ public class NetworkLobbyHook : LobbyHook
     {
         LobbyPlayer lobby = lobbyPlayer.GetComponent<LobbyPlayer>();
         Squad s = gamePlayer.GetComponent<Squad>();
-        s.NetworkplayerIndex = lobby.playerIndex;
-        s.Network_team = lobby.playerIndex;
+        s.playerIndex = lobby.playerIndex;
+        s._team = lobby.playerIndex;
         s.name = "Squad_" + lobby.playerName;
-        s.NetworkplayerName = lobby.playerName;
-        s.NetworkplayerXP = lobby.playerXP;
-        s.NetworkisAuthorSquad = true;
+        s.playerName = lobby.playerName;
+        s.playerXP = lobby.playerXP;
+        s.isAuthorSquad = true;
 
         // Index 0 fills slot 0. Any other index fills slot 1.
         if (lobby.playerIndex == 0)
@@ -32,7 +32,7 @@ public class NetworkLobbyHook : LobbyHook
         // authority over it.
         if (MatchManager.instance && MatchManager.instance.hasAuthority)
         {
-            MatchManager.instance.CallCmdSetTeamName(lobby.playerIndex, lobby.playerName);
+            MatchManager.instance.CmdSetTeamName(lobby.playerIndex, lobby.playerName);
         }
 
         return;

@@ -251,7 +251,7 @@ public class Squad : NGNetworkBehaviour, IHealth, ITeam
     {
         playerXP = value;
         if (MatchManager.instance && MatchManager.instance.hasAuthority)
-            MatchManager.instance.CallCmdSetTeamXP(team, playerXP);
+            MatchManager.instance.CmdSetTeamXP(team, playerXP);
         RefreshData();
     }
     private void OnIndexChanged(int value)
@@ -361,7 +361,7 @@ public class Squad : NGNetworkBehaviour, IHealth, ITeam
         OnIndexChanged(playerIndex);
 
         if (isAuthorSquad && MatchManager.instance && MatchManager.instance.hasAuthority)
-            MatchManager.instance.CallCmdSetTeamName(team, playerName);
+            MatchManager.instance.CmdSetTeamName(team, playerName);
 
         if (!isAuthorSquad)
         {
@@ -375,7 +375,7 @@ public class Squad : NGNetworkBehaviour, IHealth, ITeam
 
                 var characterStats = CharacterManager.GetCharacterStats(Type, Rank, Level);
                 data.count = !characterStats ? 1 : characterStats.UnitCount;
-                CallCmdSpawnCharacters(data, !playerInstance ? NetworkInstanceId.Invalid : playerInstance.netId);                
+                CmdSpawnCharacters(data, !playerInstance ? NetworkInstanceId.Invalid : playerInstance.netId);                
             }
             if (CommandType != CommandManager.CommandTypes.NONE)
             {
@@ -387,7 +387,7 @@ public class Squad : NGNetworkBehaviour, IHealth, ITeam
 
                 var commandStats = CommandManager.GetCommandStats(CommandType, Rank, Level);
                 data.count = !commandStats ? 1 : commandStats.NumberOfAgents;
-                CallCmdSpawnCommand(data, !playerInstance ? NetworkInstanceId.Invalid : playerInstance.netId);
+                CmdSpawnCommand(data, !playerInstance ? NetworkInstanceId.Invalid : playerInstance.netId);
 
             }
         }
@@ -683,7 +683,7 @@ public class Squad : NGNetworkBehaviour, IHealth, ITeam
             var dis = ToolKit.Distance2D(nh.cachedTransform.position, pos);
             if (dis < agentRadius)
             {
-                var dmg = agentStrength;
+                float dmg = agentStrength;
                 var character = ho as Character;
                 if (agentStat && character)
                     dmg = GameConfig.GetDamage(dmg, agentStat.CommandType, character.characterType);
@@ -727,7 +727,7 @@ public class Squad : NGNetworkBehaviour, IHealth, ITeam
         data.rank = unit.Rank;
         data.level = unit.Level;
 
-        CallCmdSpawnSquadAt(data, position, waypoint, netId);
+        CmdSpawnSquadAt(data, position, waypoint, netId);
     }
 
     public void SpawnCommandAt(PlayerCommand command, Vector3 position)
@@ -737,7 +737,7 @@ public class Squad : NGNetworkBehaviour, IHealth, ITeam
         data.rank = command.Rank;
         data.level = command.Level;
 
-        CallCmdSpawnCommandAt(data, position, netId);
+        CmdSpawnCommandAt(data, position, netId);
     }
 
     public static CharacterManager.CharacterTypes IntToCharacterType(int type)

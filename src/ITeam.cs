@@ -1,0 +1,7 @@
+/// <summary>
+/// Something that belongs to one side of a battle.
+/// </summary>
+public interface ITeam
+{
+    int team { get; }
+}

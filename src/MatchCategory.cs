@@ -1,0 +1,9 @@
+/// <summary>
+/// Where a battle comes from.
+/// </summary>
+public enum MatchCategory
+{
+    RankedMatch,
+    CampaignMatch,
+    Tutorial
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Kind of leaderboard request.
+/// </summary>
+public enum RequestType
+{
+    NONE,
+    PLAYER,
+    COMPANIES
+}

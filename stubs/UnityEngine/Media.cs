@@ -1,0 +1,266 @@
+// Stand-in for Unity's animation, audio, particles, rendering, textures, fonts and immediate-mode GUI
+// (UnityEngine.Animator, Animation, AudioSource, ParticleSystem, Renderer, Material, Shader, Texture2D, GUI, ...):
+// they keep what is set on them and draw or play nothing.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Audio
+{
+    public class AudioMixerGroup : Object { }
+}
+
+namespace UnityEngine
+{
+    public enum WrapMode { Once = 1 }
+    public enum AvatarIKGoal { LeftHand = 2 }
+    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1 }
+    public enum TextureFormat { ARGB32 = 5 }
+    public enum FontStyle { Normal = 0, Bold = 1 }
+
+    public class AnimationCurve
+    {
+        internal float[] m_Keys; // time, value pairs
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            return new AnimationCurve { m_Keys = new[] { timeStart, valueStart, timeEnd, valueEnd } };
+        }
+    }
+
+    public class AnimationClip : Object
+    {
+        internal readonly List<KeyValuePair<string, AnimationCurve>> m_Curves = new List<KeyValuePair<string, AnimationCurve>>();
+        public bool legacy { get; set; }
+        public WrapMode wrapMode { get; set; }
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
+        {
+            m_Curves.Add(new KeyValuePair<string, AnimationCurve>(relativePath + "/" + type.Name + "/" + propertyName, curve));
+        }
+    }
+
+    public class Animation : Behaviour
+    {
+        Dictionary<string, AnimationClip> m_Clips = new Dictionary<string, AnimationClip>();
+        internal override void CopyFrom(Component source) { m_Clips = new Dictionary<string, AnimationClip>(((Animation)source).m_Clips); }
+        public void AddClip(AnimationClip clip, string newName) { m_Clips[newName] = clip; }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal string m_Name, m_Tag;
+        internal float m_Time, m_Length;
+        public bool IsName(string name) { return m_Name == name; }
+        public bool IsTag(string tag) { return m_Tag == tag; }
+        public float length { get { return m_Length; } }
+        public float normalizedTime { get { return m_Length > 0f ? m_Time / m_Length : 1f; } }
+    }
+
+    // Keeps parameters; states move by Play, by triggers the host described, and on to their next state when
+    // their length has run out. DefineState/DefineTrigger are stand-in API (Unity reads them from the controller asset).
+    public class Animator : Behaviour
+    {
+        class State { internal string m_Tag, m_Next; internal float m_Length; }
+        readonly Dictionary<string, object> m_Params = new Dictionary<string, object>();
+        Dictionary<string, State> m_States = new Dictionary<string, State>();
+        Dictionary<string, string> m_Triggers = new Dictionary<string, string>();
+        readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
+        string m_State = "";
+        double m_Entered;
+
+        public void DefineState(string state, string tag, float length, string next)
+        {
+            m_States[state] = new State { m_Tag = tag, m_Length = length, m_Next = next };
+        }
+        public void DefineTrigger(string trigger, string state) { m_Triggers[trigger] = state; }
+        internal override void CopyFrom(Component source)
+        {
+            var a = (Animator)source;
+            m_States = new Dictionary<string, State>(a.m_States);
+            m_Triggers = new Dictionary<string, string>(a.m_Triggers);
+        }
+
+        public bool isInitialized { get { return isActiveAndEnabled; } }
+        public int layerCount { get; set; } = 1;
+
+        public void Play(string stateName) { Enter(stateName); }
+        void Enter(string state) { m_State = state; m_Entered = Time.s_Time; }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            State s;
+            while (m_States.TryGetValue(m_State, out s) && !string.IsNullOrEmpty(s.m_Next) && s.m_Next != m_State && Time.s_Time - m_Entered >= s.m_Length)
+            {
+                m_Entered += s.m_Length;
+                m_State = s.m_Next;
+            }
+            m_States.TryGetValue(m_State, out s);
+            return new AnimatorStateInfo { m_Name = m_State, m_Tag = s != null ? s.m_Tag : "", m_Time = (float)(Time.s_Time - m_Entered), m_Length = s != null ? s.m_Length : 0f };
+        }
+
+        public void SetBool(string name, bool value) { m_Params[name] = value; }
+        public void SetFloat(string name, float value) { m_Params[name] = value; }
+        public void SetInteger(string name, int value) { m_Params[name] = value; }
+        public void SetTrigger(string name)
+        {
+            string state;
+            if (m_Triggers.TryGetValue(name, out state)) Enter(state);
+            else m_Params[name] = true;
+        }
+        public void SetLayerWeight(int layerIndex, float weight) { m_LayerWeights[layerIndex] = weight; }
+        public void SetLookAtWeight(float weight) { }
+        public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { }
+        public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }
+        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { }
+        public void SetIKRotationWeight(AvatarIKGoal goal, float value) { }
+    }
+
+    public class AudioClip : Object
+    {
+        internal float m_Length; // seconds; the player may set it for a clip that should take time
+    }
+
+    public class AudioListener : Behaviour { }
+
+    // isPlaying stays true while the clip's length has not run out (or while it loops).
+    public class AudioSource : Behaviour
+    {
+        double m_Started = double.NegativeInfinity;
+        bool m_Playing;
+        public AudioClip clip { get; set; }
+        public bool loop { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public float pitch { get; set; } = 1f;
+        public float dopplerLevel { get; set; } = 1f;
+        public float maxDistance { get; set; } = 500f;
+        public float spatialBlend { get; set; }
+        public float spread { get; set; }
+        public AudioRolloffMode rolloffMode { get; set; }
+        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
+        public bool isPlaying
+        {
+            get
+            {
+                return m_Playing && clip != null && (loop || Time.s_Unscaled - m_Started < clip.m_Length / Math.Max(Math.Abs(pitch), 0.01f));
+            }
+        }
+        public void Play() { m_Playing = true; m_Started = Time.s_Unscaled; }
+        public void Stop() { m_Playing = false; }
+        public void PlayOneShot(AudioClip clip) { }
+    }
+
+    public class ParticleSystem : Component
+    {
+        public struct EmitParams
+        {
+            public Vector3 position { get; set; }
+            public float rotation { get; set; }
+        }
+        public bool playOnAwake { get; set; } = true;
+        public void Play() { }
+        public void Emit(int count) { }
+        public void Emit(EmitParams emitParams, int count) { }
+    }
+
+    public class Renderer : Component
+    {
+        Material[] m_Materials = new Material[0];
+        public bool enabled { get; set; } = true;
+        public Material material
+        {
+            get
+            {
+                if (m_Materials.Length == 0) m_Materials = new[] { new Material() };
+                return m_Materials[0];
+            }
+            set
+            {
+                if (m_Materials.Length == 0) m_Materials = new Material[1];
+                m_Materials[0] = value;
+            }
+        }
+        public Material[] materials { get { return m_Materials; } set { m_Materials = value ?? new Material[0]; } }
+    }
+
+    public class MeshRenderer : Renderer { }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Transform rootBone { get; set; }
+    }
+
+    public class Material : Object
+    {
+        readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
+        public Color GetColor(string propertyName) { Color c; return m_Colors.TryGetValue(propertyName, out c) ? c : default(Color); }
+        public void SetColor(string propertyName, Color color) { m_Colors[propertyName] = color; }
+    }
+
+    public class Shader : Object
+    {
+        internal static readonly HashSet<string> s_Keywords = new HashSet<string>();
+        public static void EnableKeyword(string keyword) { s_Keywords.Add(keyword); }
+        public static void DisableKeyword(string keyword) { s_Keywords.Remove(keyword); }
+    }
+
+    public class Texture : Object
+    {
+        public int width { get; protected set; }
+        public int height { get; protected set; }
+    }
+
+    public class Texture2D : Texture
+    {
+        Color[] m_Pixels;
+        public Texture2D(int width, int height, TextureFormat format, bool mipmap)
+        {
+            this.width = width;
+            this.height = height;
+            m_Pixels = new Color[Math.Max(0, width * height)];
+        }
+        public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) m_Pixels[y * width + x] = color; }
+        public void Apply() { }
+    }
+
+    public class TextAsset : Object
+    {
+        public TextAsset(string text) { this.text = text ?? ""; }
+        public string text { get; private set; }
+    }
+
+    public class Font : Object { }
+
+    public class GUIContent
+    {
+        public string text;
+        public GUIContent(string text) { this.text = text; }
+    }
+
+    public class GUIStyle
+    {
+        public int fontSize { get; set; } = 12;
+        // Plain estimate of the rendered size: no font is drawn here.
+        public Vector2 CalcSize(GUIContent content)
+        {
+            int n = content == null || content.text == null ? 0 : content.text.Length;
+            return new Vector2(n * fontSize * 0.6f, fontSize * 1.25f);
+        }
+    }
+
+    public class GUISkin : Object
+    {
+        public GUIStyle label { get; set; } = new GUIStyle();
+    }
+
+    public static class GUI
+    {
+        public static Color color { get; set; } = Color.white;
+        public static Color contentColor { get; set; } = Color.white;
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Vector3.one);
+        public static GUISkin skin { get; set; } = new GUISkin();
+        public static void Label(Rect position, string text) { }
+        public static void DrawTexture(Rect position, Texture image) { }
+    }
+
+    public static class GUIUtility
+    {
+        public static void RotateAroundPivot(float angle, Vector2 pivotPoint) { }
+    }
+}

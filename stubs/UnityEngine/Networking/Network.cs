@@ -1,0 +1,15 @@
+// Stands in for Unity's legacy (pre-UNet) UnityEngine.Network class and NetworkLogLevel enum: only the log level.
+namespace UnityEngine
+{
+    public enum NetworkLogLevel
+    {
+        Off = 0,
+        Informational = 1,
+        Full = 3
+    }
+
+    public sealed class Network
+    {
+        public static NetworkLogLevel logLevel { get; set; }
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The game as the player program starts it, against the server stand-in started in-process on
+    /// a free loopback port.
+    /// </summary>
+    public sealed class GameHarness : IDisposable
+    {
+        static int s_Devices;
+
+        public GameServer.Server Server { get; }
+        public string Device { get; }
+        readonly StringWriter m_Output = new StringWriter();
+        readonly Player.Commands m_Commands;
+
+        public GameHarness(string device = null)
+        {
+            Host.Reset();
+            Server = new GameServer.Server(Path.Combine(AppContext.BaseDirectory, "data"));
+            int port = Server.Start(0);
+            Device = device ?? "test-device-" + Interlocked.Increment(ref s_Devices);
+            Player.Program.Boot("http://127.0.0.1:" + port, Device);
+            m_Commands = new Player.Commands(m_Output);
+        }
+
+        public void Run(float seconds)
+        {
+            Host.Run(seconds);
+        }
+
+        public bool RunUntil(Func<bool> condition, float maxSeconds = 30f)
+        {
+            return Host.RunUntil(condition, maxSeconds);
+        }
+
+        /// <summary>
+        /// Runs a typed command as the player reads it and returns what it printed.
+        /// </summary>
+        public string Do(string line)
+        {
+            m_Output.GetStringBuilder().Clear();
+            m_Commands.Execute(line);
+            return m_Output.ToString();
+        }
+
+        public void Dispose()
+        {
+            Host.Reset();
+            Server.Stop();
+        }
+    }
+}
