@@ -19,14 +19,17 @@ public class CardDragItem : UIDragDropItem
 
     internal string cardID { get; private set; }
 
-    internal void Init(string id)
+    /// <summary>
+    /// Shows the card; the NEW label when the card is flagged new or seenNew is set.
+    /// </summary>
+    internal void Init(string id, bool seenNew)
     {
         cardID = id;
         PlayerUnit unit = PlayerUnitsManager.GetPlayerUnit(id);
         PlayerCommand command = unit == null ? PlayerCommandsManager.GetPlayerCommand(id) : null;
         ShowCard(id, image, nameLabel, levelLabel, stars);
         if (newLabel != null)
-            NGUITools.SetActive(newLabel.gameObject, unit ? unit._new : (command && command._new));
+            NGUITools.SetActive(newLabel.gameObject, seenNew || (unit ? unit._new : (command && command._new)));
     }
 
     /// <summary>
@@ -60,7 +63,7 @@ public class CardDragItem : UIDragDropItem
         if (levelLabel != null)
             levelLabel.text = "Level " + level;
         if (stars != null)
-            stars.SetStars(rank, 7, true);
+            stars.SetStars(rank);
     }
 
     void OnClick()

@@ -441,7 +441,7 @@ public class CardUpgradePanel : CardScroller
         }
         if (cardTypeSprite)
         {
-            cardTypeSprite.SetSpriteKeepProportins(!playerUnit ? PlayerCommandsModule.PlayerCommandsManager.GetCardSprite(playerCommand.Type) : PlayerUnitsModule.PlayerUnitsManager.GetUnitInsigniaSprite(playerUnit.Type), (int)insigniaIconSize.x, (int)insigniaIconSize.y);
+            cardTypeSprite.SetSpriteKeepProportins(!playerUnit ? PlayerCommandsModule.PlayerCommandsManager.GetCommandInsigniaSprite(playerCommand.Type) : PlayerUnitsModule.PlayerUnitsManager.GetUnitInsigniaSprite(playerUnit.Type), (int)insigniaIconSize.x, (int)insigniaIconSize.y);
         }
 
         if (cardName != null)

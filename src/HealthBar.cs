@@ -69,7 +69,6 @@ public class HealthBar : NGBehaviour
     {
         floating = false;
         targetHealth = null;
-        dots = new List<MinimapDot>();
     }
 
     void LateUpdate()

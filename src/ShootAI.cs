@@ -32,10 +32,11 @@ public class ShootAI : NGBehaviour
         WeaponModule.WeaponStat stats = character ? character.weaponStats : building ? building.weaponStats : null;
         currentTarget = self != null && self.isAlive && stats ? FindTarget(character ? character.team : building.team, stats.range) : null;
         hasTarget = currentTarget != null;
-        canShootTarget = hasTarget && targetLocked;
-
         if (character)
-            UpdateCover();
+            UpdateCover(stats);
+
+        // a character running for cover turns away from its target and holds fire until there
+        canShootTarget = hasTarget && targetLocked && (!cover || character.isInCover);
 
         if (!canShootTarget)
             return;
@@ -73,7 +74,7 @@ public class ShootAI : NGBehaviour
         return best;
     }
 
-    void UpdateCover()
+    void UpdateCover(WeaponModule.WeaponStat stats)
     {
         bool ordered = character.movement.waypoints.Count > 0
             || (character.squadMovement && character.squadMovement.wantedSquadPosition != Vector3.zero);
@@ -103,7 +104,8 @@ public class ShootAI : NGBehaviour
             CoverPoint point;
             if (ToolKit.Distance2D(cachedTransform.position, obstacle.cachedTransform.position) < 10f
                 && obstacle.TryGetCover(currentTarget.cachedTransform.position, out point)
-                && (coverIndex = point.GetNextFreePoint()) >= 0)
+                && (coverIndex = point.GetNextFreePoint()) >= 0
+                && ToolKit.Distance2D(point.coverPoints[coverIndex].position, currentTarget.cachedTransform.position) <= stats.range)
             {
                 cover = point;
                 cover.SetPoint(coverIndex, false);

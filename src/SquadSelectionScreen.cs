@@ -19,6 +19,7 @@ public class SquadSelectionScreen : MonoBehaviour
     public int cardsPerPage = 8;
 
     private List<string> _collection = new List<string>();
+    private HashSet<string> _seenNew = new HashSet<string>();
     private int _currentPage = 0;
 
     void Awake()
@@ -43,6 +44,7 @@ public class SquadSelectionScreen : MonoBehaviour
     {
         PlayerUnitsManager.RefreshNewUnitsIndicator -= OnCardsLoaded;
         PlayerCommandsManager.RefreshNewCommandsIndicator -= OnCardsLoaded;
+        _seenNew.Clear();
     }
 
     void OnCardsLoaded()
@@ -93,7 +95,7 @@ public class SquadSelectionScreen : MonoBehaviour
 
         GameObject card = NGUITools.AddChild(slot.cardRootObj != null ? slot.cardRootObj.gameObject : slot.gameObject, cardPrefab);
         card.name = "Card";
-        card.GetComponent<CardDragItem>().Init(id);
+        card.GetComponent<CardDragItem>().Init(id, _seenNew.Contains(id));
         slot.SetSlot(id, true);
         shown.Add(id);
         return true;
@@ -112,7 +114,7 @@ public class SquadSelectionScreen : MonoBehaviour
         {
             GameObject card = NGUITools.AddChild(grid.gameObject, cardPrefab);
             card.name = "Card" + (i - first);
-            card.GetComponent<CardDragItem>().Init(_collection[i]);
+            card.GetComponent<CardDragItem>().Init(_collection[i], _seenNew.Contains(_collection[i]));
             shown.Add(_collection[i]);
         }
         grid.Reposition();
@@ -121,7 +123,8 @@ public class SquadSelectionScreen : MonoBehaviour
 
     /// <summary>
     /// New cards that were shown are marked viewed on the server and locally, so the badge
-    /// refresh that follows the reply counts them no longer.
+    /// refresh that follows the reply counts them no longer; they keep their NEW label until the
+    /// screen closes.
     /// </summary>
     private void MarkViewed(List<string> shown)
     {
@@ -135,11 +138,13 @@ public class SquadSelectionScreen : MonoBehaviour
             {
                 unit._new = false;
                 units.Add(id);
+                _seenNew.Add(id);
             }
             else if (command && command._new)
             {
                 command._new = false;
                 commands.Add(id);
+                _seenNew.Add(id);
             }
         }
 

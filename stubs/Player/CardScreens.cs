@@ -110,6 +110,17 @@ namespace Player
                 badge.newUnitsBackground = Ui.Sprite(badge.transform, "Background", "badge");
                 badge.newUnitsLabel = Ui.Label(badge.transform, "Amount");
             }
+
+            // The chest reward's card reveal (J17) shows the card's art and stars.
+            ChestUnlockSequence unlock = gm.chestPanel != null ? gm.chestPanel.GetComponent<ChestUnlockSequence>() : null;
+            if (unlock != null && unlock.m_CollectUnitObj != null && unlock.m_CollectUnitStars == null)
+            {
+                unlock.m_CollectUnitStars = Stars(unlock.m_CollectUnitObj.transform);
+                if (unlock.m_CardInfoPanel != null && unlock.m_CardInfoPanel.imageSprite == null)
+                {
+                    unlock.m_CardInfoPanel.imageSprite = Ui.Sprite(unlock.m_CollectUnitObj.transform, "Image");
+                }
+            }
         }
 
         // Deck slots in a row across the top half (x -360..360, y 200), the rest of the collection

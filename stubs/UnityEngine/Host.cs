@@ -27,6 +27,8 @@ namespace UnityEngine
         public static float FrameTime { get { return 1f / 30f; } }
         /// <summary>Raised by Reset so other stand-ins can clear their static state.</summary>
         public static event Action onReset;
+        /// <summary>Run after LateUpdate each frame, for other stand-ins (UNet's SyncVar hooks).</summary>
+        internal static event Action s_LateFrame;
         /// <summary>Exceptions thrown by message methods and coroutines (Unity logs them and goes on).</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
         /// <summary>Live scene objects (kept ones too), not prefabs/assets.</summary>
@@ -66,6 +68,7 @@ namespace UnityEngine
                 RunCoroutines();
                 RunInvokes();
                 foreach (MonoBehaviour mb in Behaviours()) Update(mb, "LateUpdate");
+                if (s_LateFrame != null) s_LateFrame();
                 RunDestroys();
                 Input.s_KeysDown.Clear();
             }

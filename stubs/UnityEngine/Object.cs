@@ -144,6 +144,8 @@ namespace UnityEngine
             return go;
         }
 
+        // A script's public and [SerializeField] fields; every field of the stand-ins' own components, whose
+        // properties Unity serializes natively.
         static FieldInfo[] Fields(Type type)
         {
             FieldInfo[] result;
@@ -151,7 +153,7 @@ namespace UnityEngine
             var list = new List<FieldInfo>();
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(f.FieldType)) list.Add(f);
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false) || t.Assembly == typeof(Object).Assembly) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(f.FieldType)) list.Add(f);
             s_Fields[type] = result = list.ToArray();
             return result;
         }

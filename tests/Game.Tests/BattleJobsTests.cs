@@ -231,17 +231,20 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J42_UnitsFindTargetsAndShoot()
+        public void J42_UnitsTargetTakeCoverShootAndDie()
         {
             using GameHarness g = Battle();
-            g.Do("drag HUD/CardSelection/Cards/Card0 " + VictoryPoint);
+            g.Do("drag HUD/CardSelection/Cards/Card0 " + Screen(-10, 8));
             Squad squad = Own(CharacterManager.CharacterTypes.LIGHT_INFANTRY);
+            Assert.True(g.RunUntil(() => squad.movement.wantedSquadPosition == Vector3.zero, 15));
             MatchManager.instance.team1manpower = 10;
-            MatchManager.instance.SpawnBotAt(1, CharacterManager.CharacterTypes.LIGHT_INFANTRY, 1, 1, new Vector3(-36, 0, 2), new Vector3(-36, 0, 2));
-            Squad enemy = Own(CharacterManager.CharacterTypes.LIGHT_INFANTRY, 1);
-            Assert.True(g.RunUntil(() => squad.leaderCharacter.shootAI && squad.leaderCharacter.shootAI.hasTarget, 5));
-            Assert.True(squad.leaderCharacter.shootAI.currentTarget is Character c && c.team == 1);
+            MatchManager.instance.SpawnBotAt(1, CharacterManager.CharacterTypes.HEAVY_INFANTRY, 1, 1, new Vector3(0, 0, 8), new Vector3(0, 0, 8));
+            Squad enemy = Own(CharacterManager.CharacterTypes.HEAVY_INFANTRY, 1);
+            Assert.True(g.RunUntil(() => squad.leaderCharacter.shootAI.currentTarget is Character c && c.team == 1, 3));
+            // the leader takes the free cover point of the wall at (-12, 6) on the side away from the enemy
+            Assert.True(g.RunUntil(() => squad.leaderCharacter.isInCover, 5));
             Assert.True(g.RunUntil(() => enemy.characters.Any(c => c.health < c.maxHealth), 5));
+            Assert.True(g.RunUntil(() => squad.characters.Concat(enemy.characters).Any(c => !c.isAlive && c.GetComponent<CharacterCleanup>()), 20));
         }
 
         [Fact]

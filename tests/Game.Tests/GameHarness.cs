@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -15,6 +18,11 @@ namespace Game.Tests
     public sealed class GameHarness : IDisposable
     {
         static int s_Devices;
+        /// <summary>
+        /// The game's static fields as a new process has them, so each harness is a fresh start of
+        /// the app and not a continuation of the last test's.
+        /// </summary>
+        static readonly Dictionary<FieldInfo, object> s_Statics = ReadStatics();
 
         public GameServer.Server Server { get; }
         public string Device { get; }
@@ -24,6 +32,7 @@ namespace Game.Tests
         public GameHarness(string device = null)
         {
             Host.Reset();
+            RestoreStatics();
             Server = new GameServer.Server(Path.Combine(AppContext.BaseDirectory, "data"));
             int port = Server.Start(0);
             Device = device ?? "test-device-" + Interlocked.Increment(ref s_Devices);
@@ -49,6 +58,39 @@ namespace Game.Tests
             m_Output.GetStringBuilder().Clear();
             m_Commands.Execute(line);
             return m_Output.ToString();
+        }
+
+        static Dictionary<FieldInfo, object> ReadStatics()
+        {
+            Dictionary<FieldInfo, object> statics = new Dictionary<FieldInfo, object>();
+            foreach (Type type in typeof(GameConfig).Assembly.GetTypes())
+            {
+                if (type.ContainsGenericParameters)
+                {
+                    continue;
+                }
+                foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsLiteral && !f.IsInitOnly)
+                    {
+                        statics[f] = f.GetValue(null);
+                    }
+                }
+            }
+            return statics;
+        }
+
+        static void RestoreStatics()
+        {
+            foreach (KeyValuePair<FieldInfo, object> pair in s_Statics)
+            {
+                object value = pair.Value;
+                if (value is ICollection collection && collection.Count == 0 && !(value is Array))
+                {
+                    value = Activator.CreateInstance(value.GetType());
+                }
+                pair.Key.SetValue(null, value);
+            }
         }
 
         public void Dispose()

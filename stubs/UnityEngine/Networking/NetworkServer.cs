@@ -95,10 +95,72 @@ namespace UnityEngine.Networking
 #pragma warning disable CA2255 // Host.Reset clears this state in every process that loads the stand-ins
         [ModuleInitializer]
 #pragma warning restore CA2255
-        internal static void Register() { Host.onReset += Reset; }
+        internal static void Register() { Host.onReset += Reset; Host.s_LateFrame += RunSyncVarHooks; }
+
+        // What the weaver's SyncVar setters do on a host: a hooked field that changed is put back, its hook is called
+        // with the new value, and then the new value is set.
+        static readonly Dictionary<NetworkBehaviour, object[]> s_SyncVarValues = new Dictionary<NetworkBehaviour, object[]>();
+        static readonly Dictionary<System.Type, KeyValuePair<System.Reflection.FieldInfo, System.Reflection.MethodInfo>[]> s_Hooks =
+            new Dictionary<System.Type, KeyValuePair<System.Reflection.FieldInfo, System.Reflection.MethodInfo>[]>();
+
+        static KeyValuePair<System.Reflection.FieldInfo, System.Reflection.MethodInfo>[] Hooks(System.Type type)
+        {
+            KeyValuePair<System.Reflection.FieldInfo, System.Reflection.MethodInfo>[] hooks;
+            if (s_Hooks.TryGetValue(type, out hooks))
+                return hooks;
+            var list = new List<KeyValuePair<System.Reflection.FieldInfo, System.Reflection.MethodInfo>>();
+            const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+            for (System.Type t = type; t != typeof(NetworkBehaviour); t = t.BaseType)
+                foreach (System.Reflection.FieldInfo f in t.GetFields(flags | System.Reflection.BindingFlags.DeclaredOnly))
+                {
+                    var sv = (SyncVarAttribute)System.Attribute.GetCustomAttribute(f, typeof(SyncVarAttribute));
+                    System.Reflection.MethodInfo hook = sv == null || string.IsNullOrEmpty(sv.hook) ? null : type.GetMethod(sv.hook, flags, null, new[] { f.FieldType }, null);
+                    if (hook != null)
+                        list.Add(new KeyValuePair<System.Reflection.FieldInfo, System.Reflection.MethodInfo>(f, hook));
+                }
+            return s_Hooks[type] = list.ToArray();
+        }
+
+        static void RunSyncVarHooks()
+        {
+            if (!active || !NetworkClient.active)
+                return;
+            foreach (GameObject go in new List<GameObject>(s_Objects.Values))
+            {
+                if (!go)
+                    continue;
+                foreach (NetworkBehaviour b in go.GetComponents<NetworkBehaviour>())
+                {
+                    var hooks = Hooks(b.GetType());
+                    if (hooks.Length == 0)
+                        continue;
+                    object[] seen;
+                    if (!s_SyncVarValues.TryGetValue(b, out seen))
+                    {
+                        seen = new object[hooks.Length];
+                        for (int i = 0; i < hooks.Length; i++)
+                            seen[i] = hooks[i].Key.GetValue(b);
+                        s_SyncVarValues[b] = seen;
+                        continue;
+                    }
+                    for (int i = 0; i < hooks.Length && b; i++)
+                    {
+                        object now = hooks[i].Key.GetValue(b);
+                        if (Equals(now, seen[i]))
+                            continue;
+                        hooks[i].Key.SetValue(b, seen[i]);
+                        try { hooks[i].Value.Invoke(b, new[] { now }); }
+                        catch (System.Reflection.TargetInvocationException e) { Host.LogException(e.InnerException); }
+                        hooks[i].Key.SetValue(b, now);
+                        seen[i] = now;
+                    }
+                }
+            }
+        }
 
         static void Reset()
         {
+            s_SyncVarValues.Clear();
             s_Objects.Clear();
             s_NextNetId = 1;
             s_LocalConnection = null;
