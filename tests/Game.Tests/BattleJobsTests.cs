@@ -11,13 +11,16 @@ namespace Game.Tests
     /// </summary>
     public class BattleJobsTests
     {
+        public BattleJobsTests()
+        {
+            GameHarness.Fresh();
+        }
+
         const string Veteran = "device-veteran";
         const string VictoryPoint = "640 450";
 
         static GameHarness Lobby(string device = Veteran)
         {
-            // a kept flag of the last run would skip the weapon download of this one
-            WeaponModule.WeaponManager.weaponStatsLoaded = false;
             GameHarness g = new GameHarness(device);
             Assert.True(g.RunUntil(() => LobbyMainMenu.instance && LobbyMainMenu.instance.playerNameInput.value == "Veteran"));
             return g;
@@ -127,7 +130,6 @@ namespace Game.Tests
         [Fact]
         public void J36_TutorialOfANewDevice()
         {
-            WeaponModule.WeaponManager.weaponStatsLoaded = false;
             using GameHarness g = new GameHarness("tutorial-device");
             Assert.True(g.RunUntil(() => MatchManager.instance && MatchManager.instance.matchStarted, 40));
             Assert.Equal(MatchCategory.Tutorial, NGNetworkManager.instance._matchCategory);

@@ -12,13 +12,16 @@ namespace Game.Tests
     /// </summary>
     public class CardJobsTests
     {
+        public CardJobsTests()
+        {
+            GameHarness.Fresh();
+        }
+
         const string Veteran = "device-veteran";
         const string Deck = "UI Root/SquadSelection/Deck/";
 
         static GameHarness Lobby(int gold = -1)
         {
-            // Static, so a kept flag from an earlier run would stop the new WeaponManager loading.
-            WeaponModule.WeaponManager.weaponStatsLoaded = false;
             GameHarness g = new GameHarness(Veteran);
             if (gold >= 0)
             {

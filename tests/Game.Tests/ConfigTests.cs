@@ -9,6 +9,11 @@ namespace Game.Tests
     /// </summary>
     public class ConfigTests
     {
+        public ConfigTests()
+        {
+            GameHarness.Fresh();
+        }
+
         [Fact]
         public void GameConfigKeepsKnownKeysAndTheFirstNumberOfOtherKeys()
         {

@@ -22,7 +22,13 @@ namespace Game.Tests
         /// The game's static fields as a new process has them, so each harness is a fresh start of
         /// the app and not a continuation of the last test's.
         /// </summary>
-        static readonly Dictionary<FieldInfo, object> s_Statics = ReadStatics();
+        static Dictionary<FieldInfo, object> s_Statics;
+
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void ReadStaticsBeforeAnyTest()
+        {
+            s_Statics = ReadStatics();
+        }
 
         public GameServer.Server Server { get; }
         public string Device { get; }
@@ -31,8 +37,7 @@ namespace Game.Tests
 
         public GameHarness(string device = null)
         {
-            Host.Reset();
-            RestoreStatics();
+            Fresh();
             Server = new GameServer.Server(Path.Combine(AppContext.BaseDirectory, "data"));
             int port = Server.Start(0);
             Device = device ?? "test-device-" + Interlocked.Increment(ref s_Devices);
@@ -73,23 +78,43 @@ namespace Game.Tests
                 {
                     if (!f.IsLiteral && !f.IsInitOnly)
                     {
-                        statics[f] = f.GetValue(null);
+                        statics[f] = Copy(f.GetValue(null));
                     }
                 }
             }
             return statics;
         }
 
-        static void RestoreStatics()
+        static object Copy(object value)
         {
+            if (value is Array array)
+            {
+                return array.Clone();
+            }
+            if (!(value is ICollection))
+            {
+                return value;
+            }
+            try
+            {
+                return Activator.CreateInstance(value.GetType(), value);
+            }
+            catch (MissingMethodException)
+            {
+                return Activator.CreateInstance(value.GetType());
+            }
+        }
+
+        /// <summary>
+        /// A fresh start of the app for a test that builds its own objects: no objects, and the
+        /// game's statics as a new process has them.
+        /// </summary>
+        public static void Fresh()
+        {
+            Host.Reset();
             foreach (KeyValuePair<FieldInfo, object> pair in s_Statics)
             {
-                object value = pair.Value;
-                if (value is ICollection collection && collection.Count == 0 && !(value is Array))
-                {
-                    value = Activator.CreateInstance(value.GetType());
-                }
-                pair.Key.SetValue(null, value);
+                pair.Key.SetValue(null, Copy(pair.Value));
             }
         }
 

@@ -13,6 +13,11 @@ namespace Game.Tests
     /// </summary>
     public class LobbyJobsTests
     {
+        public LobbyJobsTests()
+        {
+            GameHarness.Fresh();
+        }
+
         const string Veteran = "device-veteran", Officer = "device-officer";
 
         static GameHarness Lobby(string device)
