@@ -130,6 +130,47 @@ public class NGNetworkManager : NetworkManager
     }
 
     /// <summary>
+    /// The opponent left: whoever stays wins a running match; one that had not started is dropped.
+    /// </summary>
+    public override void OnServerDisconnect(NetworkConnection conn)
+    {
+        MatchManager match = MatchManager.instance;
+        if (!match || match.resultSequence)
+        {
+            return;
+        }
+        if (match.matchStarted)
+        {
+            match.WinMatch();
+            match.RpcBaseCaptured();
+        }
+        else
+        {
+            match.ClearInvalidMatch();
+            Leave();
+        }
+    }
+
+    /// <summary>
+    /// The host left, or could not be reached.
+    /// </summary>
+    public override void OnClientDisconnect(NetworkConnection conn)
+    {
+        MatchManager match = MatchManager.instance;
+        if (match && !match.resultSequence && match.matchStarted)
+        {
+            match.WinMatch();
+            backDelegate();
+            return;
+        }
+        if (match && !match.resultSequence)
+        {
+            match.ClearInvalidMatch();
+        }
+        base.OnClientDisconnect(conn);
+    }
+
+    /// <summary>
     /// Scores the match (the tutorial just ends), then leaves it; leaving loads the lobby again.
     /// </summary>
     void BackToLobby()
@@ -144,6 +185,11 @@ public class NGNetworkManager : NetworkManager
             _matchCategory = MatchCategory.RankedMatch;
             _matchType = MatchType.None;
         }
+        Leave();
+    }
+
+    void Leave()
+    {
         if (NetworkServer.active)
         {
             StopHost();

@@ -302,6 +302,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Rules_AnOpponentWhoLeavesLosesTheMatch()
+        {
+            using GameHarness g = Battle();
+            MatchManager.instance.team1score = 90;
+            NGNetworkManager.instance.OnServerDisconnect(null);
+            Assert.Equal(0, MatchManager.instance.team1score);
+            Assert.True(g.RunUntil(() => !MatchManager.instance && LobbyMainMenu.instance, 10));
+            Assert.Equal(GUIManager.Panel.VictoryScreen, GUIManager.CurrentPanel);
+        }
+
+        [Fact]
         public void J46_BattleMusicAndBackToMenuMusic()
         {
             using GameHarness g = Battle();

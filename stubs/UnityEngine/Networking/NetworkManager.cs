@@ -208,6 +208,8 @@ namespace UnityEngine.Networking
         public virtual void OnStopServer() { }
         public virtual void OnStopClient() { }
         public virtual void OnServerConnect(NetworkConnection conn) { }
+        // Called when a remote client leaves; on this single host there is none.
+        public virtual void OnServerDisconnect(NetworkConnection conn) { }
         public virtual void OnServerSceneChanged(string sceneName) { }
 
         public virtual void OnClientConnect(NetworkConnection conn)
