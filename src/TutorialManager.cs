@@ -36,6 +36,20 @@ public class TutorialManager : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The tutorial battle keeps no clock and the match itself does not end it when a side's
+    /// points run out, so it ends here then.
+    /// </summary>
+    void Update()
+    {
+        MatchManager match = MatchManager.instance;
+        if (IsInTutorial() && match && match.isServer && match.matchStarted && !match.resultSequence
+            && (match.team0score <= 0 || match.team1score <= 0))
+        {
+            match.RpcBaseCaptured();
+        }
+    }
+
     public bool IsInTutorial()
     {
         return currentTutorial != TutorialType.None;

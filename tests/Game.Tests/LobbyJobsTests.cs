@@ -379,7 +379,7 @@ namespace Game.Tests
         {
             using GameHarness g = new GameHarness();
             Assert.True(g.RunUntil(() => MatchManager.instance && MatchManager.instance.matchStarted, 30f));
-            MatchManager.instance.RpcBaseCaptured();
+            MatchManager.instance.AddTeamPoints(1, -MatchManager.instance.team1score);
             Assert.True(g.RunUntil(() => !MatchManager.instance, 10f));
             g.Run(1f);
             Assert.False(TutorialManager.Instance.IsInTutorial());
