@@ -4,7 +4,7 @@ using CommandModule;
 
 /// <summary>
 /// One shell or charge of a command strike, spawned by its squad on the server and falling under
-/// physics there; other clients follow its synced position.
+/// physics there.
 /// </summary>
 public class CommandAgent : NGNetworkBehaviour
 {
@@ -27,25 +27,9 @@ public class CommandAgent : NGNetworkBehaviour
     [SyncVar]
     public Quaternion realRotation = Quaternion.identity;
 
-    public float interpolationSpeed = 5f;
-
     public override void OnStartClient()
     {
         base.OnStartClient();
         name = commandAgentName;
-    }
-
-    void Update()
-    {
-        if (isServer)
-        {
-            realPosition = cachedTransform.position;
-            realRotation = cachedTransform.rotation;
-        }
-        else
-        {
-            cachedTransform.position = Vector3.Lerp(cachedTransform.position, realPosition, Time.deltaTime * interpolationSpeed);
-            cachedTransform.rotation = Quaternion.Slerp(cachedTransform.rotation, realRotation, Time.deltaTime * interpolationSpeed);
-        }
     }
 }

@@ -253,18 +253,12 @@ public class GUIManager : MonoBehaviour
             }
             string productId = "pack" + (i + 1) + suffix;
             ProductDetails details = PurchaseManager.initialized ? PurchaseManager.Instance.GetProductDetails(productId) : null;
-            int amount = 0;
-            if (details != null)
-            {
-                int.TryParse(new string(Array.FindAll(details.productTitle.ToCharArray(), char.IsDigit)), out amount);
-            }
             UILabel label = button.GetComponentInChildren<UILabel>(true);
             if (label)
             {
                 label.text = details != null ? details.productTitle + " " + details.formattedPrice : productId;
             }
-            int packAmount = amount;
-            EventDelegate.Set(button.onClick, () => PurchaseManager.Purchase(productId, currency, packAmount));
+            EventDelegate.Set(button.onClick, () => PurchaseManager.Purchase(productId, currency, 0));
         }
         instance.ShowDialog(Dialog.IAPDialog, true);
     }

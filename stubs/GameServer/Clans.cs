@@ -14,7 +14,7 @@ namespace GameServer
 
         int ClanScore(Clan c)
         {
-            return c.Members.Sum(m => State.Players.Find(x => x.Id == m.PlayerId)?.Score ?? 0);
+            return c.Members.Sum(m => PlayerById(m.PlayerId).Score);
         }
 
         JsonObject ClanJson(Clan c)
@@ -25,8 +25,8 @@ namespace GameServer
                 ["score_requirement"] = c.ScoreRequirement, ["type"] = c.Type,
                 ["members"] = Array(c.Members, m =>
                 {
-                    Player x = State.Players.Find(y => y.Id == m.PlayerId);
-                    return new JsonObject { ["player_id"] = m.PlayerId, ["name"] = x?.Name ?? string.Empty, ["xp"] = x?.Xp ?? 0, ["rank"] = m.Rank, ["score"] = x?.Score ?? 0 };
+                    Player x = PlayerById(m.PlayerId);
+                    return new JsonObject { ["player_id"] = m.PlayerId, ["name"] = x.Name, ["xp"] = x.Xp, ["rank"] = m.Rank, ["score"] = x.Score };
                 })
             };
         }
@@ -36,12 +36,16 @@ namespace GameServer
             return new JsonObject { ["clan"] = ClanJson(c) };
         }
 
-        Clan ClanById(string id)
+        /// <summary>
+        /// The company with this id; refused with 404 and the given body (default {"msg"}) if there is none.
+        /// GET /clan refuses with an empty body, which makes the client look for suggestions.
+        /// </summary>
+        Clan ClanById(string id, string refusal = null)
         {
             Clan c = State.Clans.Find(x => x.Id == id);
             if (c == null)
             {
-                throw new Refused(404, "unknown company " + id);
+                throw new Refused(404, "unknown company " + id, refusal);
             }
             return c;
         }
@@ -71,17 +75,6 @@ namespace GameServer
         void Event(Clan c, string subType, string text)
         {
             c.Chat.Add(new ChatMessage { Id = NewId("m"), Type = "EVENT", SubType = subType, Msg = text });
-        }
-
-        /// <summary>A UnityWebRequest reply: an empty body for an unknown id makes the client look for suggestions.</summary>
-        JsonNode GetClan(string id)
-        {
-            Clan c = State.Clans.Find(x => x.Id == id);
-            if (c == null)
-            {
-                throw new Refused(404, "unknown company", string.Empty);
-            }
-            return Reply(c);
         }
 
         void ApplySettings(Clan c, JsonNode b)
@@ -137,7 +130,7 @@ namespace GameServer
         }
 
         /// <summary>Companies whose name contains "item" (all for ""), by score.</summary>
-        JsonNode SearchClans(Player p, JsonNode b)
+        JsonNode SearchClans(JsonNode b)
         {
             string item = (Str(b, "item") ?? string.Empty).Trim();
             return Array(State.Clans.Where(c => c.Name.Contains(item, StringComparison.OrdinalIgnoreCase)).OrderByDescending(ClanScore).Take(20), c => ClanJson(c));
@@ -189,7 +182,7 @@ namespace GameServer
             }
             else if (!c.Members.Any(m => m.Rank == 1))
             {
-                c.Members.OrderBy(m => m.Rank).ThenByDescending(m => State.Players.Find(x => x.Id == m.PlayerId)?.Score ?? 0).First().Rank = 1;
+                c.Members.OrderBy(m => m.Rank).ThenByDescending(m => PlayerById(m.PlayerId).Score).First().Rank = 1;
             }
             return new JsonObject();
         }
@@ -209,20 +202,16 @@ namespace GameServer
             {
                 throw new Refused(403, "not allowed to " + permission);
             }
-            Player x = State.Players.Find(y => y.Id == member.PlayerId);
-            string name = x?.Name ?? Str(b, "memberName") ?? string.Empty;
+            Player x = PlayerById(member.PlayerId);
             if (kick)
             {
                 c.Members.Remove(member);
-                if (x != null)
-                {
-                    x.Clan = string.Empty;
-                }
-                Event(c, "KICK", name + " was removed from the company");
+                x.Clan = string.Empty;
+                Event(c, "KICK", x.Name + " was removed from the company");
             }
             else if (rank != member.Rank)
             {
-                Event(c, rank < member.Rank ? "PROMOTE" : "DEMOTE", name + " is now " + Str(Ranks().FirstOrDefault(r => Int(r, "rank", 0) == rank), "name"));
+                Event(c, rank < member.Rank ? "PROMOTE" : "DEMOTE", x.Name + " is now " + Str(Ranks().FirstOrDefault(r => Int(r, "rank", 0) == rank), "name"));
                 member.Rank = rank;
             }
             return Reply(c);
@@ -274,23 +263,16 @@ namespace GameServer
         #endregion
 
         /// <summary>{toplist: companies by score with their members, position: [the given company's row] or []}.</summary>
-        JsonNode ClanTopList(string limitText, string clanId, Player me)
+        JsonNode ClanTopList(string limitText, string clanId)
         {
-            int limit;
-            if (!int.TryParse(limitText, out limit) || limit < 1)
-            {
-                throw new Refused(400, "bad limit");
-            }
             List<Clan> ranked = State.Clans.OrderByDescending(ClanScore).ThenBy(c => c.Id, StringComparer.Ordinal).ToList();
-            Func<Clan, JsonNode> row = c =>
+            return Ranking(limitText, ranked, c => c.Id == clanId, c =>
             {
                 JsonObject o = ClanJson(c);
                 o.Remove("_id");
                 o["id"] = c.Id;
-                o["position"] = ranked.IndexOf(c) + 1;
                 return o;
-            };
-            return new JsonObject { ["toplist"] = Array(ranked.Take(limit), row), ["position"] = Array(ranked.Where(c => c.Id == clanId), row) };
+            });
         }
     }
 }

@@ -81,20 +81,10 @@ namespace GameServer
             };
         }
 
+        /// <summary>The client parses any body of the UnityWebRequest replies that carry this list, so their refusals carry one too.</summary>
         static JsonArray CardsJson(Player p, bool unit)
         {
             return Array(unit ? p.Units : p.Commands, c => CardJson(c, unit));
-        }
-
-        /// <summary>The client parses any body of these (UnityWebRequest) replies as a list, so a refusal carries one too.</summary>
-        JsonNode CardList(string playerId, bool unit)
-        {
-            Player p = State.Players.Find(x => x.Id == playerId);
-            if (p == null)
-            {
-                throw new Refused(404, "unknown player", "[]");
-            }
-            return CardsJson(p, unit);
         }
 
         static Card CardById(List<Card> cards, string id)
@@ -117,13 +107,8 @@ namespace GameServer
         }
 
         /// <summary>Form fields player_id, position, unit|command_to_add_id, unit|command_to_remove_id; replies with the whole list.</summary>
-        JsonNode UpdateDeck(string playerId, string body, bool unit)
+        static JsonNode UpdateDeck(Player p, string body, bool unit)
         {
-            Player p = State.Players.Find(x => x.Id == playerId);
-            if (p == null)
-            {
-                throw new Refused(404, "unknown player", "[]");
-            }
             List<Card> cards = unit ? p.Units : p.Commands;
             Dictionary<string, string> form = Form(body);
             string kind = unit ? "unit" : "command", add, remove, text;
@@ -341,14 +326,8 @@ namespace GameServer
         /// <summary>{toplist: the first limit players by medals, position: [the asking player's row]}.</summary>
         JsonNode TopList(string limitText, Player me)
         {
-            int limit;
-            if (!int.TryParse(limitText, out limit) || limit < 1)
-            {
-                throw new Refused(400, "bad limit");
-            }
             List<Player> ranked = State.Players.OrderByDescending(x => x.Score).ThenByDescending(x => x.Xp).ThenBy(x => x.Id, StringComparer.Ordinal).ToList();
-            Func<Player, JsonNode> row = x => new JsonObject { ["id"] = x.Id, ["position"] = ranked.IndexOf(x) + 1, ["name"] = x.Name, ["score"] = x.Score, ["xp"] = x.Xp };
-            return new JsonObject { ["toplist"] = Array(ranked.Take(limit), row), ["position"] = new JsonArray(row(me)) };
+            return Ranking(limitText, ranked, x => x == me, x => new JsonObject { ["id"] = x.Id, ["name"] = x.Name, ["score"] = x.Score, ["xp"] = x.Xp });
         }
     }
 }

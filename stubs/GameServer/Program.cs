@@ -1,6 +1,5 @@
-// Stands in for the game's HTTP server: starts GameServer.Server on 127.0.0.1 and serves until the process is
-// killed. Options: --port N (default 3025, 0 = any free port), --data DIR (default data/ beside the program),
-// --seed N (chest draws; default 1).
+// Stands in for the game's HTTP server: starts GameServer.Server on 127.0.0.1 with the data/ beside the program
+// and serves until the process is killed. Option: --port N (default 3025, 0 = any free port).
 using System;
 using System.Threading;
 
@@ -10,19 +9,13 @@ namespace GameServer
     {
         public static int Main(string[] args)
         {
-            int port = 3025, seed = 1;
-            string data = null;
-            for (int i = 0; i < args.Length; i += 2)
+            int port = 3025;
+            if (args.Length != 0 && (args.Length != 2 || args[0] != "--port" || !int.TryParse(args[1], out port)))
             {
-                string value = i + 1 < args.Length ? args[i + 1] : null;
-                if (value == null || (args[i] == "--port" ? !int.TryParse(value, out port) : args[i] == "--seed" ? !int.TryParse(value, out seed) : args[i] != "--data"))
-                {
-                    Console.Error.WriteLine("usage: GameServer [--port N] [--data DIR] [--seed N]");
-                    return 2;
-                }
-                data = args[i] == "--data" ? value : data;
+                Console.Error.WriteLine("usage: GameServer [--port N]");
+                return 2;
             }
-            Server server = new Server(data, seed) { Log = Console.WriteLine };
+            Server server = new Server { Log = Console.WriteLine };
             server.Start(port);
             Console.WriteLine("Game server stand-in listening on " + server.Url);
             Thread.Sleep(Timeout.Infinite);

@@ -23,8 +23,6 @@ namespace GameServer
         public readonly State State;
         public int Port { get; private set; }
         public string Url { get { return "http://127.0.0.1:" + Port; } }
-        /// <summary>Unix seconds; the free chest timer counts with it.</summary>
-        public Func<long> Clock = () => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         public Action<string> Log;
 
         /// <summary>Reads the data's snake_case names; writes text unescaped where JSON allows (names, chat).</summary>
@@ -39,10 +37,10 @@ namespace GameServer
         HttpListener _listener;
         Thread _thread;
 
-        public Server(string dataDir = null, int seed = 1)
+        public Server(string dataDir = null)
         {
             _dir = dataDir ?? DefaultDataDir;
-            _random = new Random(seed);
+            _random = new Random(1);
             _gameConfig = Load("gameconfig");
             _ranks = Load("rank");
             _campaign = Load("campaign");
@@ -60,7 +58,7 @@ namespace GameServer
             };
             foreach (Player p in State.Players)
             {
-                p.Token = p.Token ?? NewToken();
+                p.Token = NewToken();
             }
         }
 
@@ -200,12 +198,12 @@ namespace GameServer
                     case "GET player": reply = GetPlayer(headers["x-dev"], headers["x-name"]); break;
                     case "POST player/update": reply = UpdatePlayer(PlayerById(id(0)), Bundle(body)); break;
                     case "GET player/renew_token": reply = RenewToken(PlayerById(id(0))); break;
-                    case "GET player_unit": reply = CardList(id(0), true); break;
-                    case "GET player_command": reply = CardList(id(0), false); break;
+                    case "GET player_unit": reply = CardsJson(PlayerById(id(0), "[]"), true); break;
+                    case "GET player_command": reply = CardsJson(PlayerById(id(0), "[]"), false); break;
                     case "POST player_unit/mark_viewed": reply = MarkViewed(PlayerById(id(0)).Units, body); break;
                     case "POST player_command/mark_viewed": reply = MarkViewed(PlayerById(id(0)).Commands, body); break;
-                    case "POST update_units_to_deck": reply = UpdateDeck(id(0), body, true); break;
-                    case "POST update_commands_to_deck": reply = UpdateDeck(id(0), body, false); break;
+                    case "POST update_units_to_deck": reply = UpdateDeck(PlayerById(id(0), "[]"), body, true); break;
+                    case "POST update_commands_to_deck": reply = UpdateDeck(PlayerById(id(0), "[]"), body, false); break;
                     case "POST player_unit/levelup": reply = LevelUp(PlayerById(id(0)), Parse(body), true); break;
                     case "POST player_command/levelup": reply = LevelUp(PlayerById(id(0)), Parse(body), false); break;
                     case "POST player_unit/rankup": reply = RankUp(PlayerById(id(0)), Str(Parse(body), "unit"), true); break;
@@ -213,11 +211,11 @@ namespace GameServer
                     case "GET chest/open": reply = OpenChest(PlayerById(id(0)), id(1)); break;
                     case "POST iap/purchase": reply = new JsonObject { ["msg"] = "The store receipt could not be verified." }; break;
                     case "GET toplist": reply = TopList(id(0), PlayerById(id(1))); break;
-                    case "GET clantoplist": reply = ClanTopList(id(0), ids.Count > 2 ? id(1) : string.Empty, PlayerById(id(ids.Count - 1))); break;
-                    case "GET clan": reply = GetClan(id(0)); break;
+                    case "GET clantoplist": reply = ClanTopList(id(0), ids.Count > 2 ? id(1) : string.Empty); break;
+                    case "GET clan": reply = Reply(ClanById(id(0), string.Empty)); break;
                     case "POST clan/create": reply = CreateClan(PlayerById(id(0)), Bundle(body)); break;
                     case "POST clan/update": reply = UpdateClan(PlayerById(id(0)), Bundle(body)); break;
-                    case "POST clan/search": reply = SearchClans(PlayerById(id(0)), Bundle(body)); break;
+                    case "POST clan/search": reply = SearchClans(Bundle(body)); break;
                     case "POST clan/join": reply = JoinClan(PlayerById(id(0)), Bundle(body)); break;
                     case "POST clan/member/kick": reply = ChangeMember(PlayerById(id(0)), Bundle(body), true); break;
                     case "POST clan/member/update/role": reply = ChangeMember(PlayerById(id(0)), Bundle(body), false); break;
@@ -243,12 +241,13 @@ namespace GameServer
 
         #region Helpers
 
-        Player PlayerById(string id)
+        /// <summary>The player with this id; refused with 404 and the given body (default {"msg"}) if there is none.</summary>
+        Player PlayerById(string id, string refusal = null)
         {
             Player p = State.Players.Find(x => x.Id == id);
             if (p == null)
             {
-                throw new Refused(404, "unknown player " + id);
+                throw new Refused(404, "unknown player " + id, refusal);
             }
             return p;
         }
@@ -256,6 +255,11 @@ namespace GameServer
         string NewId(string prefix)
         {
             return prefix + State.NextId++;
+        }
+
+        static long Clock()
+        {
+            return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         }
 
         static string NewToken()
@@ -305,14 +309,8 @@ namespace GameServer
         static int Int(JsonNode n, string key, int def)
         {
             double d;
-            string s;
-            int i;
             JsonValue v = Value(n, key);
-            if (v != null && v.TryGetValue(out d))
-            {
-                return (int)d;
-            }
-            return v != null && v.TryGetValue(out s) && int.TryParse(s, out i) ? i : def;
+            return v != null && v.TryGetValue(out d) ? (int)d : def;
         }
 
         static bool Bool(JsonNode n, string key, bool def)
@@ -322,15 +320,12 @@ namespace GameServer
             return v != null && v.TryGetValue(out b) ? b : def;
         }
 
-        /// <summary>An id list sent as an array, or as a plain string (the client sends "" for none).</summary>
+        /// <summary>An id list sent as an array; anything else (the client sends "" for none) is empty.</summary>
         static List<string> Ids(JsonNode n)
         {
             string s;
-            if (n is JsonArray a)
-            {
-                return a.Select(x => x is JsonValue v && v.TryGetValue(out s) ? s : null).Where(x => !string.IsNullOrEmpty(x)).Distinct().ToList();
-            }
-            return n is JsonValue one && one.TryGetValue(out s) && s != string.Empty ? new List<string> { s } : new List<string>();
+            JsonArray a = n as JsonArray ?? new JsonArray();
+            return a.Select(x => x is JsonValue v && v.TryGetValue(out s) ? s : null).Where(x => !string.IsNullOrEmpty(x)).Distinct().ToList();
         }
 
         static Dictionary<string, string> Form(string body)
@@ -352,6 +347,23 @@ namespace GameServer
         static JsonArray Array<T>(IEnumerable<T> items, Func<T, JsonNode> toJson)
         {
             return new JsonArray(items.Select(toJson).ToArray());
+        }
+
+        /// <summary>{toplist: the first limit rows of ranked, position: the rows of those that are mine}, each row with its place.</summary>
+        static JsonNode Ranking<T>(string limitText, List<T> ranked, Func<T, bool> mine, Func<T, JsonObject> row)
+        {
+            int limit;
+            if (!int.TryParse(limitText, out limit) || limit < 1)
+            {
+                throw new Refused(400, "bad limit");
+            }
+            Func<T, JsonNode> placed = x =>
+            {
+                JsonObject o = row(x);
+                o["position"] = ranked.IndexOf(x) + 1;
+                return o;
+            };
+            return new JsonObject { ["toplist"] = Array(ranked.Take(limit), placed), ["position"] = Array(ranked.Where(mine), placed) };
         }
 
         /// <summary>The value of a /gameconfig row.</summary>

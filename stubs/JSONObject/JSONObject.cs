@@ -8,9 +8,7 @@ using System.Text.Json;
 
 public class JSONObject
 {
-    public enum Type { NULL, STRING, NUMBER, OBJECT, ARRAY, BOOL, BAKED }
-
-    public delegate void FieldNotFound(string name);
+    public enum Type { NULL, STRING, NUMBER, OBJECT, ARRAY, BOOL }
 
     public Type type = Type.NULL;
     public List<JSONObject> list;
@@ -158,7 +156,7 @@ public class JSONObject
         return null;
     }
 
-    public bool GetField(ref int field, string name, FieldNotFound fail = null)
+    public bool GetField(ref int field, string name)
     {
         if (IsObject)
         {
@@ -169,8 +167,6 @@ public class JSONObject
                 return true;
             }
         }
-        if (fail != null)
-            fail(name);
         return false;
     }
 
@@ -219,9 +215,6 @@ public class JSONObject
                 break;
             case Type.BOOL:
                 w.WriteBooleanValue(b);
-                break;
-            case Type.BAKED:
-                w.WriteRawValue(str, true);
                 break;
             default:
                 w.WriteNullValue();

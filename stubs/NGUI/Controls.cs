@@ -2,21 +2,12 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public abstract class UIWidgetContainer : MonoBehaviour
-{
-}
-
-public class UIButtonColor : UIWidgetContainer
-{
-    public virtual bool isEnabled { get { return enabled; } set { enabled = value; } }
-}
-
-public class UIButton : UIButtonColor
+public class UIButton : MonoBehaviour
 {
     public List<EventDelegate> onClick = new List<EventDelegate>();
 
     // As NGUI: a button is enabled while its collider is, and disabling it turns the collider off.
-    public override bool isEnabled
+    public bool isEnabled
     {
         get
         {
@@ -32,13 +23,13 @@ public class UIButton : UIButtonColor
         }
     }
 
-    protected virtual void OnClick()
+    void OnClick()
     {
         if (isEnabled) EventDelegate.Execute(onClick);
     }
 }
 
-public class UIToggle : UIWidgetContainer
+public class UIToggle : MonoBehaviour
 {
     static List<UIToggle> list = new List<UIToggle>();
 
@@ -46,7 +37,6 @@ public class UIToggle : UIWidgetContainer
 
     public int group;
     public bool startsActive;
-    public bool optionCanBeNone;
     public bool instantTween;
     public List<EventDelegate> onChange = new List<EventDelegate>();
 
@@ -59,7 +49,7 @@ public class UIToggle : UIWidgetContainer
         set
         {
             if (!mStarted) startsActive = value;
-            else if (group == 0 || value || optionCanBeNone) Set(value);
+            else if (group == 0 || value) Set(value);
         }
     }
 
@@ -101,12 +91,10 @@ public class UIToggle : UIWidgetContainer
 
 public class UIInput : MonoBehaviour
 {
-    public UILabel label;
     public List<EventDelegate> onSubmit = new List<EventDelegate>();
     public List<EventDelegate> onChange = new List<EventDelegate>();
 
     string mValue = "";
-    string mDefaultText;
 
     public string value
     {
@@ -116,11 +104,6 @@ public class UIInput : MonoBehaviour
             if (value == null) value = "";
             if (mValue == value) return;
             mValue = value;
-            if (label != null)
-            {
-                if (mDefaultText == null) mDefaultText = label.text;
-                label.text = mValue.Length == 0 ? mDefaultText : mValue;
-            }
             EventDelegate.Execute(onChange);
         }
     }
@@ -131,11 +114,9 @@ public class UIInput : MonoBehaviour
     }
 }
 
-public class UIProgressBar : UIWidgetContainer
+public class UIProgressBar : MonoBehaviour
 {
     public UIWidget foregroundWidget;
-    public UIWidget backgroundWidget;
-    public List<EventDelegate> onChange = new List<EventDelegate>();
 
     float mValue = 1f;
 
@@ -149,18 +130,12 @@ public class UIProgressBar : UIWidgetContainer
             mValue = v;
             UIBasicSprite fill = foregroundWidget as UIBasicSprite;
             if (fill != null) fill.fillAmount = v;
-            if (NGUITools.GetActive(this)) EventDelegate.Execute(onChange);
         }
     }
 
     public float alpha
     {
-        get { return foregroundWidget != null ? foregroundWidget.alpha : backgroundWidget != null ? backgroundWidget.alpha : 1f; }
-        set
-        {
-            if (foregroundWidget != null) foregroundWidget.alpha = value;
-            if (backgroundWidget != null) backgroundWidget.alpha = value;
-        }
+        set { if (foregroundWidget != null) foregroundWidget.alpha = value; }
     }
 }
 

@@ -11,10 +11,9 @@ public class UIDragDropItem : MonoBehaviour
     public bool cloneOnDrag;
 
     protected Transform mParent;
-    protected bool mPressed;
     protected bool mDragging;
 
-    protected virtual void OnPress(bool isPressed) { mPressed = isPressed; }
+    protected virtual void OnPress(bool isPressed) { }
 
     protected virtual void OnDragStart()
     {
@@ -31,12 +30,10 @@ public class UIDragDropItem : MonoBehaviour
         clone.transform.localRotation = t.localRotation;
         clone.transform.localScale = t.localScale;
         UIDragDropItem item = clone.GetComponent<UIDragDropItem>();
-        item.mPressed = true;
         item.mDragging = true;
         UICamera.TouchMovedTo(clone);
         clone.SendMessage("OnClone", gameObject, SendMessageOptions.DontRequireReceiver);
         item.OnDragDropStart();
-        mPressed = false;
         UICamera.Notify(gameObject, "OnPress", false);
     }
 
@@ -47,14 +44,9 @@ public class UIDragDropItem : MonoBehaviour
 
     protected virtual void OnDragEnd()
     {
-        if (enabled) StopDragging(UICamera.hoveredObject);
-    }
-
-    public void StopDragging(GameObject go)
-    {
-        if (!mDragging) return;
+        if (!enabled || !mDragging) return;
         mDragging = false;
-        OnDragDropRelease(go);
+        OnDragDropRelease(UICamera.hoveredObject);
     }
 
     protected virtual void OnClone(GameObject original) { }

@@ -3,17 +3,14 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class UIGrid : UIWidgetContainer
+public class UIGrid : MonoBehaviour
 {
     public enum Arrangement { Horizontal, Vertical }
-    public enum Sorting { None, Alphabetic, Custom }
 
     public Arrangement arrangement = Arrangement.Horizontal;
-    public Sorting sorting = Sorting.None;
     public int maxPerLine;
     public float cellWidth = 200f;
     public float cellHeight = 200f;
-    public bool hideInactive;
     public Comparison<Transform> onCustomSort;
 
     public bool repositionNow { set { if (value) enabled = true; } }
@@ -33,13 +30,9 @@ public class UIGrid : UIWidgetContainer
     public List<Transform> GetChildList()
     {
         List<Transform> list = new List<Transform>();
-        for (int i = 0; i < transform.childCount; ++i)
-        {
-            Transform t = transform.GetChild(i);
-            if (!hideInactive || NGUITools.GetActive(t.gameObject)) list.Add(t);
-        }
-        if (sorting == Sorting.Alphabetic) list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
-        else if (sorting == Sorting.Custom && onCustomSort != null) list.Sort(onCustomSort);
+        for (int i = 0; i < transform.childCount; ++i) list.Add(transform.GetChild(i));
+        // A grid that the code gives a custom sort is set in the scene to sort by it (Sorting.Custom).
+        if (onCustomSort != null) list.Sort(onCustomSort);
         return list;
     }
 
@@ -74,33 +67,19 @@ public class UIGrid : UIWidgetContainer
     }
 }
 
-// Rows of `columns` children (0 = one row), each cell as large as the child's widget, plus padding.
-public class UITable : UIWidgetContainer
+// One row of the active children, each cell as wide as the child's widget.
+public class UITable : MonoBehaviour
 {
-    public enum Sorting { None, Alphabetic }
-
-    public int columns;
-    public Sorting sorting = Sorting.None;
-    public bool hideInactive = true;
-    public Vector2 padding = Vector2.zero;
-
     public virtual void Reposition()
     {
-        List<Transform> list = new List<Transform>();
+        float x = 0f;
         for (int i = 0; i < transform.childCount; ++i)
         {
             Transform t = transform.GetChild(i);
-            if (!hideInactive || NGUITools.GetActive(t.gameObject)) list.Add(t);
-        }
-        if (sorting == Sorting.Alphabetic) list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
-        float x = 0f, y = 0f, rowHeight = 0f;
-        for (int i = 0; i < list.Count; ++i)
-        {
-            UIWidget w = list[i].GetComponent<UIWidget>();
-            list[i].localPosition = new Vector3(x + padding.x, -y - padding.y, list[i].localPosition.z);
-            x += (w != null ? w.width : 0) + padding.x * 2f;
-            rowHeight = Mathf.Max(rowHeight, (w != null ? w.height : 0) + padding.y * 2f);
-            if (columns > 0 && (i + 1) % columns == 0) { x = 0f; y += rowHeight; rowHeight = 0f; }
+            if (!NGUITools.GetActive(t.gameObject)) continue;
+            t.localPosition = new Vector3(x, 0f, t.localPosition.z);
+            UIWidget w = t.GetComponent<UIWidget>();
+            x += w != null ? w.width : 0;
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for NGUI 3.x UICamera: delivers OnPress, OnClick, OnDragStart, OnDrag, OnDragEnd and OnDrop messages.
-// Click, Press and DragTo are stand-in-only: the player program calls them for the device's touches.
+// Click and DragTo are stand-in-only: the player program calls them for the device's touches.
 using UnityEngine;
 
 public class UICamera : MonoBehaviour
@@ -55,13 +55,6 @@ public class UICamera : MonoBehaviour
         Notify(go, "OnPress", true);
         Notify(go, "OnPress", false);
         Notify(go, "OnClick", null);
-    }
-
-    public static void Press(GameObject go, bool pressed)
-    {
-        if (pressed && !Touchable(go)) return;
-        FindCamera();
-        Notify(go, "OnPress", pressed);
     }
 
     // Press on item, start the drag, move it to screenPos over DragSteps frames, release it onto surface.

@@ -31,7 +31,6 @@ public class UIBasicSprite : UIWidget
 
 public class UISprite : UIBasicSprite
 {
-    public UIAtlas atlas;
     public string spriteName;
 }
 

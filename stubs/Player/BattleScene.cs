@@ -34,17 +34,23 @@ namespace Player
             return list;
         }
 
-        public static void RegisterPrefabs()
+        /// <summary>
+        /// The network manager's player prefab.
+        /// </summary>
+        public static GameObject SquadPrefab()
         {
-            Resources.Register("Squad", Host.Prefab(() =>
+            return Host.Prefab(() =>
             {
                 GameObject go = Ui.Go("Squad");
                 go.AddComponent<NetworkIdentity>().localPlayerAuthority = true;
-                Squad squad = go.AddComponent<Squad>();
-                squad.characterSlots = new Vector3[0];
-                squad.movement = go.AddComponent<SquadMovement>();
+                go.AddComponent<Squad>().characterSlots = new Vector3[0];
+                go.AddComponent<SquadMovement>();
                 return go;
-            }));
+            });
+        }
+
+        public static void RegisterPrefabs()
+        {
             foreach (CharacterManager.CharacterTypes type in Enum.GetValues(typeof(CharacterManager.CharacterTypes)))
             {
                 if (type != CharacterManager.CharacterTypes.NONE && type != CharacterManager.CharacterTypes.LAST_ITEM)
@@ -63,17 +69,6 @@ namespace Player
             }
             Resources.Register("Parachute", Host.Prefab(() => Ui.Go("Parachute").AddComponent<Parachute>().gameObject));
             Resources.Register("TrailPath", Host.Prefab(() => Ui.Go("TrailPath").AddComponent<SplineTrailRenderer>().gameObject));
-            Resources.Register("GUI/HealthBar", Host.Prefab(() => Bar("HealthBar")));
-            Resources.Register("GUI/CaptureBar", Host.Prefab(() => Bar("CaptureBar")));
-            Resources.Register("GUI/CircularBar", Host.Prefab(() => Bar("CircularBar")));
-            Resources.Register("GUI/RangeIndicator", Host.Prefab(() => RangeIndicator(null).gameObject));
-            Resources.Register("GUI/MinimapDot", Host.Prefab(() =>
-            {
-                MinimapDot dot = Ui.Go("MinimapDot").AddComponent<MinimapDot>();
-                dot.sprite = Ui.Sprite(dot.transform, "Dot", "minimap_dot");
-                dot.playerSprite = Ui.Sprite(dot.transform, "Own", "minimap_own");
-                return dot.gameObject;
-            }));
         }
 
         static GameObject Character(CharacterManager.CharacterTypes type)
@@ -84,16 +79,14 @@ namespace Player
             BoxCollider box = go.AddComponent<BoxCollider>();
             box.center = new Vector3(0f, 1f, 0f);
             box.size = new Vector3(1f, 2f, 1f);
+            go.AddComponent<Animator>();
             Character c = go.AddComponent<Character>();
-            c.animator = go.AddComponent<Animator>();
             c.navAgent = go.AddComponent<NavMeshAgent>();
             c.weaponMountPoint = Ui.Go("WeaponMount", go.transform).transform;
             c.weaponMountPoint.localPosition = new Vector3(0.3f, 1.2f, 0.3f);
-            c.characterRenderer = Ui.Go("Body", go.transform).AddComponent<SkinnedMeshRenderer>();
-            c.characterRenderer.rootBone = Ui.Go("Hips", go.transform).transform;
+            Ui.Go("Body", go.transform).AddComponent<SkinnedMeshRenderer>().rootBone = Ui.Go("Hips", go.transform).transform;
             c.rangeIndicator = RangeIndicator(go.transform);
-            c.movement = go.AddComponent<CharacterMovement>();
-            c.movement.character = c;
+            go.AddComponent<CharacterMovement>();
             go.AddComponent<CharacterAI>();
             go.AddComponent<ShootAI>();
             go.AddComponent<ShootWhileMoving>().character = c;
@@ -162,22 +155,10 @@ namespace Player
             go.AddComponent<BoxCollider>().size = new Vector3(80f, 20f, 1f);
             go.AddComponent<LinePath>();
             bar.typeIcon = Ui.Sprite(go.transform, "Type");
-            bar.stars = Ui.Go("Stars", go.transform).AddComponent<CardStars>();
-            bar.stars.starSprites = Stars(bar.stars.transform);
+            bar.stars = Ui.Stars(go.transform);
             bar.tutorialHint = Ui.Label(go.transform, "Hint", "DRAG TO MOVE").gameObject;
             bar.tutorialHint.SetActive(false);
             return go;
-        }
-
-        static UISprite[] Stars(Transform parent)
-        {
-            UISprite[] stars = new UISprite[7];
-            for (int i = 0; i < 7; i++)
-            {
-                stars[i] = Ui.Sprite(parent, "Star" + i, "Star");
-                stars[i].gameObject.SetActive(false);
-            }
-            return stars;
         }
 
         static void FillBar(HealthBar bar)
@@ -282,8 +263,7 @@ namespace Player
             ManPowerLabel manPower = supply.gameObject.AddComponent<ManPowerLabel>();
             manPower.m_Label = Ui.Label(supply, "Amount");
             manPower._rateLabel = Ui.Label(supply, "Rate");
-            ManPowerMaxLabel max = Ui.Label(supply, "Max").gameObject.AddComponent<ManPowerMaxLabel>();
-            max.m_Label = max.GetComponent<UILabel>();
+            Ui.Label(supply, "Max").gameObject.AddComponent<ManPowerMaxLabel>();
             ManPowerProgressBar supplyBar = Ui.Go("SupplyBar", supply).AddComponent<ManPowerProgressBar>();
             supplyBar.m_ProBar = Ui.Bar(supplyBar.transform, "Bar");
             supplyBar.thisValue = GameConfig.BASE_SUPPLY_CAP;
@@ -308,8 +288,6 @@ namespace Player
             doubled._supplyGainDoubled = Banner(doubled.transform, "SupplyGainDoubled", 2f);
             doubled._supplyGainDoubled.AddComponent<BattleSupplyDoubledAnimRemoveTrigger>();
             Ui.Label(doubled._supplyGainDoubled.transform, "Text", "SUPPLY GAIN DOUBLED");
-
-            Ui.Sprite(hud, "Minimap", "minimap");
         }
 
         static void TeamPoints(Transform parent, string name, int team)
@@ -332,7 +310,6 @@ namespace Player
             go.AddComponent<CardDragEnd>().target = cards;
             CardSelectionButton card = go.AddComponent<CardSelectionButton>();
             card.cloneOnDrag = true;
-            card._widget = go.GetComponent<UISprite>();
             card._buttonCollider = go.AddComponent<BoxCollider>();
             card._bgImage = Ui.Sprite(go.transform, "Background");
             card._otherbgImage = Ui.Sprite(go.transform, "Frame");
@@ -347,8 +324,7 @@ namespace Player
             card._cardName.gameObject.SetActive(false);
             card._deployCountdown = Ui.Label(go.transform, "Countdown");
             card._deployCountdown.gameObject.SetActive(false);
-            card._stars = Ui.Go("Stars", go.transform).AddComponent<CardStars>();
-            card._stars.starSprites = Stars(card._stars.transform);
+            card._stars = Ui.Stars(go.transform);
             go.AddComponent<RangeIndicatorDragObject>();
             go.SetActive(false);
         }
@@ -356,7 +332,7 @@ namespace Player
         static GameObject Banner(Transform parent, string name, float length)
         {
             GameObject go = Ui.Go(name, parent);
-            go.AddComponent<ClipEvent>().Set(length, "DisableGameObject");
+            go.AddComponent<ClipEvent>().length = length;
             go.SetActive(false);
             return go;
         }
@@ -373,18 +349,23 @@ namespace Player
             gm.playerHealth = new[] { PlayerHealth(battle.transform, "Player0"), PlayerHealth(battle.transform, "Player1") };
             gm.barRoot = Ui.Go("Bars", battle.transform).transform;
             gm.minimap = Ui.Go("Minimap", battle.transform).transform;
-            gm.healthBarPrefab = Resources.Load<HealthBar>("GUI/HealthBar");
-            gm.captureBarPrefab = Resources.Load<HealthBar>("GUI/CaptureBar");
-            gm.circularBarPrefab = Resources.Load<HealthBar>("GUI/CircularBar");
-            gm.rangeIndicatorPrefab = Resources.Load<RangeIndicator3D>("GUI/RangeIndicator");
-            gm.minimapDotPrefab = Resources.Load<MinimapDot>("GUI/MinimapDot");
+            gm.healthBarPrefab = Host.Prefab(() => Bar("HealthBar")).GetComponent<HealthBar>();
+            gm.captureBarPrefab = Host.Prefab(() => Bar("CaptureBar")).GetComponent<HealthBar>();
+            gm.circularBarPrefab = Host.Prefab(() => Bar("CircularBar")).GetComponent<HealthBar>();
+            gm.rangeIndicatorPrefab = Host.Prefab(() => RangeIndicator(null).gameObject).GetComponent<RangeIndicator3D>();
+            gm.minimapDotPrefab = Host.Prefab(() =>
+            {
+                MinimapDot dot = Ui.Go("MinimapDot").AddComponent<MinimapDot>();
+                dot.sprite = Ui.Sprite(dot.transform, "Dot", "minimap_dot");
+                dot.playerSprite = Ui.Sprite(dot.transform, "Own", "minimap_own");
+                return dot.gameObject;
+            }).GetComponent<MinimapDot>();
             battle.SetActive(false);
 
             gm.victoryScreen = Results(gm, uiRoot, "VictoryScreen");
             gm.defeatScreen = Results(gm, uiRoot, "DefeatScreen");
 
-            Transform lobby = gm.lobbyPanel ? gm.lobbyPanel.transform : uiRoot;
-            CampaignItem campaign = Ui.Button(lobby, "Campaign").gameObject.AddComponent<CampaignItem>();
+            CampaignItem campaign = Ui.Button(gm.lobbyPanel.transform, "Campaign").gameObject.AddComponent<CampaignItem>();
             campaign.m_TitleLabel = Ui.Label(campaign.transform, "Title");
             campaign.m_DescriptionLabel = Ui.Label(campaign.transform, "Description");
         }
@@ -454,18 +435,11 @@ namespace Player
 
     /// <summary>
     /// The event at the end of a banner's animation clip: once the banner shows, after the clip's
-    /// length, its method is sent to the banner's components, as Unity does at the event's frame.
+    /// length, DisableGameObject is sent to the banner's components, as Unity does at the event's frame.
     /// </summary>
     public class ClipEvent : MonoBehaviour
     {
         public float length;
-        public string method;
-
-        public void Set(float clipLength, string eventMethod)
-        {
-            length = clipLength;
-            method = eventMethod;
-        }
 
         void OnEnable()
         {
@@ -475,7 +449,7 @@ namespace Player
         IEnumerator Play()
         {
             yield return new WaitForSeconds(length);
-            gameObject.SendMessage(method, null, SendMessageOptions.RequireReceiver);
+            gameObject.SendMessage("DisableGameObject", null, SendMessageOptions.RequireReceiver);
         }
     }
 }

@@ -51,25 +51,7 @@ namespace Player
             image = Ui.Sprite(card, "Image");
             name = Ui.Label(card, "Name");
             level = Ui.Label(card, "Level");
-            stars = Stars(card);
-        }
-
-        static CardStars Stars(Transform parent)
-        {
-            CardStars stars = Ui.Go("Stars", parent).AddComponent<CardStars>();
-            stars.starSprites = new UISprite[7];
-            for (int i = 0; i < stars.starSprites.Length; i++)
-            {
-                stars.starSprites[i] = Ui.Sprite(stars.transform, "Star" + (i + 1), "Star_Empty");
-            }
-            return stars;
-        }
-
-        static GameObject Panel(Transform root, string name)
-        {
-            GameObject go = Ui.Go(name, root);
-            go.SetActive(false);
-            return go;
+            stars = Ui.Stars(card);
         }
 
         static PageBullets Bullets(Transform parent, GameObject target)
@@ -100,34 +82,15 @@ namespace Player
             BuildInfo(gm, uiRoot);
             BuildUpgrade(gm, uiRoot);
             BuildInfoUpgrade(gm, uiRoot);
-            gm.cardUpgradeLoadingDialog = Panel(uiRoot, "CardUpgradeLoadingDialog");
+            gm.cardUpgradeLoadingDialog = Ui.Panel(uiRoot, "CardUpgradeLoadingDialog");
             Ui.Label(gm.cardUpgradeLoadingDialog.transform, "Label", "UPGRADING...");
-
-            Transform cardsTab = uiRoot.Find("BottomMenu/Cards");
-            if (cardsTab != null)
-            {
-                NewUnitsIndicator badge = Ui.Go("NewCards", cardsTab).AddComponent<NewUnitsIndicator>();
-                badge.newUnitsBackground = Ui.Sprite(badge.transform, "Background", "badge");
-                badge.newUnitsLabel = Ui.Label(badge.transform, "Amount");
-            }
-
-            // The chest reward's card reveal (J17) shows the card's art and stars.
-            ChestUnlockSequence unlock = gm.chestPanel != null ? gm.chestPanel.GetComponent<ChestUnlockSequence>() : null;
-            if (unlock != null && unlock.m_CollectUnitObj != null && unlock.m_CollectUnitStars == null)
-            {
-                unlock.m_CollectUnitStars = Stars(unlock.m_CollectUnitObj.transform);
-                if (unlock.m_CardInfoPanel != null && unlock.m_CardInfoPanel.imageSprite == null)
-                {
-                    unlock.m_CardInfoPanel.imageSprite = Ui.Sprite(unlock.m_CollectUnitObj.transform, "Image");
-                }
-            }
         }
 
         // Deck slots in a row across the top half (x -360..360, y 200), the rest of the collection
         // in a grid below them.
         static void BuildCollection(GUIManager gm, Transform root)
         {
-            GameObject panel = Panel(root, "SquadSelection");
+            GameObject panel = Ui.Panel(root, "SquadSelection");
             gm.squadSelectionPanel = panel;
             SquadSelectionScreen screen = panel.AddComponent<SquadSelectionScreen>();
             Ui.Label(panel.transform, "Title", "BATTLE DECK");
@@ -144,11 +107,7 @@ namespace Player
                 back.depth = 1;
                 SelectionSlot slot = back.gameObject.AddComponent<SelectionSlot>();
                 slot.cachedCollider = back.gameObject.AddComponent<BoxCollider>();
-                slot.widget = back;
-                slot.background = back;
-                slot.parentSlot = deck;
                 slot.cardRootObj = Ui.Go("Card", back.transform).transform;
-                slot.reparentTarget = slot.cardRootObj;
                 deck.slots[i] = slot;
             }
 
@@ -161,14 +120,14 @@ namespace Player
 
         static void BuildInfo(GUIManager gm, Transform root)
         {
-            GameObject panel = Panel(root, "CardInfo");
+            GameObject panel = Ui.Panel(root, "CardInfo");
             gm.cardInfoPanel = panel;
             CardInfoPanel info = panel.AddComponent<CardInfoPanel>();
             Transform t = panel.transform;
             info.cardName = Ui.Label(t, "Name");
             info.levelLabel = Ui.Label(t, "Level");
             info.imageSprite = Ui.Sprite(t, "Image");
-            info.cardStars = Stars(t);
+            info.cardStars = Ui.Stars(t);
             info.cardTypeSprite = Ui.Sprite(t, "Type");
             info.descriptionLabel = Ui.Label(t, "Description");
             info.xpLabel = Ui.Label(t, "XP");
@@ -183,10 +142,6 @@ namespace Player
             info.deployCost = Ui.Label(t, "DeployCost");
             info.upgradeContainer = Ui.Go("UpgradeStats", t);
             info.levelUPLabel = Ui.Label(info.upgradeContainer.transform, "LevelUp");
-            info.upgradeHealth = Ui.Label(info.upgradeContainer.transform, "Health");
-            info.upgradeMovementSpeed = Ui.Label(info.upgradeContainer.transform, "Speed");
-            info.upgradeAttackRange = Ui.Label(info.upgradeContainer.transform, "Range");
-            info.upgradeDamage = Ui.Label(info.upgradeContainer.transform, "Damage");
             info.upgradeContainer.SetActive(false);
             info.upgradeButtonContainer = Ui.Button(t, "Upgrade", info, "UpgradeClick").gameObject;
             info.upgradeButtonLabel = Ui.Label(info.upgradeButtonContainer.transform, "Label", "UPGRADE");
@@ -195,14 +150,14 @@ namespace Player
 
         static void BuildUpgrade(GUIManager gm, Transform root)
         {
-            GameObject panel = Panel(root, "CardUpgrade");
+            GameObject panel = Ui.Panel(root, "CardUpgrade");
             gm.cardUpgradePanel = panel;
             CardUpgradePanel upgrade = panel.AddComponent<CardUpgradePanel>();
             Transform t = panel.transform;
             upgrade.cardName = Ui.Label(t, "Name");
             upgrade.levelLabel = Ui.Label(t, "Level");
             upgrade.imageSprite = Ui.Sprite(t, "Image");
-            upgrade.cardStars = Stars(t);
+            upgrade.cardStars = Ui.Stars(t);
             upgrade.cardTypeSprite = Ui.Sprite(t, "Type");
             upgrade.descriptionLabel = Ui.Label(t, "Description");
             upgrade.xpLabel = Ui.Label(t, "XP");
@@ -236,14 +191,14 @@ namespace Player
 
         static void BuildInfoUpgrade(GUIManager gm, Transform root)
         {
-            GameObject panel = Panel(root, "CardInfoUpgrade");
+            GameObject panel = Ui.Panel(root, "CardInfoUpgrade");
             gm.cardInfoUpgradePanel = panel;
             CardInfoUpgrade result = panel.AddComponent<CardInfoUpgrade>();
             Transform t = panel.transform;
             result.unitName = Ui.Label(t, "Name");
             result.levelLabel = Ui.Label(t, "Level");
             result.imageSprite = Ui.Sprite(t, "Image");
-            result.cardStars = Stars(t);
+            result.cardStars = Ui.Stars(t);
             result.cardTypeSprite = Ui.Sprite(t, "Type");
             result.descriptionLabel = Ui.Label(t, "Description");
             result.xpLabel = Ui.Label(t, "XP");

@@ -27,7 +27,6 @@ namespace Player
             go.AddComponent<PurchaseManager>();
             BuildConfig config = go.AddComponent<BuildConfig>();
             config.hockeyAndroidScript = go.AddComponent<HockeyAppAndroid>();
-            config.hockeyiOSScript = go.AddComponent<HockeyAppIOS>();
             config.deltaDnaScript = go.AddComponent<DeltaDNAConfig>();
         }
     }

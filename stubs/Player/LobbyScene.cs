@@ -15,8 +15,7 @@ namespace Player
         {
             Resources.Register("GUI/ChestItem", Host.Prefab(() =>
             {
-                GameObject go = Ui.Go("ChestItem");
-                go.AddComponent<BoxCollider>();
+                GameObject go = Ui.Button(null, "ChestItem").gameObject;
                 go.AddComponent<ChestItem>().m_Sprite = go.AddComponent<UISprite>();
                 return go;
             }));
@@ -56,8 +55,7 @@ namespace Player
             });
             s_MemberItem = Host.Prefab(() =>
             {
-                VisualMemberInfoItem item = Ui.Go("Member").AddComponent<VisualMemberInfoItem>();
-                item.gameObject.AddComponent<BoxCollider>();
+                VisualMemberInfoItem item = Ui.Button(null, "Member").gameObject.AddComponent<VisualMemberInfoItem>();
                 item._memberPosition = Ui.Label(item.transform, "Position");
                 item._rankIcon = Ui.Sprite(item.transform, "RankIcon");
                 item._memberName = Ui.Label(item.transform, "Name");
@@ -74,8 +72,7 @@ namespace Player
             });
             s_BadgeItem = Host.Prefab(() =>
             {
-                BadgeListItem item = Ui.Go("Badge").AddComponent<BadgeListItem>();
-                item.gameObject.AddComponent<BoxCollider>();
+                BadgeListItem item = Ui.Button(null, "Badge").gameObject.AddComponent<BadgeListItem>();
                 item._sprite = Ui.Sprite(item.transform, "Sprite");
                 item._selectedSprite = Ui.Sprite(item.transform, "Selected", "badge_selected");
                 item._selectedSprite.gameObject.SetActive(false);
@@ -85,8 +82,7 @@ namespace Player
 
         static CompanyMemberInteractionButton MemberAction(CompanyMemberActions actions, string name, CompanyMemberInteractionButton.ActionType action)
         {
-            CompanyMemberInteractionButton b = Ui.Go(name, actions.transform).AddComponent<CompanyMemberInteractionButton>();
-            b.gameObject.AddComponent<BoxCollider>();
+            CompanyMemberInteractionButton b = Ui.Button(actions.transform, name).gameObject.AddComponent<CompanyMemberInteractionButton>();
             b._label = Ui.Label(b.transform, "Label", name.ToUpper());
             b._underline = Ui.Sprite(b.transform, "Underline");
             b._action = action;
@@ -106,7 +102,7 @@ namespace Player
             GameObject managers = Ui.Go("LobbyManager");
             managers.AddComponent<NetworkLobbyHook>();
             NGNetworkManager network = managers.AddComponent<NGNetworkManager>();
-            network.playerPrefab = Resources.Load<GameObject>("Squad");
+            network.playerPrefab = BattleScene.SquadPrefab();
             network.onlineScene = "Battle";
             network.offlineScene = "Lobby";
             managers.AddComponent<TutorialManager>();
@@ -131,13 +127,6 @@ namespace Player
             BattleScene.BuildLobbyParts(gm, root);
         }
 
-        static GameObject Panel(Transform root, string name)
-        {
-            GameObject go = Ui.Go(name, root);
-            go.SetActive(false);
-            return go;
-        }
-
         static void BuildTopMenu(GUIManager gm, Transform root)
         {
             TopMenu top = Ui.Go("TopMenu", root).AddComponent<TopMenu>();
@@ -152,6 +141,9 @@ namespace Player
             BottomMenuPanel menu = Ui.Go("BottomMenu", root).AddComponent<BottomMenuPanel>();
             gm.bottomMenu = menu.gameObject;
             BottomMenuItem cards = MenuItem<BottomMenuItem>(menu, "Cards", GUIManager.Panel.SquadSelection);
+            NewUnitsIndicator newCards = Ui.Go("NewCards", cards.transform).AddComponent<NewUnitsIndicator>();
+            newCards.newUnitsBackground = Ui.Sprite(newCards.transform, "Background", "badge");
+            newCards.newUnitsLabel = Ui.Label(newCards.transform, "Amount");
             BottomMenuItem chests = MenuItem<BottomMenuItem>(menu, "Chests", GUIManager.Panel.Chests);
             FreeChestIndicator badge = Indicator(chests.transform, "Badge");
             badge._countFreeChest = badge._countBasicChest = badge._countEliteChest = true;
@@ -159,16 +151,15 @@ namespace Player
             battle.m_Label.gameObject.SetActive(false);
             battle.m_SelectedLabel.gameObject.SetActive(true);
             battle.m_LineSprite.gameObject.SetActive(true);
-            CompanyBottomMenuItem company = (CompanyBottomMenuItem)MenuItem<CompanyBottomMenuItem>(menu, "Company", GUIManager.Panel.CompanyCreatePanel);
+            CompanyBottomMenuItem company = MenuItem<CompanyBottomMenuItem>(menu, "Company", GUIManager.Panel.CompanyCreatePanel);
             company.m_CreatePanel = GUIManager.Panel.CompanyCreatePanel;
             company.m_InfoPanel = GUIManager.Panel.CompanyChatPanel;
             menu._menuItems = new BottomMenuItem[] { cards, chests, battle, company, MenuItem<BottomMenuItem>(menu, "Leaderboard", GUIManager.Panel.LeaderBoards) };
         }
 
-        static BottomMenuItem MenuItem<T>(BottomMenuPanel menu, string name, GUIManager.Panel panel) where T : BottomMenuItem
+        static T MenuItem<T>(BottomMenuPanel menu, string name, GUIManager.Panel panel) where T : BottomMenuItem
         {
-            GameObject go = Ui.Go(name, menu.transform);
-            go.AddComponent<BoxCollider>();
+            GameObject go = Ui.Button(menu.transform, name).gameObject;
             T item = go.AddComponent<T>();
             item._bottomPanel = menu;
             item.m_MenuPanel = panel;
@@ -191,7 +182,7 @@ namespace Player
 
         static CompanyMenuBar BuildCompanyMenu(GUIManager gm, Transform root)
         {
-            CompanyMenuBar bar = Panel(root, "CompanyMenu").AddComponent<CompanyMenuBar>();
+            CompanyMenuBar bar = Ui.Panel(root, "CompanyMenu").AddComponent<CompanyMenuBar>();
             gm.companySubMenu = bar.gameObject;
             bar._CreateButton = Tab(bar, "Create", GUIManager.Panel.CompanyCreatePanel);
             bar._ChatButton = Tab(bar, "Chat", GUIManager.Panel.CompanyChatPanel);
@@ -202,8 +193,7 @@ namespace Player
 
         static CompanyBottomMenuButton Tab(CompanyMenuBar bar, string name, GUIManager.Panel panel)
         {
-            GameObject go = Ui.Go(name, bar.transform);
-            go.AddComponent<BoxCollider>();
+            GameObject go = Ui.Button(bar.transform, name).gameObject;
             go.AddComponent<CompanyOpenSettingsPanel>()._panel = panel;
             CompanyBottomMenuButton tab = go.AddComponent<CompanyBottomMenuButton>();
             tab._label = Ui.Label(go.transform, "Label", name.ToUpper());
@@ -216,10 +206,7 @@ namespace Player
             LobbyMainMenu lobby = Ui.Go("Lobby", root).AddComponent<LobbyMainMenu>();
             gm.lobbyPanel = lobby.gameObject;
             lobby.playerNameInput = Ui.Input(lobby.transform, "PlayerName");
-            if (ProfileManager.Instance)
-            {
-                lobby.playerNameInput.onSubmit.Add(new EventDelegate(ProfileManager.Instance, "OnNameChange"));
-            }
+            lobby.playerNameInput.onSubmit.Add(new EventDelegate(ProfileManager.Instance, "OnNameChange"));
             lobby.clanNameLabel = Ui.Label(lobby.transform, "CompanyName");
 
             BattleMenu battle = Ui.Go("Battle", lobby.transform).AddComponent<BattleMenu>();
@@ -247,7 +234,7 @@ namespace Player
 
         static void BuildChests(GUIManager gm, Transform root)
         {
-            GameObject panel = Panel(root, "Chests");
+            GameObject panel = Ui.Panel(root, "Chests");
             gm.chestPanel = panel;
             ChestMenu menu = panel.AddComponent<ChestMenu>();
             ChestUnlockSequence unlock = panel.AddComponent<ChestUnlockSequence>();
@@ -271,7 +258,7 @@ namespace Player
             menu.freeChestTimer = Ui.Label(panel.transform, "Timer");
             menu.freeChestTimer.gameObject.AddComponent<FreeChestTimer>().freeChestTimer = menu.freeChestTimer;
 
-            GameObject unlockDialog = Panel(root, "ChestUnlockDialog");
+            GameObject unlockDialog = Ui.Panel(root, "ChestUnlockDialog");
             gm.chestUnlockDialog = unlockDialog;
             Ui.Sprite(unlockDialog.transform, "Background");
             unlock.m_UnlockStartObj = Ui.Go("TapToUnlock", unlockDialog.transform);
@@ -283,7 +270,7 @@ namespace Player
             unlock.m_ChestOpenSprite = Ui.Sprite(unlock.m_UnlockAnimObj.transform, "OpenChest");
             unlock.m_UnlockAnimSkipButton = Ui.Button(unlock.m_UnlockAnimObj.transform, "Skip");
 
-            GameObject collect = Panel(root, "CollectDialog");
+            GameObject collect = Ui.Panel(root, "CollectDialog");
             gm.collectDialog = collect;
             Ui.Sprite(collect.transform, "Background");
             unlock.m_CollectGoldObj = Ui.Go("Gold", collect.transform);
@@ -295,6 +282,8 @@ namespace Player
             unlock.m_CardInfoPanel.collectCardView = true;
             unlock.m_CardInfoPanel.cardName = Ui.Label(unlock.m_CollectUnitObj.transform, "Name");
             unlock.m_CardInfoPanel.levelLabel = Ui.Label(unlock.m_CollectUnitObj.transform, "Level");
+            unlock.m_CardInfoPanel.imageSprite = Ui.Sprite(unlock.m_CollectUnitObj.transform, "Image");
+            unlock.m_CollectUnitStars = Ui.Stars(unlock.m_CollectUnitObj.transform);
             unlock.m_CollectUnitNameLabel = Ui.Label(unlock.m_CollectUnitObj.transform, "Type");
             unlock.m_CollectUnitButton = Ui.Button(unlock.m_CollectUnitObj.transform, "Collect");
             unlock.m_CollectKeysObj = Ui.Go("Keys", collect.transform);
@@ -308,7 +297,7 @@ namespace Player
 
         static void BuildLeaderboard(GUIManager gm, Transform root)
         {
-            GameObject panel = Panel(root, "Leaderboard");
+            GameObject panel = Ui.Panel(root, "Leaderboard");
             gm.leaderboardPanel = panel;
             Leaderboard board = panel.AddComponent<Leaderboard>();
             board._playersListButton = ListButton(Ui.Button(panel.transform, "Players", board, "GetPlayerList"), "PLAYERS", true);
@@ -319,7 +308,6 @@ namespace Player
             board.m_LoadingLabel = Ui.Label(panel.transform, "Loading", "LOADING...");
             board.m_LoadingIndicator = Ui.Sprite(panel.transform, "LoadingIndicator", "spinner");
             UIScrollView scroll = Ui.Go("Scroll", panel.transform).AddComponent<UIScrollView>();
-            scroll.gameObject.AddComponent<UIPanel>();
             scroll.gameObject.AddComponent<SpringPanel>().enabled = false;
             board.m_TopGrid = Ui.Grid(scroll.transform, "Top");
             board.m_TopGrid.gameObject.AddComponent<BoxCollider>();
@@ -344,7 +332,7 @@ namespace Player
         static void BuildCompanyPanels(GUIManager gm, Transform root, CompanyMenuBar bar)
         {
             // Create / edit own company, with the badge picker it opens.
-            GameObject createGo = Panel(root, "CompanyCreate");
+            GameObject createGo = Ui.Panel(root, "CompanyCreate");
             gm._companyCreatePanel = createGo;
             CreateCompanyPanel create = createGo.AddComponent<CreateCompanyPanel>();
             Transform ct = createGo.transform;
@@ -369,7 +357,7 @@ namespace Player
             create._backButton = Ui.Button(ct, "Back").gameObject;
             create._backButton.AddComponent<CompanyOpenSettingsPanel>()._panel = GUIManager.Panel.CompanyChatPanel;
 
-            GameObject badgesGo = Panel(root, "BadgeSelection");
+            GameObject badgesGo = Ui.Panel(root, "BadgeSelection");
             create._badgeSelectionPanel = badgesGo;
             SelectBadgePanel badges = badgesGo.AddComponent<SelectBadgePanel>();
             badges._grid = Ui.Grid(badgesGo.transform, "Grid");
@@ -383,7 +371,7 @@ namespace Player
             Ui.Button(badgesGo.transform, "Back", badges, "OnBackClicked");
 
             // Own company: header and chat.
-            GameObject chatGo = Panel(root, "CompanyChat");
+            GameObject chatGo = Ui.Panel(root, "CompanyChat");
             gm._companyChatPanel = chatGo;
             CompanyChatPanel chat = chatGo.AddComponent<CompanyChatPanel>();
             chat._bar = bar;
@@ -404,7 +392,7 @@ namespace Player
             Ui.Button(chatGo.transform, "Send", view, "OnSubmit");
 
             // Search and suggestions.
-            GameObject searchGo = Panel(root, "CompanySearch");
+            GameObject searchGo = Ui.Panel(root, "CompanySearch");
             gm._companySearchPanel = searchGo;
             CompanySearchPanel search = searchGo.AddComponent<CompanySearchPanel>();
             search._bar = bar;
@@ -421,7 +409,7 @@ namespace Player
             search._searchItemRes = s_SearchItem;
 
             // A company's details and members.
-            GameObject infoGo = Panel(root, "CompanyInfo");
+            GameObject infoGo = Ui.Panel(root, "CompanyInfo");
             gm._companyInfoPanel = infoGo;
             CompanyInfoPanel info = infoGo.AddComponent<CompanyInfoPanel>();
             info._bar = bar;
@@ -441,7 +429,7 @@ namespace Player
             info._memberItemRes = s_MemberItem;
 
             // Friends.
-            GameObject friendsGo = Panel(root, "CompanyFriends");
+            GameObject friendsGo = Ui.Panel(root, "CompanyFriends");
             gm._companyFriendsPanel = friendsGo;
             FriendsPanel friends = friendsGo.AddComponent<FriendsPanel>();
             friends.Bar = bar;
@@ -453,10 +441,10 @@ namespace Player
 
         static void BuildDialogs(GUIManager gm, Transform root)
         {
-            gm.purchaseConnectingDialog = Panel(root, "PurchaseConnectingDialog");
+            gm.purchaseConnectingDialog = Ui.Panel(root, "PurchaseConnectingDialog");
             Ui.Label(gm.purchaseConnectingDialog.transform, "Label", "CONNECTING TO STORE...");
 
-            gm.iapDialog = Panel(root, "IAPDialog");
+            gm.iapDialog = Ui.Panel(root, "IAPDialog");
             gm.iapTitleLabel = Ui.Label(gm.iapDialog.transform, "Title");
             for (int i = 0; i < gm.iapPackButtons.Length; i++)
             {
@@ -465,13 +453,13 @@ namespace Player
             }
             Ui.Button(gm.iapDialog.transform, "Close", gm, "CloseIAPDialog");
 
-            gm.purchaseResultsDialog = Panel(root, "PurchaseResultsDialog");
+            gm.purchaseResultsDialog = Ui.Panel(root, "PurchaseResultsDialog");
             gm.purchaseResultLabel = Ui.Label(gm.purchaseResultsDialog.transform, "Result");
             Ui.Button(gm.purchaseResultsDialog.transform, "Close", gm, "ClosePurchaseResultsDialog");
 
-            gm.connectingScreen = Panel(root, "ConnectingScreen");
+            gm.connectingScreen = Ui.Panel(root, "ConnectingScreen");
             gm.connectingLabel = Ui.Label(gm.connectingScreen.transform, "Label");
-            gm.loadingScreen = Panel(root, "LoadingScreen");
+            gm.loadingScreen = Ui.Panel(root, "LoadingScreen");
             Ui.Label(gm.loadingScreen.transform, "Label", "LOADING...");
         }
     }

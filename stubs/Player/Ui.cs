@@ -16,9 +16,14 @@ namespace Player
             return go;
         }
 
-        public static T Add<T>(GameObject go) where T : Component
+        /// <summary>
+        /// A panel or dialog, hidden until the code shows it.
+        /// </summary>
+        public static GameObject Panel(Transform parent, string name)
         {
-            return go.AddComponent<T>();
+            GameObject go = Go(name, parent);
+            go.SetActive(false);
+            return go;
         }
 
         public static UILabel Label(Transform parent, string name, string text = "")
@@ -72,6 +77,21 @@ namespace Player
         public static UIGrid Grid(Transform parent, string name)
         {
             return Go(name, parent).AddComponent<UIGrid>();
+        }
+
+        /// <summary>
+        /// A card's row of seven rank stars, hidden until the code sets them.
+        /// </summary>
+        public static CardStars Stars(Transform parent)
+        {
+            CardStars stars = Go("Stars", parent).AddComponent<CardStars>();
+            stars.starSprites = new UISprite[7];
+            for (int i = 0; i < stars.starSprites.Length; i++)
+            {
+                stars.starSprites[i] = Sprite(stars.transform, "Star" + (i + 1), "Star_Empty");
+                stars.starSprites[i].gameObject.SetActive(false);
+            }
+            return stars;
         }
     }
 }

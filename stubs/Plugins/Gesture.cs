@@ -1,5 +1,5 @@
 // Stand-in for the InputTouches gesture plug-in: static touch events with a screen position.
-// Tap, DoubleTap, TouchDown and TouchUp are stand-in-only: the player program calls them for the device's touches.
+// Tap and DoubleTap are stand-in-only: the player program calls them for the device's touches.
 using UnityEngine;
 
 public static class Gesture
@@ -18,13 +18,13 @@ public static class Gesture
         Host.onReset += () => onTouchE = onMouse1E = onTouchUpE = onMouse1UpE = onShortTapE = onDoubleTapE = null;
     }
 
-    public static void TouchDown(Vector2 pos)
+    static void TouchDown(Vector2 pos)
     {
         if (onTouchE != null) onTouchE(pos);
         if (onMouse1E != null) onMouse1E(pos);
     }
 
-    public static void TouchUp(Vector2 pos)
+    static void TouchUp(Vector2 pos)
     {
         if (onTouchUpE != null) onTouchUpE(pos);
         if (onMouse1UpE != null) onMouse1UpE(pos);

@@ -1,6 +1,6 @@
 // Stand-in for the Prime31 Google IAB / IAP plug-in (and its P31RestKit namespace): a store for a user who did not pay.
-// Billing is supported and the requested SKUs are listed, but a purchase fails as the store reports an unpaid one,
-// unless a test sets IAP.testUserPays. Answers arrive on a later frame, as from the store app.
+// Billing is supported and the requested SKUs are listed, but a purchase fails as the store reports an unpaid one.
+// Answers arrive on a later frame, as from the store app.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -24,11 +24,6 @@ namespace Prime31
 
     public static class IAP
     {
-        // Set by tests alone: the user pays, so purchases succeed.
-        internal static bool testUserPays;
-
-        static IAP() { Host.onReset += () => testUserPays = false; }
-
         public static void init(string androidPublicKey)
         {
             GoogleIABManager.Post(GoogleIABManager.BillingSupported);
@@ -44,19 +39,9 @@ namespace Prime31
 
         public static void purchaseConsumableProduct(string productId, Action<bool, string> completionHandler)
         {
-            if (!testUserPays)
-            {
-                const string error = "User canceled (response: 1)";
-                GoogleIABManager.Post(() => GoogleIABManager.PurchaseFailed(error, 1));
-                if (completionHandler != null) GoogleIABManager.Post(() => completionHandler(false, error));
-                return;
-            }
-            GooglePurchase purchase = new GooglePurchase { productId = productId };
-            purchase.originalJson = "{\"orderId\":\"" + Guid.NewGuid() + "\",\"packageName\":\"" + Application.bundleIdentifier
-                + "\",\"productId\":\"" + productId + "\",\"purchaseTime\":" + DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()
-                + ",\"purchaseState\":0,\"developerPayload\":\"\",\"purchaseToken\":\"" + Guid.NewGuid() + "\"}";
-            GoogleIABManager.Post(() => GoogleIABManager.PurchaseSucceeded(purchase));
-            if (completionHandler != null) GoogleIABManager.Post(() => completionHandler(true, null));
+            const string error = "User canceled (response: 1)";
+            GoogleIABManager.Post(() => GoogleIABManager.PurchaseFailed(error, 1));
+            if (completionHandler != null) GoogleIABManager.Post(() => completionHandler(false, error));
         }
     }
 
@@ -102,8 +87,6 @@ namespace Prime31
         internal static void BillingSupported() { if (billingSupportedEvent != null) billingSupportedEvent(); }
 
         internal static void PurchaseFailed(string error, int response) { if (purchaseFailedEvent != null) purchaseFailedEvent(error, response); }
-
-        internal static void PurchaseSucceeded(GooglePurchase purchase) { if (purchaseSucceededEvent != null) purchaseSucceededEvent(purchase); }
     }
 }
 

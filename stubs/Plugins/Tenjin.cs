@@ -6,18 +6,17 @@ public class Tenjin
 {
     static readonly Dictionary<string, Tenjin> instances = new Dictionary<string, Tenjin>();
 
-    internal readonly string apiKey;
     internal int connects;
     internal readonly List<string> events = new List<string>();
 
     static Tenjin() { Host.onReset += instances.Clear; }
 
-    Tenjin(string key) { apiKey = key; }
+    Tenjin() { }
 
     public static Tenjin getInstance(string apiKey)
     {
         Tenjin t;
-        if (!instances.TryGetValue(apiKey ?? "", out t)) instances[apiKey ?? ""] = t = new Tenjin(apiKey);
+        if (!instances.TryGetValue(apiKey ?? "", out t)) instances[apiKey ?? ""] = t = new Tenjin();
         return t;
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.GameObject: components, activation with OnEnable/OnDisable, Find, tags, layers, SendMessage.
+// Stand-in for UnityEngine.GameObject: components, activation with OnEnable/OnDisable, tags, layers, SendMessage.
 using System;
 using System.Collections.Generic;
 
@@ -14,7 +14,6 @@ namespace UnityEngine
         internal bool m_Kept;
         readonly Transform m_Transform;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -26,7 +25,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return m_Transform; } }
-        public GameObject gameObject { get { return this; } }
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool activeSelf { get { return m_ActiveSelf; } }
@@ -75,7 +73,6 @@ namespace UnityEngine
             Collect(this, typeof(T), includeInactive, true, list);
             return list.Count > 0 ? list[0] : default(T);
         }
-        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var list = new List<T>();
@@ -90,28 +87,6 @@ namespace UnityEngine
             if (!deep) return;
             foreach (Transform child in go.m_Transform.m_Children)
                 if (Alive(child)) Collect(child.m_GameObject, type, includeInactive, true, list);
-        }
-
-        // Finds an active object by name, or by a path of names separated by '/'.
-        public static GameObject Find(string name)
-        {
-            if (string.IsNullOrEmpty(name)) return null;
-            string path = name.TrimStart('/');
-            int slash = path.IndexOf('/');
-            string first = slash < 0 ? path : path.Substring(0, slash);
-            foreach (GameObject go in Host.AllObjects)
-            {
-                if (go.name != first || !go.activeInHierarchy) continue;
-                if (slash < 0)
-                {
-                    if (name.StartsWith("/") && go.m_Transform.m_Parent != null) continue;
-                    return go;
-                }
-                if (name.StartsWith("/") && go.m_Transform.m_Parent != null) continue;
-                Transform t = go.m_Transform.Find(path.Substring(slash + 1));
-                if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-            }
-            return null;
         }
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {

@@ -23,14 +23,12 @@ namespace UnityEngine
             internal double m_Time;
         }
 
-        /// <summary>Seconds of game time per frame (Time.deltaTime at timeScale 1).</summary>
+        /// <summary>Seconds of game time per frame (Time.deltaTime).</summary>
         public static float FrameTime { get { return 1f / 30f; } }
         /// <summary>Raised by Reset so other stand-ins can clear their static state.</summary>
         public static event Action onReset;
         /// <summary>Run after LateUpdate each frame, for other stand-ins (UNet's SyncVar hooks).</summary>
         internal static event Action s_LateFrame;
-        /// <summary>Exceptions thrown by message methods and coroutines (Unity logs them and goes on).</summary>
-        public static readonly List<Exception> Exceptions = new List<Exception>();
         /// <summary>Live scene objects (kept ones too), not prefabs/assets.</summary>
         public static IEnumerable<GameObject> AllObjects
         {
@@ -62,7 +60,7 @@ namespace UnityEngine
                         Messages.Send(mb, "Start", null, 0);
                     }
                 foreach (MonoBehaviour mb in Behaviours()) Update(mb, "FixedUpdate");
-                Physics.Step(Time.fixedDeltaTime);
+                Physics.Step(Time.deltaTime);
                 foreach (MonoBehaviour mb in Behaviours()) Update(mb, "Update");
                 NavMeshAgent.StepAll(Time.deltaTime);
                 RunCoroutines();
@@ -70,7 +68,6 @@ namespace UnityEngine
                 foreach (MonoBehaviour mb in Behaviours()) Update(mb, "LateUpdate");
                 if (s_LateFrame != null) s_LateFrame();
                 RunDestroys();
-                Input.s_KeysDown.Clear();
             }
             finally { s_InFrame = false; }
             SceneManagement.SceneManager.LoadPending();
@@ -78,17 +75,17 @@ namespace UnityEngine
 
         public static void Run(float seconds)
         {
-            double end = Time.s_Unscaled + seconds - FrameTime * 0.5;
-            while (Time.s_Unscaled < end) Frame();
+            double end = Time.s_Time + seconds - FrameTime * 0.5;
+            while (Time.s_Time < end) Frame();
         }
 
         public static bool RunUntil(Func<bool> condition, float maxSeconds)
         {
-            double end = Time.s_Unscaled + maxSeconds;
+            double end = Time.s_Time + maxSeconds;
             while (true)
             {
                 if (condition()) return true;
-                if (Time.s_Unscaled >= end) return false;
+                if (Time.s_Time >= end) return false;
                 Frame();
             }
         }
@@ -108,21 +105,12 @@ namespace UnityEngine
             Resources.s_Assets.Clear();
             PlayerPrefs.DeleteAll();
             Time.Clear();
-            Input.s_KeysDown.Clear();
             Physics.Clear();
             Shader.s_Keywords.Clear();
-            Exceptions.Clear();
             if (onReset != null) onReset();
         }
 
-        /// <summary>Makes Input.GetKeyDown(key) true during the next frame.</summary>
-        public static void PressKey(KeyCode key) { Input.s_KeysDown.Add(key); }
-
-        internal static void LogException(Exception e)
-        {
-            Exceptions.Add(e);
-            Debug.LogException(e);
-        }
+        internal static void LogException(Exception e) { Debug.LogException(e); }
 
         static List<MonoBehaviour> Behaviours()
         {
@@ -289,15 +277,12 @@ namespace UnityEngine
 
     public static class Time
     {
-        internal static double s_Time, s_Unscaled, s_LevelLoad;
-        static float s_Delta = Host.FrameTime;
+        internal static double s_Time, s_LevelLoad;
 
-        public static float timeScale { get; set; } = 1f;
-        public static float deltaTime { get { return s_Delta; } }
+        public static float deltaTime { get { return Host.FrameTime; } }
         public static float unscaledDeltaTime { get { return Host.FrameTime; } }
-        public static float fixedDeltaTime { get { return Host.FrameTime * timeScale; } }
         public static float time { get { return (float)s_Time; } }
-        public static float realtimeSinceStartup { get { return (float)s_Unscaled; } }
+        public static float realtimeSinceStartup { get { return (float)s_Time; } }
         public static float timeSinceLevelLoad { get { return (float)(s_Time - s_LevelLoad); } }
         public static int frameCount { get; private set; }
         public static int renderedFrameCount { get { return frameCount; } }
@@ -305,16 +290,12 @@ namespace UnityEngine
         internal static void Advance()
         {
             frameCount++;
-            s_Delta = Host.FrameTime * timeScale;
-            s_Time += s_Delta;
-            s_Unscaled += Host.FrameTime;
+            s_Time += Host.FrameTime;
         }
         internal static void Clear()
         {
-            s_Time = s_Unscaled = s_LevelLoad = 0;
-            s_Delta = Host.FrameTime;
+            s_Time = s_LevelLoad = 0;
             frameCount = 0;
-            timeScale = 1f;
         }
     }
 }

@@ -46,64 +46,26 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        internal string m_Name, m_Tag;
-        internal float m_Time, m_Length;
-        public bool IsName(string name) { return m_Name == name; }
-        public bool IsTag(string tag) { return m_Tag == tag; }
-        public float length { get { return m_Length; } }
-        public float normalizedTime { get { return m_Length > 0f ? m_Time / m_Length : 1f; } }
+        public bool IsTag(string tag) { return false; }
     }
 
-    // Keeps parameters; states move by Play, by triggers the host described, and on to their next state when
-    // their length has run out. DefineState/DefineTrigger are stand-in API (Unity reads them from the controller asset).
+    // Keeps the state played and the parameters; with no controller asset here, no state carries a tag.
     public class Animator : Behaviour
     {
-        class State { internal string m_Tag, m_Next; internal float m_Length; }
         readonly Dictionary<string, object> m_Params = new Dictionary<string, object>();
-        Dictionary<string, State> m_States = new Dictionary<string, State>();
-        Dictionary<string, string> m_Triggers = new Dictionary<string, string>();
         readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
         string m_State = "";
-        double m_Entered;
-
-        public void DefineState(string state, string tag, float length, string next)
-        {
-            m_States[state] = new State { m_Tag = tag, m_Length = length, m_Next = next };
-        }
-        public void DefineTrigger(string trigger, string state) { m_Triggers[trigger] = state; }
-        internal override void CopyFrom(Component source)
-        {
-            var a = (Animator)source;
-            m_States = new Dictionary<string, State>(a.m_States);
-            m_Triggers = new Dictionary<string, string>(a.m_Triggers);
-        }
 
         public bool isInitialized { get { return isActiveAndEnabled; } }
         public int layerCount { get; set; } = 1;
 
-        public void Play(string stateName) { Enter(stateName); }
-        void Enter(string state) { m_State = state; m_Entered = Time.s_Time; }
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-        {
-            State s;
-            while (m_States.TryGetValue(m_State, out s) && !string.IsNullOrEmpty(s.m_Next) && s.m_Next != m_State && Time.s_Time - m_Entered >= s.m_Length)
-            {
-                m_Entered += s.m_Length;
-                m_State = s.m_Next;
-            }
-            m_States.TryGetValue(m_State, out s);
-            return new AnimatorStateInfo { m_Name = m_State, m_Tag = s != null ? s.m_Tag : "", m_Time = (float)(Time.s_Time - m_Entered), m_Length = s != null ? s.m_Length : 0f };
-        }
+        public void Play(string stateName) { m_State = stateName; }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
 
         public void SetBool(string name, bool value) { m_Params[name] = value; }
         public void SetFloat(string name, float value) { m_Params[name] = value; }
         public void SetInteger(string name, int value) { m_Params[name] = value; }
-        public void SetTrigger(string name)
-        {
-            string state;
-            if (m_Triggers.TryGetValue(name, out state)) Enter(state);
-            else m_Params[name] = true;
-        }
+        public void SetTrigger(string name) { m_Params[name] = true; }
         public void SetLayerWeight(int layerIndex, float weight) { m_LayerWeights[layerIndex] = weight; }
         public void SetLookAtWeight(float weight) { }
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { }
@@ -112,17 +74,13 @@ namespace UnityEngine
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) { }
     }
 
-    public class AudioClip : Object
-    {
-        internal float m_Length; // seconds; the player may set it for a clip that should take time
-    }
+    public class AudioClip : Object { }
 
     public class AudioListener : Behaviour { }
 
-    // isPlaying stays true while the clip's length has not run out (or while it loops).
+    // A clip here has no length: isPlaying stays true only while a looping clip plays.
     public class AudioSource : Behaviour
     {
-        double m_Started = double.NegativeInfinity;
         bool m_Playing;
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
@@ -134,14 +92,8 @@ namespace UnityEngine
         public float spread { get; set; }
         public AudioRolloffMode rolloffMode { get; set; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
-        public bool isPlaying
-        {
-            get
-            {
-                return m_Playing && clip != null && (loop || Time.s_Unscaled - m_Started < clip.m_Length / Math.Max(Math.Abs(pitch), 0.01f));
-            }
-        }
-        public void Play() { m_Playing = true; m_Started = Time.s_Unscaled; }
+        public bool isPlaying { get { return m_Playing && clip != null && loop; } }
+        public void Play() { m_Playing = true; }
         public void Stop() { m_Playing = false; }
         public void PlayOneShot(AudioClip clip) { }
     }
@@ -221,8 +173,7 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        public TextAsset(string text) { this.text = text ?? ""; }
-        public string text { get; private set; }
+        public string text { get; }
     }
 
     public class Font : Object { }
@@ -235,12 +186,12 @@ namespace UnityEngine
 
     public class GUIStyle
     {
-        public int fontSize { get; set; } = 12;
+        const int FontSize = 12;
         // Plain estimate of the rendered size: no font is drawn here.
         public Vector2 CalcSize(GUIContent content)
         {
             int n = content == null || content.text == null ? 0 : content.text.Length;
-            return new Vector2(n * fontSize * 0.6f, fontSize * 1.25f);
+            return new Vector2(n * FontSize * 0.6f, FontSize * 1.25f);
         }
     }
 

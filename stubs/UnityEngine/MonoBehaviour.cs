@@ -100,8 +100,6 @@ namespace UnityEngine
             return m;
         }
 
-        internal static bool Has(MonoBehaviour mb, string name) { return Find(mb.GetType(), name, 0) != null; }
-
         // Calls the method; a returned IEnumerator is left to the caller.
         internal static object Call(MonoBehaviour mb, string name, object arg, int argc)
         {

@@ -41,8 +41,7 @@ namespace UnityEngine
         Vector3 m_Velocity;
         int m_VelocityFrame;
 
-        public float speed { get; set; } = 3.5f;
-        public float acceleration { get; set; } = 8f;
+        const float Speed = 3.5f, Acceleration = 8f;
         public float stoppingDistance { get; set; }
         public bool autoBraking { get; set; } = true;
         public bool updateRotation { get; set; } = true;
@@ -91,7 +90,7 @@ namespace UnityEngine
             if (!hasPath || m_Stopped)
             {
                 t.position += m_Velocity * dt;
-                if (m_VelocityFrame != Time.frameCount) m_Velocity = Vector3.MoveTowards(m_Velocity, Vector3.zero, acceleration * dt);
+                if (m_VelocityFrame != Time.frameCount) m_Velocity = Vector3.MoveTowards(m_Velocity, Vector3.zero, Acceleration * dt);
                 return;
             }
             Vector3 to = Flat(destination - t.position);
@@ -101,9 +100,9 @@ namespace UnityEngine
                 m_Velocity = Vector3.zero;
                 return;
             }
-            float step = Math.Min(speed * dt, dist);
+            float step = Math.Min(Speed * dt, dist);
             Vector3 dir = to / dist;
-            m_Velocity = dir * speed;
+            m_Velocity = dir * Speed;
             t.position += dir * step;
             if (updateRotation) t.rotation = Quaternion.LookRotation(dir, Vector3.up);
         }

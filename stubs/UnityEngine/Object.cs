@@ -16,7 +16,6 @@ namespace UnityEngine
         string m_Name = "";
 
         public virtual string name { get { return m_Name; } set { m_Name = value ?? ""; } }
-        public int GetInstanceID() { return m_InstanceID; }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
         public override int GetHashCode() { return m_InstanceID; }
         public override bool Equals(object other)

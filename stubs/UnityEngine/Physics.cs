@@ -35,17 +35,13 @@ namespace UnityEngine
 
     public class CharacterController : Collider
     {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public override Bounds bounds { get { return WorldBox(center, new Vector3(radius * 2f, Math.Max(height, radius * 2f), radius * 2f)); } }
+        public override Bounds bounds { get { return WorldBox(Vector3.zero, new Vector3(1f, 2f, 1f)); } }
     }
 
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
         public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; set; }
     }
 
     public class Collision
@@ -80,7 +76,7 @@ namespace UnityEngine
             foreach (GameObject go in Host.AllObjects)
             {
                 Rigidbody rb = go.activeInHierarchy ? go.GetComponent<Rigidbody>() : null;
-                if (rb == null || rb.isKinematic) continue;
+                if (rb == null) continue;
                 if (rb.useGravity) rb.velocity += s_Gravity * dt;
                 rb.transform.position += rb.velocity * dt;
             }
@@ -92,8 +88,7 @@ namespace UnityEngine
             var contacts = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < all.Count; i++)
             {
-                bool moving = bodies[i] != null && !bodies[i].isKinematic;
-                if (!all[i].isTrigger && !moving) continue;
+                if (!all[i].isTrigger && bodies[i] == null) continue;
                 for (int j = 0; j < all.Count; j++)
                 {
                     if (i == j || all[i].gameObject == all[j].gameObject || !bounds[i].Intersects(bounds[j])) continue;
@@ -152,26 +147,21 @@ namespace UnityEngine
         float UnitsPerPixel { get { return 2f * orthographicSize / Screen.height; } }
         float Height { get { float y = transform.position.y; return y > 0f ? y : 100f; } }
 
-        /// <summary>An orthographic camera faces +z (a UI camera); any other looks down on the ground.</summary>
-        public bool orthographic { get; set; }
-
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
             Vector3 c = transform.position;
             float k = UnitsPerPixel;
-            if (orthographic) return new Vector3(c.x + (position.x - Screen.width * 0.5f) * k, c.y + (position.y - Screen.height * 0.5f) * k, c.z + position.z);
             return new Vector3(c.x + (position.x - Screen.width * 0.5f) * k, Height - position.z, c.z + (position.y - Screen.height * 0.5f) * k);
         }
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             Vector3 c = transform.position;
             float k = UnitsPerPixel;
-            if (orthographic) return new Vector3(Screen.width * 0.5f + (position.x - c.x) / k, Screen.height * 0.5f + (position.y - c.y) / k, position.z - c.z);
             return new Vector3(Screen.width * 0.5f + (position.x - c.x) / k, Screen.height * 0.5f + (position.z - c.z) / k, Height - position.y);
         }
         public Ray ScreenPointToRay(Vector3 position)
         {
-            return new Ray(ScreenToWorldPoint(new Vector3(position.x, position.y, 0f)), orthographic ? Vector3.forward : Vector3.down);
+            return new Ray(ScreenToWorldPoint(new Vector3(position.x, position.y, 0f)), Vector3.down);
         }
     }
 }

@@ -139,8 +139,7 @@ namespace UnityEngine
 
     public static class Input
     {
-        internal static readonly HashSet<KeyCode> s_KeysDown = new HashSet<KeyCode>();
-        public static bool GetKeyDown(KeyCode key) { return s_KeysDown.Contains(key); }
+        public static bool GetKeyDown(KeyCode key) { return false; }
     }
 
     public static class Debug

@@ -47,7 +47,7 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() { return m_Children.ToArray().GetEnumerator(); }
 
         // Path of child names separated by '/'.
-        public Transform Find(string name)
+        public Transform FindChild(string name)
         {
             Transform t = this;
             foreach (string part in name.Split('/'))
@@ -60,7 +60,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string name) { return Find(name); }
 
         public void SetParent(Transform parent) { SetParent(parent, true); }
         public void SetParent(Transform parent, bool worldPositionStays)

@@ -77,7 +77,6 @@ namespace UnityEngine.Experimental.Networking
     {
         string m_Url, m_Method;
         byte[] m_Body;
-        readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
 
         public DownloadHandler downloadHandler { get; set; }
         public string error { get; private set; }
@@ -93,15 +92,13 @@ namespace UnityEngine.Experimental.Networking
                     if (sb.Length > 0) sb.Append('&');
                     sb.Append(Uri.EscapeDataString(f.Key)).Append('=').Append(Uri.EscapeDataString(f.Value ?? ""));
                 }
-            var r = new UnityWebRequest { m_Url = uri, m_Method = "POST", downloadHandler = new DownloadHandler(), m_Body = Encoding.UTF8.GetBytes(sb.ToString()) };
-            r.m_Headers["Content-Type"] = "application/x-www-form-urlencoded";
-            return r;
+            return new UnityWebRequest { m_Url = uri, m_Method = "POST", downloadHandler = new DownloadHandler(), m_Body = Encoding.UTF8.GetBytes(sb.ToString()) };
         }
 
         public AsyncOperation Send()
         {
             string err;
-            byte[] data = Http.Send(m_Method, m_Url, m_Body, m_Headers, out err);
+            byte[] data = Http.Send(m_Method, m_Url, m_Body, null, out err);
             error = err;
             if (downloadHandler != null) downloadHandler.m_Data = data;
             return new AsyncOperation();

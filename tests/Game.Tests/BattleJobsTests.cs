@@ -11,29 +11,24 @@ namespace Game.Tests
     /// </summary>
     public class BattleJobsTests
     {
-        public BattleJobsTests()
-        {
-            GameHarness.Fresh();
-        }
-
         const string Veteran = "device-veteran";
         const string VictoryPoint = "640 450";
 
-        static GameHarness Lobby(string device = Veteran)
+        static GameHarness Lobby()
         {
-            GameHarness g = new GameHarness(device);
+            GameHarness g = new GameHarness(Veteran);
             Assert.True(g.RunUntil(() => LobbyMainMenu.instance && LobbyMainMenu.instance.playerNameInput.value == "Veteran"));
             return g;
         }
 
-        static GameHarness Battle(string start = "click UI Root/Lobby/Battle/Start", string mode = null)
+        static GameHarness Battle(string mode = null)
         {
             GameHarness g = Lobby();
             if (mode != null)
             {
                 g.Do("click UI Root/Lobby/Battle/" + mode);
             }
-            g.Do(start);
+            g.Do("click UI Root/Lobby/Battle/Start");
             Assert.True(g.RunUntil(() => MatchManager.instance && MatchManager.instance.matchStarted));
             return g;
         }

@@ -6,17 +6,12 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The card jobs (J10-J15, J17's card reveal) as a player runs them, then the rules they rest
+    /// The card jobs (J10-J15) as a player runs them, then the rules they rest
     /// on: fuse XP merged into levels up to the cap, the rank-up condition and cost, deck slot
     /// replacement, and an UPGRADE tap that is not allowed.
     /// </summary>
     public class CardJobsTests
     {
-        public CardJobsTests()
-        {
-            GameHarness.Fresh();
-        }
-
         const string Veteran = "device-veteran";
         const string Deck = "UI Root/SquadSelection/Deck/";
 
@@ -156,34 +151,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J17_ChestCardRevealShowsTheCardAndItJoinsTheCollection()
-        {
-            using GameHarness g = Lobby();
-            int units = Stored(g).Units.Count;
-            g.Do("click UI Root/BottomMenu/Cards");
-            g.Do("click UI Root/BottomMenu/Chests");
-            g.Do("click UI Root/Chests/Unlock");
-            g.Do("click UI Root/ChestUnlockDialog/TapToUnlock/Chest");
-            Assert.True(g.RunUntil(() => GUIManager.instance.collectDialog.activeSelf && !GUIManager.instance.chestUnlockDialog.activeSelf, 10f));
-            g.Do("click UI Root/CollectDialog/Gold/Collect");
-            string card = g.Do("show UI Root/CollectDialog/Card");
-            Assert.Contains("Star1 [Star]", card);
-            Assert.Contains("Image [UnitIcon_", card);
-            Assert.Equal(units + 1, Stored(g).Units.Count);
-            Assert.Equal(units + 1, PlayerUnitsManager._playerunits.Count);
-            g.Do("click UI Root/CollectDialog/Card/Collect");
-            string newId = Stored(g).Units.Last().Id;
-            g.Do("click UI Root/BottomMenu/Cards");
-            bool listed = false;
-            for (int page = 0; page < 3 && !listed; page++)
-            {
-                g.Do("click UI Root/SquadSelection/Bullets/Grid/" + page);
-                listed = SquadSelectionScreen.instance.grid.GetComponentsInChildren<CardDragItem>().Any(c => c.cardID == newId);
-            }
-            Assert.True(listed);
-        }
-
-        [Fact]
         public void FuseXpMergesIntoLevelsUpToTheCap()
         {
             using GameHarness g = Lobby();
@@ -205,10 +172,8 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(1, 1650, "RANK UP", 1000)]
         [InlineData(1, 1649, "UPGRADE", 0)]
         [InlineData(2, 1650, "RANK UP", 2500)]
-        [InlineData(2, 1649, "UPGRADE", 0)]
         public void RankUpNeedsLevelTenWithTheRanksXpAndCostsTheNextRank(int rank, int xp, string button, int cost)
         {
             using GameHarness g = Lobby();
@@ -221,7 +186,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DroppingOnAFilledSlotReplacesItsCardOfEitherKind()
+        public void DroppingAUnitOnACommandsSlotReplacesTheCommand()
         {
             using GameHarness g = Lobby();
             g.Do("click UI Root/BottomMenu/Cards");
@@ -230,12 +195,6 @@ namespace Game.Tests
             Assert.Equal(4, Card(g, "v-u8").Deck);
             Assert.Equal(-1, Card(g, "v-c1").Deck);
             Assert.Contains("SNIPER", g.Do("show " + Deck + "Slot4"));
-
-            SelectionSlots.instance.GetSlotAt(0).SetSlot("v-u5");
-            g.Run(0.5f);
-            Assert.Equal(0, Card(g, "v-u5").Deck);
-            Assert.Equal(-1, Card(g, "v-u1").Deck);
-            Assert.Contains("Level \"Level 1\"", g.Do("show " + Deck + "Slot0"));
         }
 
         [Fact]

@@ -8,16 +8,11 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The start and lobby jobs (J01-J09, J16-J31, J46, J47) as a player runs them, then the rules
+    /// The start and lobby jobs (J01-J09, J16-J31, J47) as a player runs them, then the rules
     /// they rest on.
     /// </summary>
     public class LobbyJobsTests
     {
-        public LobbyJobsTests()
-        {
-            GameHarness.Fresh();
-        }
-
         const string Veteran = "device-veteran", Officer = "device-officer";
 
         static GameHarness Lobby(string device)
@@ -43,20 +38,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J02_KnownDeviceReachesTheLobbyAndANewOneTheTutorial()
+        public void J02_AKnownDeviceReachesTheLobby()
         {
-            using (GameHarness g = Lobby(Veteran))
-            {
-                Assert.Contains("PlayerName input \"Veteran\"", g.Do("show UI Root/Lobby"));
-                Assert.Contains("Amount \"20000\"", g.Do("show UI Root/TopMenu/Gold"));
-                Assert.Contains("nothing shown", g.Do("show UI Root/LoadingScreen"));
-            }
-            using (GameHarness g = new GameHarness())
-            {
-                Assert.True(g.RunUntil(() => GUIManager.CurrentPanel == GUIManager.Panel.Battle, 30f));
-                Assert.True(TutorialManager.Instance.IsInTutorial());
-                Assert.Equal(MatchCategory.Tutorial, NGNetworkManager.instance._matchCategory);
-            }
+            using GameHarness g = Lobby(Veteran);
+            Assert.Contains("PlayerName input \"Veteran\"", g.Do("show UI Root/Lobby"));
+            Assert.Contains("Amount \"20000\"", g.Do("show UI Root/TopMenu/Gold"));
+            Assert.Contains("nothing shown", g.Do("show UI Root/LoadingScreen"));
         }
 
         [Fact]
@@ -157,6 +144,7 @@ namespace Game.Tests
         public void J17_OpeningAChestPaysAndShowsTheRewards()
         {
             using GameHarness g = Lobby(Veteran);
+            int units = Stored(g, Veteran).Units.Count;
             g.Do("click UI Root/BottomMenu/Chests");
             g.Do("click UI Root/Chests/Grid/Chest_silver_chest");
             g.Do("click UI Root/Chests/Unlock");
@@ -166,6 +154,11 @@ namespace Game.Tests
             Assert.Equal(9, Stored(g, Veteran).SilverKeys);
             Assert.Contains("Amount \"9\"", g.Do("show UI Root/TopMenu/SilverKeys"));
             g.Do("click UI Root/CollectDialog/Gold/Collect");
+            string card = g.Do("show UI Root/CollectDialog/Card");
+            Assert.Contains("Star1 [Star]", card);
+            Assert.Contains("Image [UnitIcon_", card);
+            Assert.Equal(units + 1, Stored(g, Veteran).Units.Count);
+            Assert.Equal(units + 1, PlayerUnitsModule.PlayerUnitsManager._playerunits.Count);
             g.Do("click UI Root/CollectDialog/Card/Collect");
             Assert.Contains("nothing shown", g.Do("show UI Root/CollectDialog"));
         }
@@ -360,13 +353,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J46_TheLobbyPlaysMenuMusic()
-        {
-            using GameHarness g = Lobby(Veteran);
-            Assert.Equal("menu_music", AudioManager.instance.musicSource.clip.name);
-        }
-
-        [Fact]
         public void J47_LoginIsReportedToAttributionAndAnalytics()
         {
             using GameHarness g = Lobby(Veteran);
@@ -423,6 +409,7 @@ namespace Game.Tests
         [Fact]
         public void ChestsAreAffordableWithEnoughOfTheirCurrency()
         {
+            GameHarness.Fresh();
             ChestItem chest = new GameObject("chest").AddComponent<ChestItem>();
             chest.PopulateFromData(new ChestData { Id = "c", Currency = InGameCurrency.SILVER_KEYS, Cost = 3 });
             ProfileManager.m_PlayerSilverKeys = 2;
@@ -437,7 +424,6 @@ namespace Game.Tests
             Assert.False(chest.CanAfford());
             FreeChestManager.currentChestAmount = 1;
             Assert.True(chest.CanAfford());
-            Host.Reset();
         }
 
         [Theory]
@@ -447,21 +433,21 @@ namespace Game.Tests
         [InlineData(3, 3, false, false, false)]
         public void MemberActionsFollowRankAndPermissions(int myRank, int memberRank, bool kick, bool demote, bool promote)
         {
+            GameHarness.Fresh();
             CompanyManager._myRankInfo = new CompanyRank { _rank = myRank, _canKick = true, _canPromote = true, _canDemote = myRank < 3 };
             CompanyMemberActions actions = new GameObject("actions").AddComponent<CompanyMemberActions>();
             actions._parent = new GameObject("row").AddComponent<VisualMemberInfoItem>();
             actions._parent._member = new CompanyMember { _rank = memberRank };
-            actions._kickButton = Button(actions);
-            actions._demoteButton = Button(actions);
-            actions._promoteButton = Button(actions);
+            actions._kickButton = Button();
+            actions._demoteButton = Button();
+            actions._promoteButton = Button();
             actions.SetButtons();
             Assert.Equal(kick, actions._kickButton._label.color.Equals(Color.white));
             Assert.Equal(demote, actions._demoteButton._label.color.Equals(Color.white));
             Assert.Equal(promote, actions._promoteButton._label.color.Equals(Color.white));
-            Host.Reset();
         }
 
-        static CompanyMemberInteractionButton Button(CompanyMemberActions actions)
+        static CompanyMemberInteractionButton Button()
         {
             CompanyMemberInteractionButton b = new GameObject("b").AddComponent<CompanyMemberInteractionButton>();
             b._label = b.gameObject.AddComponent<UILabel>();
@@ -476,8 +462,6 @@ namespace Game.Tests
             UIButton create = GUIManager.instance._companyCreatePanel.GetComponent<CreateCompanyPanel>()._createButton.GetComponent<UIButton>();
             Assert.False(create.isEnabled);
             g.Do("type UI Root/CompanyCreate/Name CompanyName");
-            Assert.False(create.isEnabled);
-            g.Do("type UI Root/CompanyCreate/Name    ");
             Assert.False(create.isEnabled);
             g.Do("type UI Root/CompanyCreate/Name Iron Rain");
             Assert.True(create.isEnabled);

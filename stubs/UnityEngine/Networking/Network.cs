@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public enum NetworkLogLevel
     {
-        Off = 0,
-        Informational = 1,
         Full = 3
     }
 

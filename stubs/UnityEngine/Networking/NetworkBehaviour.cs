@@ -22,7 +22,6 @@ namespace UnityEngine.Networking
 
         public bool isServer { get { return NetworkServer.active; } }
         public bool isClient { get { return NetworkClient.active; } }
-        public bool isLocalPlayer { get { return myView.isLocalPlayer; } }
         public bool hasAuthority { get { return myView.hasAuthority; } }
         public NetworkInstanceId netId { get { return myView.netId; } }
         public NetworkConnection connectionToClient { get { return myView.connectionToClient; } }

@@ -11,14 +11,12 @@ namespace UnityEngine.Networking
         [NonSerialized] NetworkInstanceId m_NetId;
         [NonSerialized] internal bool m_IsServer;
         [NonSerialized] bool m_HasAuthority;
-        [NonSerialized] bool m_IsLocalPlayer;
         [NonSerialized] internal NetworkConnection m_ConnectionToClient;
         [NonSerialized] NetworkConnection m_ClientAuthorityOwner;
         [NonSerialized] NetworkBehaviour[] m_Behaviours = new NetworkBehaviour[0];
 
         public NetworkInstanceId netId { get { return m_NetId; } }
         public bool hasAuthority { get { return m_HasAuthority; } }
-        public bool isLocalPlayer { get { return m_IsLocalPlayer; } }
         public bool localPlayerAuthority { get { return m_LocalPlayerAuthority; } set { m_LocalPlayerAuthority = value; } }
         // On the host every client is the local one, so an object owned by a client answers with that connection.
         public NetworkConnection connectionToClient { get { return m_ConnectionToClient ?? m_ClientAuthorityOwner; } }
@@ -78,7 +76,6 @@ namespace UnityEngine.Networking
         internal void SetLocalPlayer()
         {
             ForceAuthority();
-            m_IsLocalPlayer = true;
             Each(b => b.OnStartLocalPlayer());
         }
 

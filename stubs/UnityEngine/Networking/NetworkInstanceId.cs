@@ -9,8 +9,6 @@ namespace UnityEngine.Networking
 
         public static NetworkInstanceId Invalid = new NetworkInstanceId(uint.MaxValue);
 
-        public uint Value { get { return m_Value; } }
-        public bool IsEmpty() { return m_Value == 0; }
 
         public static bool operator ==(NetworkInstanceId c1, NetworkInstanceId c2) { return c1.m_Value == c2.m_Value; }
         public static bool operator !=(NetworkInstanceId c1, NetworkInstanceId c2) { return c1.m_Value != c2.m_Value; }

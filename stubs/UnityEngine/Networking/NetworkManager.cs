@@ -15,7 +15,6 @@ namespace UnityEngine.Networking
         public string offlineScene { get; set; } = "";
         public string onlineScene { get; set; } = "";
         public GameObject playerPrefab { get; set; }
-        public bool autoCreatePlayer { get; set; } = true;
         [NonSerialized] public NetworkClient client;
         [NonSerialized] public NetworkMatch matchMaker;
         [NonSerialized] public MatchInfo matchInfo;
@@ -59,11 +58,9 @@ namespace UnityEngine.Networking
 
         public virtual NetworkClient StartHost()
         {
-            OnStartHost();
             // The local client exists from the start, so what the server spawns starts on it too.
             client = new NetworkClient();
             bool change = StartServerCore();
-            OnStartClient(client);
             ConnectLocalClient();
             if (change)
                 ServerChangeScene(onlineScene);
@@ -83,7 +80,6 @@ namespace UnityEngine.Networking
             InitializeSingleton();
             matchInfo = info;
             client = new NetworkClient();
-            OnStartClient(client);
             if (NetworkServer.active)
                 ConnectLocalClient();
             else
@@ -96,8 +92,8 @@ namespace UnityEngine.Networking
             NetworkConnection conn = client.connection;
             NetworkServer.s_LocalConnection = conn;
             client.isConnected = true;
-            OnServerConnect(conn);
-            OnClientConnect(conn);
+            if (string.IsNullOrEmpty(onlineScene) || onlineScene == offlineScene)
+                ReadyAndAddPlayer(conn);
         }
 
         // No server runs elsewhere: a client's connect attempt fails on its next update.
@@ -110,7 +106,6 @@ namespace UnityEngine.Networking
 
         public void StopHost()
         {
-            OnStopHost();
             StopServer();
             StopClient();
         }
@@ -119,7 +114,6 @@ namespace UnityEngine.Networking
         {
             if (!NetworkServer.active)
                 return;
-            OnStopServer();
             // The matchmaker drops a match whose host has gone.
             if (matchInfo != null)
                 NetworkMatch.Drop(matchInfo.networkId);
@@ -130,7 +124,6 @@ namespace UnityEngine.Networking
 
         public void StopClient()
         {
-            OnStopClient();
             NetworkClient.active = false;
             client = null;
             StopMatchMaker();
@@ -173,18 +166,14 @@ namespace UnityEngine.Networking
             SceneManager.LoadScene(newSceneName);
         }
 
-        // Once the scene is loaded: its networked objects spawn, then the server and the local client hear of it.
+        // Once the scene is loaded: its networked objects spawn, then the local client hears of it.
         internal void FinishLoadScene()
         {
             if (m_LoadingScene == null)
                 return;
-            string sceneName = m_LoadingScene;
             m_LoadingScene = null;
             if (NetworkServer.active)
-            {
                 NetworkServer.SpawnObjects();
-                OnServerSceneChanged(sceneName);
-            }
             if (client != null && client.isConnected)
                 OnClientSceneChanged(client.connection);
         }
@@ -192,8 +181,7 @@ namespace UnityEngine.Networking
         // The local client gets ready and asks for its player, which the server creates at once.
         void ReadyAndAddPlayer(NetworkConnection conn)
         {
-            conn.isReady = true;
-            if (!autoCreatePlayer || !NetworkServer.active)
+            if (!NetworkServer.active)
                 return;
             foreach (PlayerController p in conn.playerControllers)
                 if (p.gameObject)
@@ -201,22 +189,9 @@ namespace UnityEngine.Networking
             OnServerAddPlayer(conn, 0);
         }
 
-        public virtual void OnStartHost() { }
         public virtual void OnStartServer() { }
-        public virtual void OnStartClient(NetworkClient client) { }
-        public virtual void OnStopHost() { }
-        public virtual void OnStopServer() { }
-        public virtual void OnStopClient() { }
-        public virtual void OnServerConnect(NetworkConnection conn) { }
         // Called when a remote client leaves; on this single host there is none.
         public virtual void OnServerDisconnect(NetworkConnection conn) { }
-        public virtual void OnServerSceneChanged(string sceneName) { }
-
-        public virtual void OnClientConnect(NetworkConnection conn)
-        {
-            if (string.IsNullOrEmpty(onlineScene) || onlineScene == offlineScene)
-                ReadyAndAddPlayer(conn);
-        }
 
         public virtual void OnClientSceneChanged(NetworkConnection conn) { ReadyAndAddPlayer(conn); }
 

@@ -196,7 +196,6 @@ namespace UnityEngine.Networking
     {
         readonly List<PlayerController> m_PlayerControllers = new List<PlayerController>();
 
-        public bool isReady;
         public List<PlayerController> playerControllers { get { return m_PlayerControllers; } }
     }
 

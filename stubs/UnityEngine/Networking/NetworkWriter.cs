@@ -6,12 +6,8 @@ namespace UnityEngine.Networking
 {
     public class NetworkWriter
     {
-        readonly MemoryStream m_Stream = new MemoryStream();
-        readonly BinaryWriter m_Writer;
+        readonly BinaryWriter m_Writer = new BinaryWriter(new MemoryStream());
 
-        public NetworkWriter() { m_Writer = new BinaryWriter(m_Stream); }
-
-        public byte[] ToArray() { return m_Stream.ToArray(); }
         public void Write(float value) { m_Writer.Write(value); }
         public void Write(bool value) { m_Writer.Write(value); }
 
@@ -53,7 +49,6 @@ namespace UnityEngine.Networking
         readonly BinaryReader m_Reader;
 
         public NetworkReader(byte[] buffer) { m_Reader = new BinaryReader(new MemoryStream(buffer)); }
-        public NetworkReader(NetworkWriter writer) : this(writer.ToArray()) { }
 
         public float ReadSingle() { return m_Reader.ReadSingle(); }
         public bool ReadBoolean() { return m_Reader.ReadByte() == 1; }
