@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net.NetworkInformation;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Networking.Match;
@@ -37,7 +36,7 @@ public class NGNetworkManager : NetworkManager
 
     public static bool HasInternetConnection()
     {
-        return NetworkInterface.GetIsNetworkAvailable();
+        return Application.internetReachability != NetworkReachability.NotReachable;
     }
 
     public void TryToJoin(ListMatchResponse response)

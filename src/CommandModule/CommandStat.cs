@@ -6,66 +6,180 @@ namespace CommandModule
     /// </summary>
     public class CommandStat
     {
-        internal CommandManager.CommandTypes CommandType { get; private set; }
-        internal string Name { get; private set; } = string.Empty;
-        internal string Description { get; private set; } = string.Empty;
-        internal int Rank { get; private set; } = -1;
-        internal int Level { get; private set; } = -1;
-        internal int RequiredXP { get; private set; } = 1000;
-        internal int FuseXP { get; private set; }
-        internal int FuseCost { get; private set; }
-        internal int DeployCost { get; private set; } = -1;
-        internal float DeployDelay { get; private set; }
-        internal float Cooldown { get; private set; }
-        internal float Duration { get; private set; }
-        internal int NumberOfAgents { get; private set; } = 1;
-        internal int DamageOfAgents { get; private set; }
-        internal float CommandRadius { get; private set; }
-        internal float RadiusOfAgents { get; private set; }
+        #region MemberVariable
+        private CommandManager.CommandTypes _type;
+        private string _name = string.Empty;
+        private string _description = string.Empty;
+        private int _rank = -1;
+        private int _level = -1;
+        private int _requiredExp = 1000;
+        private int _fuseExp;
+        private int _fuseCost;
+        private int _deployCost = -1;
+        private float _deployDelay = 0.0f;
+        private float _cooldown = 0.0f;
+        private float _duration = 0.0f;
+        private int _numberOfAgents = 1;
+        private int _damageOfAgents;
+        private float _commandRadius = 0.0f;
+        private float _radiusOfAgents = 0.0f;
 
         internal CommandStat[] level_stats;
-
+        #endregion
         internal CommandStat(JSONObject stat) : this(stat, null)
         {
         }
 
         CommandStat(JSONObject stat, CommandStat previous)
         {
-            if (!stat)
+            if (stat)
             {
-                return;
-            }
-            CommandStat p = previous ?? this;
-            CommandType = stat.GetEnum<CommandManager.CommandTypes>("command_type", p.CommandType);
-            Name = stat.GetString("name", p.Name);
-            Description = stat.GetString("description", p.Description);
-            // Rank and level are never inherited, as in CharacterStat.
-            Rank = stat.GetInt("rank", -1);
-            Level = stat.GetInt("level", -1);
-            RequiredXP = stat.GetInt("xp_required", p.RequiredXP);
-            FuseXP = stat.GetInt("fuse_xp", p.FuseXP);
-            FuseCost = stat.GetInt("fuse_cost", p.FuseCost);
-            DeployCost = stat.GetInt("deploy_cost", p.DeployCost);
-            DeployDelay = stat.GetFloat("deploy_delay", p.DeployDelay);
-            Cooldown = stat.GetFloat("cooldown", p.Cooldown);
-            Duration = stat.GetFloat("duration", p.Duration);
-            NumberOfAgents = stat.GetInt("number_of_agents", p.NumberOfAgents);
-            DamageOfAgents = stat.GetInt("damage_of_agents", p.DamageOfAgents);
-            CommandRadius = stat.GetFloat("command_radius", p.CommandRadius);
-            RadiusOfAgents = stat.GetFloat("radius_of_agents", p.RadiusOfAgents);
+                _type = stat.GetEnum<CommandManager.CommandTypes>("command_type", previous == null ? _type : previous._type);
+                _name = stat.GetString("name", previous == null ? _name : previous._name);
+                _description = stat.GetString("description", previous == null ? _description : previous._description);
+                // Rank and level are never inherited, as in CharacterStat.
+                _rank = stat.GetInt("rank", -1);
+                _level = stat.GetInt("level", -1);
+                _requiredExp = stat.GetInt("xp_required", previous == null ? _requiredExp : previous._requiredExp);
+                _fuseExp = stat.GetInt("fuse_xp", previous == null ? _fuseExp : previous._fuseExp);
+                _fuseCost = stat.GetInt("fuse_cost", previous == null ? _fuseCost : previous._fuseCost);
+                _deployCost = stat.GetInt("deploy_cost", previous == null ? _deployCost : previous._deployCost);
+                _deployDelay = stat.GetFloat("deploy_delay", previous == null ? _deployDelay : previous._deployDelay);
+                _cooldown = stat.GetFloat("cooldown", previous == null ? _cooldown : previous._cooldown);
+                _duration = stat.GetFloat("duration", previous == null ? _duration : previous._duration);
+                _numberOfAgents = stat.GetInt("number_of_agents", previous == null ? _numberOfAgents : previous._numberOfAgents);
+                _damageOfAgents = stat.GetInt("damage_of_agents", previous == null ? _damageOfAgents : previous._damageOfAgents);
+                _commandRadius = stat.GetFloat("command_radius", previous == null ? _commandRadius : previous._commandRadius);
+                _radiusOfAgents = stat.GetFloat("radius_of_agents", previous == null ? _radiusOfAgents : previous._radiusOfAgents);
 
-            JSONObject la = stat.GetField("level_stats");
-            if (la)
-            {
-                level_stats = new CommandStat[la.Count];
-                CommandStat pstat = this;
-                for (int i = 0; i < la.Count; ++i)
+                JSONObject la = stat.GetField("level_stats");
+                if (la)
                 {
-                    level_stats[i] = new CommandStat(la[i], pstat);
-                    pstat = level_stats[i];
+                    level_stats = new CommandStat[la.Count];
+                    CommandStat pstat = this;
+                    for (int i = 0, count = la.Count; i < count; ++i)
+                    {
+                        CommandStat nstat = new CommandStat(la[i], pstat);
+                        level_stats[i] = nstat;
+                        pstat = nstat;
+                    }
                 }
             }
         }
+        #region Getter
+        internal CommandManager.CommandTypes CommandType
+        {
+            get
+            {
+                return _type;
+            }
+        }
+        internal string Name
+        {
+            get
+            {
+                return _name;
+            }
+        }
+        internal string Description
+        {
+            get
+            {
+                return _description;
+            }
+        }
+        internal int Rank
+        {
+            get
+            {
+                return _rank;
+            }
+        }
+        internal int Level
+        {
+            get
+            {
+                return _level;
+            }
+        }
+        internal int RequiredXP
+        {
+            get
+            {
+                return _requiredExp;
+            }
+        }
+        internal int FuseXP
+        {
+            get
+            {
+                return _fuseExp;
+            }
+        }
+        internal int FuseCost
+        {
+            get
+            {
+                return _fuseCost;
+            }
+        }
+        internal int DeployCost
+        {
+            get
+            {
+                return _deployCost;
+            }
+        }
+        internal float DeployDelay
+        {
+            get
+            {
+                return _deployDelay;
+            }
+        }
+        internal float Cooldown
+        {
+            get
+            {
+                return _cooldown;
+            }
+        }
+        internal float Duration
+        {
+            get
+            {
+                return _duration;
+            }
+        }
+        internal int NumberOfAgents
+        {
+            get
+            {
+                return _numberOfAgents;
+            }
+        }
+        internal int DamageOfAgents
+        {
+            get
+            {
+                return _damageOfAgents;
+            }
+        }
+        internal float CommandRadius
+        {
+            get
+            {
+                return _commandRadius;
+            }
+        }
+        internal float RadiusOfAgents
+        {
+            get
+            {
+                return _radiusOfAgents;
+            }
+        }
+        #endregion
 
         public static implicit operator bool(CommandStat o)
         {

@@ -105,7 +105,11 @@ namespace UnityEngine
         public static string productName { get; set; } = "Game";
         public static int targetFrameRate { get; set; } = -1;
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
+        /// <summary>A phone on a network.</summary>
+        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
     }
+
+    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
     public static class PlayerPrefs
     {
