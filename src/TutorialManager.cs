@@ -1,4 +1,5 @@
 using UnityEngine;
+using CharacterModule;
 
 /// <summary>
 /// Knows whether a tutorial is running and the rules the battle code reads while it runs; marks the
@@ -17,6 +18,8 @@ public class TutorialManager : MonoBehaviour
     public TutorialType currentTutorial = TutorialType.None;
     public bool generateResources = true;
     public bool losePoints = true;
+
+    bool _enemySpawned;
 
     void Awake()
     {
@@ -37,17 +40,50 @@ public class TutorialManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The tutorial battle keeps no clock and the match itself does not end it when a side's
-    /// points run out, so it ends here then.
+    /// The tutorial battle shows no intro, so its wait ends as soon as the match is starting. The
+    /// match runs no bot think loop in the tutorial, so the tutorial's enemy squad is spawned here
+    /// once the match runs. The battle keeps no clock and the match itself does not end it when a
+    /// side's points run out, so it ends here then.
     /// </summary>
     void Update()
     {
         MatchManager match = MatchManager.instance;
-        if (IsInTutorial() && match && match.isServer && match.matchStarted && !match.resultSequence
-            && (match.team0score <= 0 || match.team1score <= 0))
+        if (!IsInTutorial() || !match || !match.isServer)
+        {
+            return;
+        }
+        if (match.matchStarting)
+        {
+            match.StopPrebattleAnim();
+        }
+        if (match.matchStarted && !match.resultSequence && !_enemySpawned)
+        {
+            _enemySpawned = true;
+            SpawnEnemy();
+        }
+        if (match.matchStarted && !match.resultSequence && (match.team0score <= 0 || match.team1score <= 0))
         {
             match.RpcBaseCaptured();
         }
+    }
+
+    /// <summary>
+    /// Picks the unit and its positions as the match's bot does.
+    /// </summary>
+    void SpawnEnemy()
+    {
+        CharacterManager.CharacterTypes type = CharacterManager.CharacterTypes.LIGHT_INFANTRY;
+        int rank = 1;
+        int level = 1;
+        BotAI.Configure();
+        BotAI.NextUnitToSpawn(ref type, ref rank, ref level);
+        Vector3 spawnPos = BotAI.GetSpawnPosition();
+        Vector3 targetPos = BotAI.BotFindTargetPosition(spawnPos);
+        if (type == CharacterManager.CharacterTypes.PARATROOPER)
+        {
+            spawnPos = targetPos + Vector3.up * 260f;
+        }
+        MatchManager.instance.SpawnBotAt(1, type, rank, level, spawnPos, targetPos);
     }
 
     public bool IsInTutorial()
@@ -58,6 +94,7 @@ public class TutorialManager : MonoBehaviour
     public void StartTutorial(TutorialType type)
     {
         currentTutorial = type;
+        _enemySpawned = false;
         generateResources = true;
         losePoints = true;
     }
