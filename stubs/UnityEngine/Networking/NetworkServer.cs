@@ -66,6 +66,8 @@ namespace UnityEngine.Networking
             {
                 var netId = new NetworkInstanceId(s_NextNetId++);
                 s_Objects[netId] = obj;
+                foreach (NetworkBehaviour b in obj.GetComponents<NetworkBehaviour>())
+                    s_SyncVarValues[b] = SyncVarValues(b);
                 id.OnStartServer(netId);
             }
             return id;
@@ -121,6 +123,16 @@ namespace UnityEngine.Networking
             return s_Hooks[type] = list.ToArray();
         }
 
+        // The hooked fields' values as they are now, from which a later change is seen.
+        static object[] SyncVarValues(NetworkBehaviour b)
+        {
+            var hooks = Hooks(b.GetType());
+            object[] values = new object[hooks.Length];
+            for (int i = 0; i < hooks.Length; i++)
+                values[i] = hooks[i].Key.GetValue(b);
+            return values;
+        }
+
         static void RunSyncVarHooks()
         {
             if (!active || !NetworkClient.active)
@@ -137,10 +149,7 @@ namespace UnityEngine.Networking
                     object[] seen;
                     if (!s_SyncVarValues.TryGetValue(b, out seen))
                     {
-                        seen = new object[hooks.Length];
-                        for (int i = 0; i < hooks.Length; i++)
-                            seen[i] = hooks[i].Key.GetValue(b);
-                        s_SyncVarValues[b] = seen;
+                        s_SyncVarValues[b] = SyncVarValues(b);
                         continue;
                     }
                     for (int i = 0; i < hooks.Length && b; i++)
