@@ -124,10 +124,12 @@ public class SquadSelectionScreen : MonoBehaviour
     /// <summary>
     /// New cards that were shown are marked viewed on the server and locally, so the badge
     /// refresh that follows the reply counts them no longer; they keep their NEW label until the
-    /// screen closes.
+    /// screen closes. A page built while the screen is hidden marks nothing.
     /// </summary>
     private void MarkViewed(List<string> shown)
     {
+        if (!gameObject.activeInHierarchy)
+            return;
         List<string> units = new List<string>();
         List<string> commands = new List<string>();
         foreach (string id in shown)
