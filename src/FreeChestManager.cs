@@ -19,6 +19,11 @@ public class FreeChestManager : MonoBehaviour
     static int s_MaxStack = 1;
     static TimeSpan s_Interval = TimeSpan.Zero;
 
+    void Awake()
+    {
+        ProfileManager.OnCurrencyUpdate += OnCurrencyUpdate;
+    }
+
     void Update()
     {
         if (chestStatusInited && s_Interval > TimeSpan.Zero && currentChestAmount < s_MaxStack && DateTime.UtcNow >= nextChestReceiveTime)
@@ -29,7 +34,19 @@ public class FreeChestManager : MonoBehaviour
 
     void OnDestroy()
     {
+        ProfileManager.OnCurrencyUpdate -= OnCurrencyUpdate;
         intervalInited = chestStatusInited = false;
+    }
+
+    /// <summary>
+    /// Keys count towards what the chest indicator shows, so a change of balance is a chest update.
+    /// </summary>
+    static void OnCurrencyUpdate()
+    {
+        if (onChestUpdated != null)
+        {
+            onChestUpdated();
+        }
     }
 
     public static void InitChestStatus(DateTime lastChestReceived, int chestsInStack)
