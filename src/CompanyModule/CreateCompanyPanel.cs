@@ -126,8 +126,7 @@ namespace CompanyModule
 
         internal void ChangeCompanyType()
         {
-			// This always sets the clan to open, so the type never switches to closed here.
-			_openCompany = true;
+			_openCompany = !_openCompany;
             SetTypeLabel();
         }
 
