@@ -15,7 +15,7 @@ namespace UnityEngine
 
         internal Transform() { }
 
-        public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
+        public Vector3 localPosition { get { return m_LocalPosition; } set { if (Valid(value, "localPosition")) m_LocalPosition = value; } }
         public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
         public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
         internal Vector3 lossyScale { get { return m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale); } }
@@ -23,7 +23,16 @@ namespace UnityEngine
         public Vector3 position
         {
             get { return m_Parent == null ? m_LocalPosition : m_Parent.TransformPoint(m_LocalPosition); }
-            set { m_LocalPosition = m_Parent == null ? value : m_Parent.InverseTransformPoint(value); }
+            set { if (Valid(value, "position")) m_LocalPosition = m_Parent == null ? value : m_Parent.InverseTransformPoint(value); }
+        }
+
+        // As the engine does, a non-finite position is refused with an error and the old one kept.
+        bool Valid(Vector3 v, string what)
+        {
+            if (float.IsFinite(v.x) && float.IsFinite(v.y) && float.IsFinite(v.z))
+                return true;
+            Debug.LogError("transform." + what + " assign attempt for '" + name + "' is not valid. Input " + what + " is " + v + ".");
+            return false;
         }
         public Quaternion rotation
         {
