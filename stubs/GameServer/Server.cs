@@ -171,6 +171,12 @@ namespace GameServer
             }
         }
 
+        /// <summary>A header value read as the UTF-8 bytes the client sent; the listener reads each byte as a character.</summary>
+        static string Utf8(string value)
+        {
+            return value == null ? null : Encoding.UTF8.GetString(Encoding.Latin1.GetBytes(value));
+        }
+
         /// <summary>Routes on the method and the literal path segments; the other segments are the ids, in order.</summary>
         Tuple<int, string> Handle(string method, string path, NameValueCollection headers, string body)
         {
@@ -195,7 +201,7 @@ namespace GameServer
                     case "GET commandstats": reply = _commandStats; break;
                     case "GET building": reply = _buildings; break;
                     case "GET weapon": reply = _weapons; break;
-                    case "GET player": reply = GetPlayer(headers["x-dev"], headers["x-name"]); break;
+                    case "GET player": reply = GetPlayer(Utf8(headers["x-dev"]), Utf8(headers["x-name"])); break;
                     case "POST player/update": reply = UpdatePlayer(PlayerById(id(0)), Bundle(body)); break;
                     case "GET player/renew_token": reply = RenewToken(PlayerById(id(0))); break;
                     case "GET player_unit": reply = CardsJson(PlayerById(id(0), "[]"), true); break;

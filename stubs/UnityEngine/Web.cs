@@ -9,7 +9,8 @@ namespace UnityEngine
 {
     static class Http
     {
-        static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        // Header values go as UTF-8 bytes, as a phone's HTTP stack sends them.
+        static readonly HttpClient s_Client = new HttpClient(new SocketsHttpHandler { RequestHeaderEncodingSelector = (name, request) => Encoding.UTF8 }) { Timeout = TimeSpan.FromSeconds(30) };
 
         // Returns the body; error is set on a failed connection or a status of 400 and up (the body stays readable).
         internal static byte[] Send(string method, string url, byte[] body, IDictionary<string, string> headers, out string error)
