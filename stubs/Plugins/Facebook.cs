@@ -1,6 +1,11 @@
-// Stand-in for the Facebook sign-in SDK that SocialManager uses: it initialises, and answers as
-// for a user who does not sign in (login cancelled, so no friends are read).
+// Stand-in for the Facebook sign-in SDK that SocialManager uses: it initialises, answers a login
+// as a user who signs in, and then answers the friends query with the friends listed in
+// friends.json beside this file.
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+using UnityEngine;
 
 namespace Facebook.Unity
 {
@@ -27,8 +32,10 @@ namespace Facebook.Unity
 
     public static class FB
     {
+        static FB() { Host.onReset += () => IsInitialized = IsLoggedIn = false; }
+
         public static bool IsInitialized { get; private set; }
-        public static bool IsLoggedIn { get { return false; } }
+        public static bool IsLoggedIn { get; private set; }
 
         public static void Init(InitDelegate onInitComplete)
         {
@@ -38,12 +45,27 @@ namespace Facebook.Unity
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
-            callback(new Result { Error = "login cancelled" });
+            IsLoggedIn = true;
+            callback(new Result { ResultDictionary = new Dictionary<string, object>() });
         }
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
         {
-            callback(new Result { Error = "not logged in" });
+            if (!IsLoggedIn)
+            {
+                callback(new Result { Error = "not logged in" });
+                return;
+            }
+            List<object> friends = new List<object>();
+            string path = Path.Combine(AppContext.BaseDirectory, "Plugins", "friends.json");
+            foreach (JsonElement friend in JsonDocument.Parse(File.ReadAllText(path)).RootElement.EnumerateArray())
+            {
+                Dictionary<string, object> entry = new Dictionary<string, object>();
+                foreach (JsonProperty field in friend.EnumerateObject())
+                    entry[field.Name] = field.Value.ToString();
+                friends.Add(entry);
+            }
+            callback(new Result { ResultDictionary = new Dictionary<string, object> { { "data", friends } } });
         }
     }
 }
