@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 
 namespace Player
@@ -44,9 +43,6 @@ namespace Player
                         return true;
                     case "click":
                         UICamera.Click(Find(rest));
-                        break;
-                    case "call":
-                        Call(words);
                         break;
                     case "type":
                         Type(words);
@@ -170,10 +166,12 @@ namespace Player
             UISprite sprite = t.GetComponent<UISprite>();
             UIInput input = t.GetComponent<UIInput>();
             UIProgressBar bar = t.GetComponent<UIProgressBar>();
+            AudioSource source = t.GetComponent<AudioSource>();
             if (label != null) line += " \"" + label.text + "\"";
             if (sprite != null) line += " [" + sprite.spriteName + "]";
             if (input != null) line += " input \"" + input.value + "\"";
             if (bar != null) line += " value " + bar.value.ToString("0.##", CultureInfo.InvariantCulture);
+            if (source != null && source.isPlaying) line += " playing " + source.playingClip.name;
             m_Out.WriteLine(line);
             for (int i = 0; i < t.childCount; i++)
             {
@@ -182,36 +180,6 @@ namespace Player
                     Print(t.GetChild(i), depth + 1);
                 }
             }
-        }
-
-        /// <summary>
-        /// A button that the editor wired to METHOD of a component on PATH: call PATH METHOD [ARG].
-        /// </summary>
-        void Call(string[] words)
-        {
-            int at;
-            GameObject go = FindIn(words, 1, 1, out at);
-            string method = words[at];
-            string arg = at + 1 < words.Length ? string.Join(" ", words, at + 1, words.Length - at - 1) : null;
-            foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
-            {
-                MethodInfo m = mb.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-                if (m == null)
-                {
-                    continue;
-                }
-                ParameterInfo[] ps = m.GetParameters();
-                object[] args = ps.Length == 0 ? null : new object[] { Argument(ps[0].ParameterType, arg) };
-                m.Invoke(m.IsStatic ? null : mb, args);
-                return;
-            }
-            throw new ArgumentException("no " + method + " on " + go.name);
-        }
-
-        static object Argument(Type type, string word)
-        {
-            if (type.IsEnum) return Enum.Parse(type, word, true);
-            return type == typeof(string) ? word : Convert.ChangeType(word, type, CultureInfo.InvariantCulture);
         }
 
         void Type(string[] words)

@@ -1,5 +1,6 @@
 // Part of the start (stand-in for the Unity player): the first scene, one kept object holding the
 // managers that load config, stats and the profile before the Lobby.
+using System.Reflection;
 using UnityEngine;
 using WeaponModule;
 
@@ -21,13 +22,28 @@ namespace Player
             audio.musicSource = Ui.Go("Music", go.transform).AddComponent<AudioSource>();
             audio.ambientSource = Ui.Go("Ambience", go.transform).AddComponent<AudioSource>();
             audio.audioListener = Ui.Go("Listener", go.transform).transform;
-            audio.menuMusic = new AudioClip { name = "menu_music" };
-            audio.battleMusic = new AudioClip { name = "battle_music" };
+            audio.musicSource.loop = audio.ambientSource.loop = true;
+            audio.ambientSource.clip = Clip("ambience");
+            foreach (FieldInfo field in typeof(AudioManager).GetFields())
+            {
+                if (field.FieldType == typeof(AudioClip))
+                {
+                    field.SetValue(audio, Clip(field.Name));
+                }
+            }
             go.AddComponent<NotificationManager>();
             go.AddComponent<PurchaseManager>();
             BuildConfig config = go.AddComponent<BuildConfig>();
             config.hockeyAndroidScript = go.AddComponent<HockeyAppAndroid>();
             config.deltaDnaScript = go.AddComponent<DeltaDNAConfig>();
+        }
+
+        /// <summary>
+        /// A blank placeholder clip, named after what it stands for, two seconds long.
+        /// </summary>
+        static AudioClip Clip(string name)
+        {
+            return new AudioClip { name = name, length = 2f };
         }
     }
 }

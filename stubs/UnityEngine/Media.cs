@@ -74,14 +74,20 @@ namespace UnityEngine
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) { }
     }
 
-    public class AudioClip : Object { }
+    public class AudioClip : Object
+    {
+        public float length { get; internal set; }
+    }
 
     public class AudioListener : Behaviour { }
 
-    // A clip here has no length: isPlaying stays true only while a looping clip plays.
+    // A clip plays for its length, a looping one until it is stopped; nothing is heard.
     public class AudioSource : Behaviour
     {
         bool m_Playing;
+        float m_End;
+        AudioClip m_OneShot;
+        float m_OneShotEnd;
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
@@ -92,10 +98,19 @@ namespace UnityEngine
         public float spread { get; set; }
         public AudioRolloffMode rolloffMode { get; set; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
-        public bool isPlaying { get { return m_Playing && clip != null && loop; } }
-        public void Play() { m_Playing = true; }
-        public void Stop() { m_Playing = false; }
-        public void PlayOneShot(AudioClip clip) { }
+        public bool isPlaying { get { return playingClip != null; } }
+        // The one-shot while it lasts, else the clip while it plays.
+        internal AudioClip playingClip
+        {
+            get
+            {
+                if (m_OneShot != null && Time.time < m_OneShotEnd) return m_OneShot;
+                return m_Playing && clip != null && (loop || Time.time < m_End) ? clip : null;
+            }
+        }
+        public void Play() { m_Playing = true; m_End = Time.time + (clip != null ? clip.length : 0f); }
+        public void Stop() { m_Playing = false; m_OneShot = null; }
+        public void PlayOneShot(AudioClip clip) { m_OneShot = clip; m_OneShotEnd = Time.time + clip.length; }
     }
 
     public class ParticleSystem : Component
