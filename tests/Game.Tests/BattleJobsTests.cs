@@ -72,6 +72,8 @@ namespace Game.Tests
             string intro = g.Do("show HUD/PreBattle/BattleStart");
             Assert.Contains("PlayerName \"Veteran\"", intro);
             Assert.Contains("OpponentName \"" + MatchManager.instance.team1name + "\"", intro);
+            Assert.Contains("PlayerRank [" + ProfileManager.GetRankIconNameForXP(MatchManager.instance.team0xp) + "]", intro);
+            Assert.Contains("OpponentRank [" + ProfileManager.GetRankIconNameForXP(MatchManager.instance.team1xp) + "]", intro);
             Assert.True(g.RunUntil(() => MatchManager.instance.matchStarted, 5));
             Assert.DoesNotContain("BattleStart", g.Do("show HUD/PreBattle"));
             var points = CaptureAreaComponent.allInstances;
@@ -126,7 +128,8 @@ namespace Game.Tests
         public void J36_TutorialOfANewDevice()
         {
             using GameHarness g = new GameHarness("tutorial-device");
-            Assert.True(g.RunUntil(() => MatchManager.instance && MatchManager.instance.matchStarted, 40));
+            Assert.True(g.RunUntil(() => MatchManager.instance && MatchManager.instance.matchStarting, 40));
+            Assert.True(g.RunUntil(() => MatchManager.instance.matchStarted, 1));
             Assert.Equal(MatchCategory.Tutorial, NGNetworkManager.instance._matchCategory);
             Assert.Equal("Sgt. Brandt", MatchManager.instance.team1name);
             Assert.Equal(80, MatchManager.instance.team0score);
@@ -135,8 +138,11 @@ namespace Game.Tests
             Assert.Contains("Image [UnitIcon_LIGHT_INFANTRY]", hud);
             Assert.Contains("Image [UnitIcon_MORTAR]", hud);
             Assert.DoesNotContain("Card3", hud);
-            g.Run(10);
-            Assert.DoesNotContain(Squad.allInstances, s => s.isBot);
+            Assert.True(g.RunUntil(() => Squad.allInstances.Any(s => s.isBot && s.characters.Count > 0), 5));
+            Squad bot = Squad.allInstances.First(s => s.isBot);
+            Assert.Equal(1, bot.team);
+            CaptureAreaComponent target = CaptureAreaComponent.allInstances.OrderBy(p => ToolKit.Distance2D(p.transform.position, bot.movement.wantedSquadPosition)).First();
+            Assert.NotEqual(CaptureAreaComponent.PointType.Flag, target.CurrentType);
             g.Do("click HUD/Quit");
             Assert.True(g.RunUntil(() => !MatchManager.instance && LobbyMainMenu.instance, 10));
             Assert.True(g.Server.State.Players.First(p => p.Device == "tutorial-device").TutorialCompleted);
@@ -311,9 +317,15 @@ namespace Game.Tests
         public void J46_BattleMusicAndBackToMenuMusic()
         {
             using GameHarness g = Battle();
-            Assert.Equal("battle_music", AudioManager.instance.musicSource.clip.name);
+            string battle = g.Do("show Managers");
+            Assert.Contains("Music playing battleMusic", battle);
+            Assert.Contains("Ambience playing ambience", battle);
+            MatchManager.instance.team1score = 90;
             TimeOut(g);
-            Assert.Equal("menu_music", AudioManager.instance.musicSource.clip.name);
+            string lobby = g.Do("show Managers");
+            Assert.Contains("Music playing menuMusic", lobby);
+            Assert.Contains("playing victorySound", lobby);
+            Assert.DoesNotContain("Ambience playing", lobby);
         }
 
         // The rules the jobs rest on.
@@ -356,6 +368,20 @@ namespace Game.Tests
             g.Do("doubletap " + Screen(-45, -20));
             Assert.True(g.RunUntil(() => depot.CurrentTeamOwner == -1, 10));
             Assert.Equal(0, MatchManager.instance.team0scorecapincrease);
+        }
+
+        [Fact]
+        public void Rules_TwoSquadsDroppedAtOnceKeepFinitePositions()
+        {
+            using GameHarness g = Battle();
+            MatchManager.instance.team0manpower = 10;
+            g.Run(0.2f);
+            g.Do("drag HUD/CardSelection/Cards/Card0 600 460");
+            g.Do("drag HUD/CardSelection/Cards/Card1 700 460");
+            g.Run(3);
+            var own = Squad.allInstances.Where(s => s.team == 0 && s.characters.Count > 0).ToList();
+            Assert.Equal(2, own.Count);
+            Assert.All(own.SelectMany(s => s.characters), c => Assert.True(float.IsFinite(c.transform.position.x) && float.IsFinite(c.transform.position.z)));
         }
 
         [Fact]

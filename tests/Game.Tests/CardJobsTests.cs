@@ -113,10 +113,10 @@ namespace Game.Tests
             g.Run(5f);
             Assert.Null(Card(g, "v-u5"));
             Assert.Null(Card(g, "v-u6"));
-            Assert.Equal(5, Card(g, "v-u2").Level);
+            Assert.Equal(4, Card(g, "v-u2").Level);
             Assert.Equal(19800, Stored(g).Gold);
             Assert.Contains("Amount \"19800\"", g.Do("show UI Root/TopMenu/Gold"));
-            Assert.Contains("Level \"Level 5\"", g.Do("show UI Root/CardInfoUpgrade"));
+            Assert.Contains("Level \"Level 4\"", g.Do("show UI Root/CardInfoUpgrade"));
         }
 
         [Fact]

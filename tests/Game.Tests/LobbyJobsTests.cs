@@ -72,9 +72,12 @@ namespace Game.Tests
         public void J05_TypingANameSavesIt()
         {
             using GameHarness g = Lobby(Veteran);
-            g.Do("type UI Root/Lobby/PlayerName General Vet");
+            g.Do("type UI Root/Lobby/PlayerName Général Müller");
             g.Run(1f);
-            Assert.Equal("General Vet", Stored(g, Veteran).Name);
+            Assert.Equal("Général Müller", Stored(g, Veteran).Name);
+            g.Do("click UI Root/BottomMenu/Leaderboard");
+            g.Run(1f);
+            Assert.Contains("Name \"Général Müller\"", g.Do("show UI Root/Leaderboard"));
         }
 
         [Fact]
@@ -145,6 +148,7 @@ namespace Game.Tests
         {
             using GameHarness g = Lobby(Veteran);
             int units = Stored(g, Veteran).Units.Count;
+            g.Do("click UI Root/BottomMenu/Cards");
             g.Do("click UI Root/BottomMenu/Chests");
             g.Do("click UI Root/Chests/Grid/Chest_silver_chest");
             g.Do("click UI Root/Chests/Unlock");
@@ -159,6 +163,8 @@ namespace Game.Tests
             Assert.Contains("Image [UnitIcon_", card);
             Assert.Equal(units + 1, Stored(g, Veteran).Units.Count);
             Assert.Equal(units + 1, PlayerUnitsModule.PlayerUnitsManager._playerunits.Count);
+            Assert.True(Stored(g, Veteran).Units.Last().IsNew);
+            Assert.Contains("Amount \"1\"", g.Do("show UI Root/BottomMenu/Cards/NewCards"));
             g.Do("click UI Root/CollectDialog/Card/Collect");
             Assert.Contains("nothing shown", g.Do("show UI Root/CollectDialog"));
         }
@@ -181,6 +187,9 @@ namespace Game.Tests
             Assert.True(GUIManager.instance.chestPanel.GetComponent<ChestMenu>().freeChestTimer.enabled);
             Assert.Contains("Timer \"NEXT AVAILABLE IN: 4H 0MIN\"", g.Do("show UI Root/Chests"));
             Assert.Contains("Amount \"14\"", g.Do("show UI Root/BottomMenu/Chests/Badge"));
+            g.Do("click UI Root/Chests/Grid/Chest_silver_chest");
+            g.Do("click UI Root/Chests/Unlock");
+            Assert.Contains("Amount \"11\"", g.Do("show UI Root/BottomMenu/Chests/Badge"));
         }
 
         [Fact]
@@ -231,10 +240,13 @@ namespace Game.Tests
             g.Do("click UI Root/CompanyCreate/SelectBadge");
             g.Do("click UI Root/BadgeSelection/Grid/Badge(Clone)");
             g.Do("click UI Root/BadgeSelection/Select");
+            g.Do("click UI Root/CompanyCreate/ChangeType");
+            Assert.Contains("Type \"CLOSED\"", g.Do("show UI Root/CompanyCreate"));
             g.Do("click UI Root/CompanyCreate/Create");
             Assert.True(g.RunUntil(() => GUIManager.CurrentPanel == GUIManager.Panel.CompanyChatPanel, 10f));
             GameServer.Clan clan = g.Server.State.Clans.First(c => c.Name == "Steel Rain");
             Assert.Equal("Badge_01", clan.Badge);
+            Assert.Equal("CLOSED", clan.Type);
             Assert.Equal(clan.Id, Stored(g, Veteran).Clan);
             Assert.Contains("Amount \"15000\"", g.Do("show UI Root/TopMenu/Gold"));
         }
@@ -242,15 +254,24 @@ namespace Game.Tests
         [Fact]
         public void J23_TheLeaderEditsTheSettings()
         {
-            using GameHarness g = Lobby(Officer);
-            g.Do("click UI Root/BottomMenu/Company");
-            g.Do("click UI Root/CompanyChat/Info");
-            g.Do("click UI Root/CompanyInfo/Settings");
-            Assert.Contains("Update", g.Do("show UI Root/CompanyCreate"));
-            g.Do("type UI Root/CompanyCreate/Description Night raids only");
-            g.Do("click UI Root/CompanyCreate/Update");
-            Assert.True(g.RunUntil(() => GUIManager.CurrentPanel == GUIManager.Panel.CompanyChatPanel, 10f));
-            Assert.Equal("Night raids only", g.Server.State.Clans.First(c => c.Id == "c-wolves").Description);
+            GameHarness g = new GameHarness(Officer);
+            using (g)
+            {
+                g.Server.State.Clans.First(c => c.Id == "c-wolves").Type = "CLOSED";
+                Assert.True(g.RunUntil(() => ProfileManager.Instance && ProfileManager.Instance.Loaded && GUIManager.instance, 30f));
+                g.Run(1f);
+                g.Do("click UI Root/BottomMenu/Company");
+                g.Do("click UI Root/CompanyChat/Info");
+                g.Do("click UI Root/CompanyInfo/Settings");
+                Assert.Contains("Update", g.Do("show UI Root/CompanyCreate"));
+                g.Do("type UI Root/CompanyCreate/Description Night raids only");
+                g.Do("click UI Root/CompanyCreate/ChangeType");
+                g.Do("click UI Root/CompanyCreate/Update");
+                Assert.True(g.RunUntil(() => GUIManager.CurrentPanel == GUIManager.Panel.CompanyChatPanel, 10f));
+                GameServer.Clan clan = g.Server.State.Clans.First(c => c.Id == "c-wolves");
+                Assert.Equal("Night raids only", clan.Description);
+                Assert.Equal("OPEN", clan.Type);
+            }
         }
 
         [Fact]
@@ -333,7 +354,11 @@ namespace Game.Tests
             Assert.Contains("Connect", g.Do("show UI Root/CompanyFriends"));
             g.Do("click UI Root/CompanyFriends/Connect");
             Assert.DoesNotContain("Connect", g.Do("show UI Root/CompanyFriends"));
-            Assert.Equal(0, GUIManager.instance._companyFriendsPanel.GetComponent<FriendsPanel>().Grid.transform.childCount);
+            Assert.Equal(3, GUIManager.instance._companyFriendsPanel.GetComponent<FriendsPanel>().Grid.transform.childCount);
+            g.Do("click UI Root/CompanyMenu/Search");
+            g.Do("click UI Root/CompanyMenu/Friends");
+            Assert.Equal(3, GUIManager.instance._companyFriendsPanel.GetComponent<FriendsPanel>().Grid.transform.childCount);
+            Assert.DoesNotContain("Connect", g.Do("show UI Root/CompanyFriends"));
         }
 
         [Fact]
