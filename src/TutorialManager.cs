@@ -56,12 +56,16 @@ public class TutorialManager : MonoBehaviour
         {
             match.StopPrebattleAnim();
         }
-        if (match.matchStarted && !match.resultSequence && !_enemySpawned)
+        if (!match.matchStarted || match.resultSequence)
+        {
+            return;
+        }
+        if (!_enemySpawned)
         {
             _enemySpawned = true;
             SpawnEnemy();
         }
-        if (match.matchStarted && !match.resultSequence && (match.team0score <= 0 || match.team1score <= 0))
+        if (match.team0score <= 0 || match.team1score <= 0)
         {
             match.RpcBaseCaptured();
         }

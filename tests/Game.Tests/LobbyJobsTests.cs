@@ -254,24 +254,21 @@ namespace Game.Tests
         [Fact]
         public void J23_TheLeaderEditsTheSettings()
         {
-            GameHarness g = new GameHarness(Officer);
-            using (g)
-            {
-                g.Server.State.Clans.First(c => c.Id == "c-wolves").Type = "CLOSED";
-                Assert.True(g.RunUntil(() => ProfileManager.Instance && ProfileManager.Instance.Loaded && GUIManager.instance, 30f));
-                g.Run(1f);
-                g.Do("click UI Root/BottomMenu/Company");
-                g.Do("click UI Root/CompanyChat/Info");
-                g.Do("click UI Root/CompanyInfo/Settings");
-                Assert.Contains("Update", g.Do("show UI Root/CompanyCreate"));
-                g.Do("type UI Root/CompanyCreate/Description Night raids only");
-                g.Do("click UI Root/CompanyCreate/ChangeType");
-                g.Do("click UI Root/CompanyCreate/Update");
-                Assert.True(g.RunUntil(() => GUIManager.CurrentPanel == GUIManager.Panel.CompanyChatPanel, 10f));
-                GameServer.Clan clan = g.Server.State.Clans.First(c => c.Id == "c-wolves");
-                Assert.Equal("Night raids only", clan.Description);
-                Assert.Equal("OPEN", clan.Type);
-            }
+            using GameHarness g = new GameHarness(Officer);
+            g.Server.State.Clans.First(c => c.Id == "c-wolves").Type = "CLOSED";
+            Assert.True(g.RunUntil(() => ProfileManager.Instance && ProfileManager.Instance.Loaded && GUIManager.instance, 30f));
+            g.Run(1f);
+            g.Do("click UI Root/BottomMenu/Company");
+            g.Do("click UI Root/CompanyChat/Info");
+            g.Do("click UI Root/CompanyInfo/Settings");
+            Assert.Contains("Update", g.Do("show UI Root/CompanyCreate"));
+            g.Do("type UI Root/CompanyCreate/Description Night raids only");
+            g.Do("click UI Root/CompanyCreate/ChangeType");
+            g.Do("click UI Root/CompanyCreate/Update");
+            Assert.True(g.RunUntil(() => GUIManager.CurrentPanel == GUIManager.Panel.CompanyChatPanel, 10f));
+            GameServer.Clan clan = g.Server.State.Clans.First(c => c.Id == "c-wolves");
+            Assert.Equal("Night raids only", clan.Description);
+            Assert.Equal("OPEN", clan.Type);
         }
 
         [Fact]
