@@ -43,11 +43,7 @@ public class CampaignItem : MonoBehaviour
             return;
 
         m_SelectedItem = this;
-        network._matchCategory = MatchCategory.CampaignMatch;
-        network._matchType = m_Data.Type;
-        network.CurrentMatchID = 0;
-        network.IsHosting = true;
         GUIManager.instance.ShowConnectingScreen(MatchCategory.CampaignMatch);
-        network.StartHost();
+        network.HostMatch(MatchCategory.CampaignMatch, m_Data.Type);
     }
 }

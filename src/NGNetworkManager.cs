@@ -77,12 +77,20 @@ public class NGNetworkManager : NetworkManager
     }
 
     /// <summary>
-    /// The first-time tutorial: a match of the player's own on this device, without the matchmaker.
+    /// The first-time tutorial, a match of the player's own.
     /// </summary>
     public void SetupTutorialMatch()
     {
-        _matchCategory = MatchCategory.Tutorial;
-        _matchType = MatchType.VictoryPointControl;
+        HostMatch(MatchCategory.Tutorial, MatchType.VictoryPointControl);
+    }
+
+    /// <summary>
+    /// A match of the player's own on this device, without the matchmaker.
+    /// </summary>
+    public void HostMatch(MatchCategory category, MatchType type)
+    {
+        _matchCategory = category;
+        _matchType = type;
         CurrentMatchID = 0;
         IsHosting = true;
         StartHost();
@@ -166,6 +174,7 @@ public class NGNetworkManager : NetworkManager
         {
             match.ClearInvalidMatch();
         }
+        GUIManager.instance.HideConnectingScreen();
         base.OnClientDisconnect(conn);
     }
 

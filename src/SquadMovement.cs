@@ -56,7 +56,6 @@ public class SquadMovement : NGNetworkBehaviour
         position = path[0];
         wantedSquadPosition = orderedPosition = path[path.Count - 1];
 
-        List<Vector3> points = new List<Vector3>(path);
         for (int i = 0; i < squad.characters.Count; i++)
         {
             Character c = squad.characters[i];
@@ -65,7 +64,7 @@ public class SquadMovement : NGNetworkBehaviour
 
             c.movement.squad = squad;
             c.movement.wantedPosition = Vector3.zero;
-            c.movement.SetWaypoints(points);
+            c.movement.SetWaypoints(path);
         }
         RebuildTrail();
     }

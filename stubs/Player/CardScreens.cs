@@ -46,7 +46,7 @@ namespace Player
             return frame.gameObject;
         }
 
-        static void Fill(Transform card, out UISprite image, out UILabel name, out UILabel level, out CardStars stars)
+        internal static void Fill(Transform card, out UISprite image, out UILabel name, out UILabel level, out CardStars stars)
         {
             image = Ui.Sprite(card, "Image");
             name = Ui.Label(card, "Name");
@@ -124,10 +124,7 @@ namespace Player
             gm.cardInfoPanel = panel;
             CardInfoPanel info = panel.AddComponent<CardInfoPanel>();
             Transform t = panel.transform;
-            info.cardName = Ui.Label(t, "Name");
-            info.levelLabel = Ui.Label(t, "Level");
-            info.imageSprite = Ui.Sprite(t, "Image");
-            info.cardStars = Ui.Stars(t);
+            Fill(t, out info.imageSprite, out info.cardName, out info.levelLabel, out info.cardStars);
             info.cardTypeSprite = Ui.Sprite(t, "Type");
             info.descriptionLabel = Ui.Label(t, "Description");
             info.xpLabel = Ui.Label(t, "XP");
@@ -154,10 +151,7 @@ namespace Player
             gm.cardUpgradePanel = panel;
             CardUpgradePanel upgrade = panel.AddComponent<CardUpgradePanel>();
             Transform t = panel.transform;
-            upgrade.cardName = Ui.Label(t, "Name");
-            upgrade.levelLabel = Ui.Label(t, "Level");
-            upgrade.imageSprite = Ui.Sprite(t, "Image");
-            upgrade.cardStars = Ui.Stars(t);
+            Fill(t, out upgrade.imageSprite, out upgrade.cardName, out upgrade.levelLabel, out upgrade.cardStars);
             upgrade.cardTypeSprite = Ui.Sprite(t, "Type");
             upgrade.descriptionLabel = Ui.Label(t, "Description");
             upgrade.xpLabel = Ui.Label(t, "XP");
@@ -195,10 +189,7 @@ namespace Player
             gm.cardInfoUpgradePanel = panel;
             CardInfoUpgrade result = panel.AddComponent<CardInfoUpgrade>();
             Transform t = panel.transform;
-            result.unitName = Ui.Label(t, "Name");
-            result.levelLabel = Ui.Label(t, "Level");
-            result.imageSprite = Ui.Sprite(t, "Image");
-            result.cardStars = Ui.Stars(t);
+            Fill(t, out result.imageSprite, out result.unitName, out result.levelLabel, out result.cardStars);
             result.cardTypeSprite = Ui.Sprite(t, "Type");
             result.descriptionLabel = Ui.Label(t, "Description");
             result.xpLabel = Ui.Label(t, "XP");

@@ -130,12 +130,11 @@ namespace Player
         }
 
         /// <summary>
-        /// The longest run of words from start that names an object, since names hold spaces;
-        /// keep words are left after it.
+        /// The longest run of words from start that names an object, since names hold spaces.
         /// </summary>
-        static GameObject FindIn(string[] words, int start, int keep, out int next)
+        static GameObject FindIn(string[] words, int start, out int next)
         {
-            for (next = words.Length - keep; next > start; next--)
+            for (next = words.Length; next > start; next--)
             {
                 GameObject go = TryFind(string.Join(" ", words, start, next - start));
                 if (go != null)
@@ -185,7 +184,7 @@ namespace Player
         void Type(string[] words)
         {
             int at;
-            UIInput input = FindIn(words, 1, 0, out at).GetComponent<UIInput>();
+            UIInput input = FindIn(words, 1, out at).GetComponent<UIInput>();
             if (input == null)
             {
                 throw new ArgumentException("no input there");

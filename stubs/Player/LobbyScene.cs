@@ -280,10 +280,8 @@ namespace Player
             unlock.m_CollectUnitAnimator = unlock.m_CollectUnitObj.AddComponent<Animator>();
             unlock.m_CardInfoPanel = unlock.m_CollectUnitObj.AddComponent<CardInfoPanel>();
             unlock.m_CardInfoPanel.collectCardView = true;
-            unlock.m_CardInfoPanel.cardName = Ui.Label(unlock.m_CollectUnitObj.transform, "Name");
-            unlock.m_CardInfoPanel.levelLabel = Ui.Label(unlock.m_CollectUnitObj.transform, "Level");
-            unlock.m_CardInfoPanel.imageSprite = Ui.Sprite(unlock.m_CollectUnitObj.transform, "Image");
-            unlock.m_CollectUnitStars = Ui.Stars(unlock.m_CollectUnitObj.transform);
+            CardScreens.Fill(unlock.m_CollectUnitObj.transform, out unlock.m_CardInfoPanel.imageSprite, out unlock.m_CardInfoPanel.cardName,
+                out unlock.m_CardInfoPanel.levelLabel, out unlock.m_CollectUnitStars);
             unlock.m_CollectUnitNameLabel = Ui.Label(unlock.m_CollectUnitObj.transform, "Type");
             unlock.m_CollectUnitButton = Ui.Button(unlock.m_CollectUnitObj.transform, "Collect");
             unlock.m_CollectKeysObj = Ui.Go("Keys", collect.transform);
@@ -435,7 +433,6 @@ namespace Player
             friends.Bar = bar;
             friends.Grid = Ui.Grid(friendsGo.transform, "Grid");
             friends.TopListItemObject = Ui.Go("Friend", friendsGo.transform);
-            Ui.Label(friends.TopListItemObject.transform, "Name");
             friends.FacebookButton = Ui.Button(friendsGo.transform, "Connect", friends, "OnFacebookConnectClicked").gameObject;
         }
 

@@ -57,14 +57,7 @@ namespace UnityEngine
         static Object Clone(Object original, Action<Transform> place)
         {
             if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-            GameObject go = original as GameObject ?? (original as Component)?.gameObject;
-            if (go == null)
-            {
-                Object copy = (Object)original.MemberwiseClone();
-                copy.m_InstanceID = --s_NextId;
-                copy.name = original.name + "(Clone)";
-                return copy;
-            }
+            GameObject go = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<Object, Object>();
             GameObject clone = Cloner.Clone(go, map);
             clone.name = go.name + "(Clone)";

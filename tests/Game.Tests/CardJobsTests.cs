@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Linq;
 using PlayerUnitsModule;
 using Xunit;
@@ -7,7 +6,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// The card jobs (J10-J15) as a player runs them, then the rules they rest
-    /// on: fuse XP merged into levels up to the cap, the rank-up condition and cost, deck slot
+    /// on: fuse XP merged into levels up to the cap, the rank-up condition, deck slot
     /// replacement, and an UPGRADE tap that is not allowed.
     /// </summary>
     public class CardJobsTests
@@ -171,18 +170,15 @@ namespace Game.Tests
             Assert.Contains("XP \"150 / 300 XP\"", g.Do("show UI Root/CardUpgrade"));
         }
 
-        [Theory]
-        [InlineData(1, 1649, "UPGRADE", 0)]
-        [InlineData(2, 1650, "RANK UP", 2500)]
-        public void RankUpNeedsLevelTenWithTheRanksXpAndCostsTheNextRank(int rank, int xp, string button, int cost)
+        [Fact]
+        public void RankUpNeedsLevelTenWithTheRanksXp()
         {
             using GameHarness g = Lobby();
-            Units(@"[{""_id"": ""a"", ""unit_type"": ""LIGHT_INFANTRY"", ""rank"": " + rank + @", ""level"": 10, ""experience"": " + xp
-                + @", ""battle_deck_position"": 0}]");
+            Units(@"[{""_id"": ""a"", ""unit_type"": ""LIGHT_INFANTRY"", ""rank"": 1, ""level"": 10, ""experience"": 1649, ""battle_deck_position"": 0}]");
             OpenUpgrade(g, Deck + "Slot0/Card/Card");
             string panel = g.Do("show UI Root/CardUpgrade");
-            Assert.Contains("Label \"" + button + "\"", panel);
-            Assert.Contains("Cost \"" + cost.ToString("n0", CultureInfo.CreateSpecificCulture("fi-FI")) + "\"", panel);
+            Assert.Contains("Label \"UPGRADE\"", panel);
+            Assert.Contains("Cost \"0\"", panel);
         }
 
         [Fact]

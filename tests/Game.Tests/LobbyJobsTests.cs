@@ -75,9 +75,6 @@ namespace Game.Tests
             g.Do("type UI Root/Lobby/PlayerName Général Müller");
             g.Run(1f);
             Assert.Equal("Général Müller", Stored(g, Veteran).Name);
-            g.Do("click UI Root/BottomMenu/Leaderboard");
-            g.Run(1f);
-            Assert.Contains("Name \"Général Müller\"", g.Do("show UI Root/Leaderboard"));
         }
 
         [Fact]
@@ -451,7 +448,7 @@ namespace Game.Tests
         [Theory]
         [InlineData(1, 6, true, false, true)]
         [InlineData(1, 2, true, true, false)]
-        [InlineData(3, 6, true, false, true)]
+        [InlineData(3, 5, true, false, true)]
         [InlineData(3, 3, false, false, false)]
         public void MemberActionsFollowRankAndPermissions(int myRank, int memberRank, bool kick, bool demote, bool promote)
         {

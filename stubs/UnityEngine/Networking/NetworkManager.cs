@@ -197,16 +197,7 @@ namespace UnityEngine.Networking
 
         public virtual void OnClientDisconnect(NetworkConnection conn) { StopClient(); }
 
-        public virtual void OnServerAddPlayer(NetworkConnection conn, short playerControllerId)
-        {
-            if (playerPrefab == null)
-            {
-                Debug.LogError("The PlayerPrefab is empty on the NetworkManager. Please setup a PlayerPrefab object.");
-                return;
-            }
-            var player = (GameObject)Instantiate(playerPrefab, Vector3.zero, Quaternion.identity);
-            NetworkServer.AddPlayerForConnection(conn, player, playerControllerId);
-        }
+        public virtual void OnServerAddPlayer(NetworkConnection conn, short playerControllerId) { }
 
         public virtual void OnMatchCreate(CreateMatchResponse matchInfo)
         {

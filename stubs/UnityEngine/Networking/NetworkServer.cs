@@ -90,6 +90,7 @@ namespace UnityEngine.Networking
                 if (go)
                     Object.Destroy(go);
             s_Objects.Clear();
+            s_SyncVarValues.Clear();
             s_LocalConnection = null;
             active = false;
         }
