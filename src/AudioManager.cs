@@ -127,13 +127,10 @@ public class AudioManager : MonoBehaviour
 			if ( src == null )
 				continue;
 
-			// Only remove non looping sounds that have finnished naturally
-			if ( src.loop )
-				continue;
-
-			// A finished one-shot goes back to the pool here; looping sources leave the list only
-			// through StopLooping.
-			if ( !src.isPlaying )
+			// Only remove non looping sounds that have finnished naturally: a finished one-shot goes
+			// back to the pool here; looping sources leave the list only through StopLooping, and
+			// still follow their transform below.
+			if ( !src.loop && !src.isPlaying )
 			{
 				ReturnAudioSourceToPool ( src );
 				playingSources.RemoveAt ( i );
@@ -292,7 +289,7 @@ public class AudioManager : MonoBehaviour
 	/// <param name="t">Target.</param>
 	public AudioSource PlayOneShot ( AudioClip clip, Transform t )
 	{
-		if ( IsAlreadyPlaying ( clip ) )
+		if ( !clip || IsAlreadyPlaying ( clip ) )
 			return null;
 
 		AudioSource src = PlayOneShot ( clip );
@@ -317,7 +314,7 @@ public class AudioManager : MonoBehaviour
 	/// <param name="position">Position.</param>
 	public AudioSource PlayOneShot ( AudioClip clip, Vector3 position )
 	{
-		if ( IsAlreadyPlaying ( clip ) )
+		if ( !clip || IsAlreadyPlaying ( clip ) )
 			return null;
 
 		AudioSource src = PlayOneShot ( clip );

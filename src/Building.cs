@@ -79,7 +79,7 @@ public class Building : NGNetworkBehaviour, IHealth, IWeapon, ITeam
         if (newHealth <= 0)
         {
             newHealth = 0;
-            if (InterfaceInstances.onDeath != null)
+            if (isAlive && InterfaceInstances.onDeath != null)
                 InterfaceInstances.onDeath(this);
         }
 

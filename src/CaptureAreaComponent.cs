@@ -224,15 +224,14 @@ public class CaptureAreaComponent : NGNetworkBehaviour
 
             IsCapturing = false;
 
-            // The total can fall slightly below 0 since it is not clamped; ownership clears at 1
-            // or below, so an owner loses the zone on the first empty tick after anything under
-            // full progress.
+            // The total can fall slightly below 0 since it is not clamped; ownership clears once
+            // it has drained to 0 or below, so an owner keeps the zone while progress drains.
             if (m_totalCaptureAmount >= 0)
             {
                 Networkm_totalCaptureAmount = m_totalCaptureAmount - m_capturerPowerStep;
             }
 
-            if (m_totalCaptureAmount <= 1)
+            if (m_totalCaptureAmount <= 0)
             {
                 SetOwnershipToTeam(-1);
             }
@@ -245,7 +244,7 @@ public class CaptureAreaComponent : NGNetworkBehaviour
         if (m_currentTeamOwner == team.m_capturerTeam)
         {
             // If the top capturer's team is the owner of the  point point, just increase amount
-            if (team.CapturedAmount == 1)
+            if (m_totalCaptureAmount >= 1)
             {
                 IsCapturing = true;
                 return;

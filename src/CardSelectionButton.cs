@@ -72,8 +72,8 @@ public class CardSelectionButton : UIDragDropItem {
 				// When neither stats object is set this throws; it relies on the source card
 				// having been initialised.
 				_cardName.text = !_stats ? _statsCommand.Name.ToString ().ToUpper () : _stats.Name.ToString ().ToUpper ();
+				NGUITools.SetActive(_cardName.gameObject, true);
 			}
-			NGUITools.SetActive(_cardName.gameObject, true);
 		}
 	}
 
@@ -265,7 +265,7 @@ public class CardSelectionButton : UIDragDropItem {
 				_nextDeployAvailable = !_stats ? _statsCommand.Cooldown : _stats.DeployDelay;
 				_image.fillAmount = 1f;
 				_bgImage.fillAmount = 1f;
-				if(_deployCountdown.GetActive()) {
+				if(_deployCountdown && _deployCountdown.GetActive()) {
 					_deployCountdown.SetActive(false);
 				}
 				_canDeploy = true;

@@ -16,11 +16,10 @@ public class ManPowerProgressBar : MonoBehaviour
 
 	void Update()
 	{
-		if (!MatchManager.instance)
+		if (!MatchManager.instance || !Squad.playerInstance)
 			return;
 
-		// Assumes Squad.playerInstance and TutorialManager.Instance exist whenever
-		// MatchManager.instance does.
+		// Assumes TutorialManager.Instance exists whenever MatchManager.instance does.
 		float mp = MatchManager.instance.GetManPower(Squad.playerInstance.team);
 		float growthRate = MatchManager.instance._supplyDoubled ? 0.62f : 0.32f;
 
@@ -60,9 +59,9 @@ public class ManPowerProgressBar : MonoBehaviour
 	{
 		while(true)
 		{
-			float manPower = MatchManager.instance.GetManPower(Squad.playerInstance.team);
 			if(m_ProBar && Squad.playerInstance  && MatchManager.instance)
 			{
+				float manPower = MatchManager.instance.GetManPower(Squad.playerInstance.team);
 				m_ProBar.value = manPower / GameConfig.BASE_SUPPLY_CAP;
 			}
 			yield return m_Wait;

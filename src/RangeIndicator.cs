@@ -32,7 +32,8 @@ public class RangeIndicator : NGBehaviour
 	    else if (targetSquad)
 	    {
 	        UpdateBar();
-            UpdateBarAlpha(true);
+            if (!bHidden)
+                UpdateBarAlpha(true);
         }
     }
 

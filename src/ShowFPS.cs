@@ -36,9 +36,8 @@ public class ShowFPS : MonoBehaviour
         if (watch.ElapsedMilliseconds > 1000)
         {
 
-            // Integer division truncates to whole seconds. 1999 ms counts as 1, which inflates FPS
-            // up to nearly double.
-            float watchFrameElapsedMilliSec = watch.ElapsedMilliseconds / 1000;
+            // Elapsed seconds with their fraction, so 1999 ms counts as 1.999.
+            float watchFrameElapsedMilliSec = watch.ElapsedMilliseconds / 1000f;
 
             var rendererFps = (Time.renderedFrameCount - lastUpdateFrame);
 
@@ -50,7 +49,7 @@ public class ShowFPS : MonoBehaviour
             {
 
                 // Unreachable while the outer check requires more than 1000 ms, since the quotient
-                // is then at least 1.
+                // is then more than 1.
                 currentFPS = 9999;
 
             }

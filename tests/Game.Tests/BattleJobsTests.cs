@@ -154,7 +154,14 @@ namespace Game.Tests
             using GameHarness g = Battle();
             float supply = MatchManager.instance.GetManPower(0);
             int squads = Squad.allInstances.Count;
+            // a card without a name label drags without an error
+            Player.Commands.Find("HUD/CardSelection/Cards/Card0").GetComponent<CardSelectionButton>()._cardName = null;
+            System.IO.TextWriter stderr = System.Console.Error;
+            System.IO.StringWriter log = new System.IO.StringWriter();
+            System.Console.SetError(log);
             g.Do("drag HUD/CardSelection/Cards/Card0 640 150");
+            System.Console.SetError(stderr);
+            Assert.DoesNotContain("Exception", log.ToString());
             Assert.Equal(squads, Squad.allInstances.Count);
             g.Do("drag HUD/CardSelection/Cards/Card0 " + VictoryPoint);
             Squad squad = Own(CharacterManager.CharacterTypes.LIGHT_INFANTRY);
@@ -260,7 +267,11 @@ namespace Game.Tests
             MatchManager.instance.team1manpower = 10;
             MatchManager.instance.SpawnBotAt(1, CharacterManager.CharacterTypes.LIGHT_INFANTRY, 1, 1, new Vector3(-40, 0, 0), new Vector3(-40, 0, 0));
             Assert.True(g.RunUntil(() => Building_HQ.team0.health < Building_HQ.team0.maxHealth, 10));
+            int deaths = 0;
+            InterfaceInstances.onDeath += unit => deaths++;
             Building_HQ.team1.TakeDamage(Building_HQ.team1.health);
+            Building_HQ.team1.TakeDamage(100);
+            Assert.Equal(1, deaths);
             Assert.True(g.RunUntil(() => !MatchManager.instance && LobbyMainMenu.instance, 10));
             Assert.Equal(GUIManager.Panel.VictoryScreen, GUIManager.CurrentPanel);
         }
@@ -320,6 +331,13 @@ namespace Game.Tests
             string battle = g.Do("show Managers");
             Assert.Contains("Music playing battleMusic", battle);
             Assert.Contains("Ambience playing ambience", battle);
+            // a looping sound follows its transform; a spatial one-shot without a clip plays nothing
+            Transform follow = new GameObject("Follow").transform;
+            AudioSource loop = AudioManager.instance.PlayLooping(AudioManager.instance.gainXPSound, follow);
+            follow.position = new Vector3(10, 0, 5);
+            g.Run(0.1f);
+            Assert.Equal(follow.position, loop.transform.position);
+            Assert.Null(AudioManager.instance.PlayOneShot(null, follow));
             MatchManager.instance.team1score = 90;
             TimeOut(g);
             string lobby = g.Do("show Managers");
@@ -366,7 +384,10 @@ namespace Game.Tests
             Assert.Contains("Rate \"15/sec\"", supply);
 
             g.Do("doubletap " + Screen(-45, -20));
-            Assert.True(g.RunUntil(() => depot.CurrentTeamOwner == -1, 10));
+            // left alone, the owner keeps the point while its progress drains, 0.05 a tick
+            Assert.True(g.RunUntil(() => depot.m_totalCaptureAmount < 0.9f, 10));
+            Assert.Equal(0, depot.CurrentTeamOwner);
+            Assert.True(g.RunUntil(() => depot.CurrentTeamOwner == -1, 15));
             Assert.Equal(0, MatchManager.instance.team0scorecapincrease);
         }
 
