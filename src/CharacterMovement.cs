@@ -438,7 +438,7 @@ public class CharacterMovement : NGNetworkBehaviour {
 			rotPercentage = 1f - Mathf.Clamp01(rotPercentage);
 			rotPercentage = Mathf.SmoothStep(0, 1, rotPercentage);
 
-			float rotPosAlignment = Vector3.Dot(cachedTransform.forward, wantedDirection);
+			float rotPosAlignment = Vector3.Dot(cachedTransform.forward, wantedDirection.normalized);
 			rotPosAlignment = Mathf.SmoothStep(0, 1, rotPosAlignment);
 
 			// Overrides the turn-velocity factor computed above; speed follows only forward

@@ -210,6 +210,10 @@ namespace Game.Tests
             g.Run(1);
             g.Do("doubletap " + Screen(-40, 20));
             Assert.Equal(new Vector3(-40, 0, 20), squad.movement.wantedSquadPosition);
+            // the leader still faces along x when it sets off, so it starts slower than it wants
+            CharacterMovement leader = squad.leaderCharacter.movement;
+            Assert.True(g.RunUntil(() => leader.wantedVelocity > 0, 3));
+            Assert.True(squad.leaderCharacter.navAgent.velocity.magnitude < leader.wantedVelocity * 0.9f);
             g.Run(5);
             Assert.True(squad.leaderCharacter.transform.position.z > 8f);
         }
