@@ -57,7 +57,7 @@ public class ShootWhileMoving : NGNetworkBehaviour
     /// </summary>
     void UpdateTargetLock()
     {
-        if (shootAI.hasTarget && character._weapon && character.navAgent.velocity.magnitude > 0)
+        if (shootAI.hasTarget && character._weapon && character.navAgent && character.navAgent.velocity.magnitude > 0)
         {
             Vector3 dir = character._weapon.cachedTransform.InverseTransformPoint(shootAI.currentTarget.transform.position);
             // Height is ignored, so the angle comes only from the horizontal direction.
