@@ -61,7 +61,7 @@ public class LinePath : MonoBehaviour
         m_Dragging = true;
         dragCoordinates.Clear();
 
-        if (trail != null)
+        if (trail != null && squad)
         {
             trail.Clear();
             trail.spline.Clear();
@@ -122,7 +122,7 @@ public class LinePath : MonoBehaviour
         squad = tmp.squad;
         dragCoordinates.Clear();
 
-        if (trail != null)
+        if (trail != null && squad)
         {
             trail.Clear();
             trail.spline.Clear();
