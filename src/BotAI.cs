@@ -159,11 +159,11 @@ public class BotAI : NGNetworkBehaviour
 		// Losing authority ends the loop, so StartThinking must be called again to resume.
 		while (hasAuthority)
 		{
-			// This waits once and then still runs the move check below, so while the match is not
-			// running the bot can move every other tick.
+			// While the match is not running the bot only waits and gives no move orders.
 			if (!MatchManager.instance.matchStarted || MatchManager.instance.resultSequence)
 			{
 				yield return m_ThinkWait;
+				continue;
 			}
 
 			if (squad != null && squad.leaderCharacter != null && IsBotIdle())

@@ -707,7 +707,7 @@ public class Character : NGNetworkBehaviour, IHealth, IWeapon, ITeam
             {
                 Vector3 repel = transform.position - s.leaderCharacter.transform.position;
                 repel /= dist;
-                separation = repel;
+                separation += repel;
                 ++separationCount;
             }
             else if ( squad.leaderCharacter.movement.wantedVelocity != 0f && s.leaderCharacter.movement.wantedVelocity == 0f && dist < ( minDistCharacter + 0.5f ) )

@@ -195,7 +195,7 @@ public class CharacterMovement : NGNetworkBehaviour {
 			}
 			
 			// The first kept point is at distance 0.
-			if (i > 0)
+			if (waypoints.Count > 0)
 				distance += dist;
 			
 			NextPoint.distance = distance;
@@ -288,15 +288,15 @@ public class CharacterMovement : NGNetworkBehaviour {
 
 	internal float GetDistanceToEnd(Vector3 position)
 	{
-		if (waypoints.Count == 0)
+		if (currentWaypoint >= waypoints.Count)
 			return ToolKit.Distance2D(position, wantedPosition);
 		
 		Vector3 offset = character.GetFormationPosition();
 		float distance = 0;
 		Vector3 point = position;
 
-		// Sums every stored waypoint from the first, not from currentWaypoint.
-		for (int i = 0, l = waypoints.Count; i < l; i++)
+		// Sums the waypoints still ahead, from currentWaypoint.
+		for (int i = currentWaypoint, l = waypoints.Count; i < l; i++)
 		{
 			Vector3 wayPos = waypoints[i].GetPosition(offset);
 			distance += ToolKit.Distance2D(point, wayPos);

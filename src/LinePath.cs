@@ -280,7 +280,7 @@ public class LinePath : MonoBehaviour
                 Vector3 startVec = dragCoordinates[0];
                 startVec.y = 1.0f;
                 trail.spline.knots.Add(new Knot(startVec));
-                for (int i = 0; i < dragCoordinates.Count; i++)
+                for (int i = 1; i < dragCoordinates.Count; i++)
                 {
                     Vector3 crossingVec = dragCoordinates[i];
                     crossingVec.y = 1.0f;

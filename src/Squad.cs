@@ -201,7 +201,7 @@ public class Squad : NGNetworkBehaviour, IHealth, ITeam
 
         if (b)
         {
-            selectedTime = Time.time;
+            selectedTime = Time.timeSinceLevelLoad;
 
             selectedInstance = this;
 
@@ -314,7 +314,7 @@ public class Squad : NGNetworkBehaviour, IHealth, ITeam
 
     public WeaponModule.WeaponStat weaponStats
     {
-        get { return leaderCharacter.weaponStats; }
+        get { return !leaderCharacter ? null : leaderCharacter.weaponStats; }
     }
 
     [HideInInspector]
