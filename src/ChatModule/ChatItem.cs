@@ -29,6 +29,7 @@ namespace ChatModule
                 NGUITools.SetActive(_nameLabel, false);
                 NGUITools.SetActive(_bgSprite, false);
                 NGUITools.SetActive(_msgLabel, false);
+                NGUITools.SetActive(_youLabel, false);
                 NGUITools.SetActive(_eventLabel, true);
                 // Labels are only overwritten when the field exists, so a pooled item would keep
                 // its old text otherwise.
@@ -38,6 +39,8 @@ namespace ChatModule
             else
             {
                 NGUITools.SetActive(_eventLabel, false);
+                NGUITools.SetActive(_bgSprite, true);
+                NGUITools.SetActive(_msgLabel, true);
                 string id = !dataObj.HasField("sender") ? string.Empty : dataObj["sender"].GetString("id", string.Empty);
                 // With no sender id the id is empty, so the item counts as "me" only when the
                 // player id is also empty.

@@ -50,11 +50,12 @@ namespace ChatModule
 
             UnityEngine.WWW www = new UnityEngine.WWW(NetworkRequestManager.SERVER_URL + "/clanchat/message/get/" + ProfileManager.m_PlayerId, NetworkRequestManager.ConvertJSONtoByteData(postData), NetworkRequestManager.GetWWWHeader(postData));
             yield return www;
-            // On a network error the callback is never invoked, so callers must not rely on it
-            // always firing.
+            // On a network error the callback receives null, so the caller can poll again.
             if (string.IsNullOrEmpty(www.error) == false)
             {
                 Debug.LogError(www.error);
+                if (callback != null)
+                    callback(null);
             }
             else
             {
@@ -89,6 +90,8 @@ namespace ChatModule
             if (string.IsNullOrEmpty(www.error) == false)
             {
                 Debug.LogError(www.error);
+                if (callback != null)
+                    callback(null);
             }
             else
             {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using System.Collections.Generic;
 using CompanyModule;
 
 namespace ChatModule
@@ -14,6 +15,7 @@ namespace ChatModule
         private bool _sending = false;
 
         private string _lastReceivedId = string.Empty;
+        private List<string> _sentIds = new List<string>();
         private string _lastClanId = string.Empty;
         private Coroutine _updateRoutine;
         private float _refreshInterval = 6.0f;
@@ -104,6 +106,13 @@ namespace ChatModule
                     if (dataObj[i].HasField("_id") && dataObj[i].GetString("_id", string.Empty) == _lastReceivedId)
                         continue; // already on screen
 
+                    // A message this player sent is already on screen; it only moves the cursor.
+                    if (_sentIds.Remove(dataObj[i].GetString("_id", string.Empty)))
+                    {
+                        _lastReceivedId = dataObj[i].GetString("_id", string.Empty);
+                        continue;
+                    }
+
                     if (dataObj[i].HasField("message") && dataObj[i]["message"].HasField("type") && dataObj[i]["message"]["type"].str == "EVENT")
                     {
                         forceRefreshCompanyData = true;
@@ -171,7 +180,12 @@ namespace ChatModule
             // Adds the sent message only when a poll has not already shown it as the newest item.
             if (dataObj && dataObj.HasField("_id") && dataObj.GetString("_id", string.Empty) != _lastReceivedId)
             {
+                // The cursor stays at the last polled message, so messages others posted since
+                // that poll still come in; the next poll skips this one.
+                string lastReceivedId = _lastReceivedId;
                 GameObject item = AddChatItem(dataObj);
+                _lastReceivedId = lastReceivedId;
+                _sentIds.Add(dataObj.GetString("_id", string.Empty));
 
                 _chatGrid.Reposition();
                 ScrollTo(item.transform);

@@ -337,6 +337,23 @@ namespace Game.Tests
             g.Run(1f);
             Assert.Contains(g.Server.State.Clans.First(c => c.Id == "c-wolves").Chat, m => m.Msg == "Hold the bridge" && m.SenderId == "p-officer");
             Assert.Contains("Message \"Hold the bridge\"", g.Do("show UI Root/CompanyChat/Messages"));
+            // An outage fails a send and a poll; both go on after it, and a message posted before
+            // the player's next one still comes in.
+            g.Server.Stop();
+            g.Server.State.Clans.First(c => c.Id == "c-wolves").Chat.Add(new GameServer.ChatMessage { Id = "m-late", Type = "MESSAGE", Msg = "Enemy at the gate", SenderId = "p-tomas" });
+            g.Do("type UI Root/CompanyChat/Message Lost in the static");
+            g.Run(7f);
+            g.Server.Start(g.Server.Port);
+            g.Do("type UI Root/CompanyChat/Message Bridge held");
+            g.Run(7f);
+            Assert.Contains(g.Server.State.Clans.First(c => c.Id == "c-wolves").Chat, m => m.Msg == "Bridge held");
+            string shown = g.Do("show UI Root/CompanyChat/Messages");
+            Assert.Contains("Message \"Enemy at the gate\"", shown);
+            Assert.Equal(2, shown.Split("Message \"Bridge held\"").Length);
+            // The item of an event notice, filled again with a message, shows the message.
+            ChatModule.ChatItem notice = GUIManager.instance._companyChatPanel.GetComponentsInChildren<ChatModule.ChatItem>(false).First(i => i._eventLabel.gameObject.activeSelf);
+            notice.PopulateFromJSON(new JSONObject("{\"message\":{\"msg\":\"Reused\"}}"));
+            Assert.True(notice._msgLabel.gameObject.activeSelf && notice._bgSprite.gameObject.activeSelf);
         }
 
         [Fact]
