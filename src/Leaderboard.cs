@@ -209,6 +209,7 @@
           if (!string.IsNullOrEmpty(request.error))
           {
               Debug.LogError("Player data returned error on saving: " + request.error);
+              ShowLoadingUI(false);
               _loadingToplist = false;
           }
           else
@@ -326,6 +327,15 @@
 
                                   for (int i = 0; i < ((json["toplist"].Count > _topListLimit) ? _topListLimit : json["toplist"].Count); i++)
                                   {
+                                      companyIdentifier = string.Empty;
+                                      companyPosition = 1;
+                                      companyName = string.Empty;
+                                      companyScore = -1;
+                                      companyScoreReq = -1;
+                                      companyIconName = string.Empty;
+                                      companyDescription = string.Empty;
+                                      companyType = string.Empty;
+
                                       List<CompanyMember> companyMembers = new List<CompanyMember>();
                                       if (json["toplist"][i].HasField("id") == false)
                                       {
@@ -477,6 +487,15 @@
 
                       for (int i = 0; i < json["position"].Count; i++)
                       {
+                          companyIdentifier = string.Empty;
+                          companyPosition = 1;
+                          companyName = string.Empty;
+                          companyScore = -1;
+                          companyScoreReq = -1;
+                          companyIconName = string.Empty;
+                          companyDescription = string.Empty;
+                          companyType = string.Empty;
+
                           List<CompanyMember> companyMembers = new List<CompanyMember>();
                           if (json["position"][i].HasField("id") == false)
                           {

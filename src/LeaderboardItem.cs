@@ -60,9 +60,8 @@
       }
 
       /// <summary>
-      /// An active item re-reads its row through Refresh, which indexes by m_Position; the inactive
-      /// path reads m_Position - 1 instead, so the two paths can show different rows for the same
-      /// item.
+      /// An active item re-reads its row through Refresh; an inactive one reads the same row,
+      /// m_Position, at once.
       /// </summary>
       private void OnLeaderboardUpdated()
       {
@@ -74,12 +73,12 @@
           {
               if (m_Leaderboard.isPlayerToplist())
               {
-                  LeaderboardPlayer player = m_Leaderboard.GetLeaderboardPlayerAt(m_Position - 1);
+                  LeaderboardPlayer player = m_Leaderboard.GetLeaderboardPlayerAt(m_Position);
                   PopulateFromPlayerItem(player);
               }
               else if (m_Leaderboard.isCompanyToplist())
               {
-                  LeaderboardCompany c = m_Leaderboard.GetLeaderboardCompanyAt(m_Position - 1);
+                  LeaderboardCompany c = m_Leaderboard.GetLeaderboardCompanyAt(m_Position);
                   PopulateFromCompanyItem(c);
               }
           }

@@ -376,6 +376,7 @@ namespace Game.Tests
         public void J31_LeaderboardListsPlayersThenCompanies()
         {
             using GameHarness g = Lobby(Veteran);
+            g.Server.State.Clans.First(c => c.Id == "c-owls").Description = "";
             g.Do("click UI Root/BottomMenu/Leaderboard");
             g.Run(1f);
             string players = g.Do("show UI Root/Leaderboard");
@@ -386,6 +387,13 @@ namespace Game.Tests
             string companies = g.Do("show UI Root/Leaderboard");
             Assert.Contains("Name \"Iron Wolves\"", companies);
             Assert.Contains("You don't belong to a company", companies);
+            g.Do("click UI Root/Leaderboard/Scroll/Top/Item_3/Name");
+            Assert.Contains("Description \"\"", g.Do("show UI Root/CompanyInfo"));
+            // A failed request ends the loading state.
+            g.Server.Stop();
+            g.Do("click UI Root/BottomMenu/Leaderboard");
+            g.Run(1f);
+            Assert.Contains("nothing shown", g.Do("show UI Root/Leaderboard/Loading"));
         }
 
         [Fact]
