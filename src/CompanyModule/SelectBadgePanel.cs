@@ -74,11 +74,12 @@ namespace CompanyModule
 
         private void CloseBadgePanel()
         {
-            // The highlight is cleared on close, but the selection is kept and can still be
-            // confirmed next time.
+            // The highlight and the selection are cleared on close, so a badge is picked again
+            // next time.
             if (_selectedBadge != null)
             {
                 _selectedBadge.SetSelected(false);
+                _selectedBadge = null;
             }
 
             GUIManager.instance.ShowBottomMenu();
