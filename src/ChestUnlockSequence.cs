@@ -133,6 +133,8 @@ public class ChestUnlockSequence : MonoBehaviour
 		case UnlockState.USER_ACTION:
 			NGUITools.SetActive (m_UnlockStartObj, false);
 			m_UnlockChestAnimator.enabled = false;
+			// A second tap or a failed request leaves before the first tap's delayed step fires.
+			CancelInvoke ("NextState");
 			break;
 			
 		case UnlockState.UNLOCK_ANIM:
@@ -259,8 +261,10 @@ public class ChestUnlockSequence : MonoBehaviour
 			break;
 			
 		case UnlockState.END:			
-			GUIManager.instance.HideDialog(GUIManager.Dialog.ChestUnlockDialog);
-			GUIManager.instance.HideDialog (GUIManager.Dialog.CollectDialog);
+			if (GUIManager.instance) {
+				GUIManager.instance.HideDialog(GUIManager.Dialog.ChestUnlockDialog);
+				GUIManager.instance.HideDialog (GUIManager.Dialog.CollectDialog);
+			}
 			// END immediately resets to NONE so a new unlock can start.
 			ChangeState (UnlockState.NONE);
 			break;
@@ -310,8 +314,10 @@ public class ChestUnlockSequence : MonoBehaviour
 		
 		m_ChestOpenSprite.enabled = false;
 
-        // Show collect dialog
-        GUIManager.instance.ShowDialog(GUIManager.Dialog.CollectDialog, true);
+        // Show collect dialog, unless a failed request has already ended the sequence
+        if (m_State == UnlockState.UNLOCK_ANIM) {
+            GUIManager.instance.ShowDialog(GUIManager.Dialog.CollectDialog, true);
+        }
         
         // !!! Wait just one frame to make the collect dialog be always on top of the unlock chest
         // animations. Otherwise due to popup system or enter animation timing not being deterministic
@@ -396,6 +402,9 @@ public class ChestUnlockSequence : MonoBehaviour
                     if (m_CollectUnitNameLabel) {
                         m_CollectUnitNameLabel.text = jItem.GetString ("command", string.Empty);
                     }
+                } else if (m_CollectUnitNameLabel) {
+                    // No card won: an empty name skips the collect step.
+                    m_CollectUnitNameLabel.text = string.Empty;
                 }
             }
             
@@ -481,7 +490,7 @@ public class ChestUnlockSequence : MonoBehaviour
             m_UnlockChestAnimator.enabled = true;
             m_UnlockChestAnimator.Play("ChestTapToUnlock_Tap_" + ((ChestItem.m_SelectedItem.m_Currency == InGameCurrency.GOLDEN_KEYS) ? "Premium" : (ChestItem.m_SelectedItem.m_Currency == InGameCurrency.SILVER_KEYS) ? "Common" : "Free"));
             // The 0.7 second delay lets the tap animation play before advancing; a second tap
-            // meanwhile calls NextState directly.
+            // meanwhile calls NextState directly, and leaving USER_ACTION cancels the delay.
             Invoke("NextState", 0.7f);
         }
         else {

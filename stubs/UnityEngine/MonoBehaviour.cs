@@ -79,6 +79,7 @@ namespace UnityEngine
             Host.s_Invokes.Add(new Host.Invocation { m_Owner = this, m_Method = methodName, m_Time = Time.s_Time + Math.Max(0f, time) });
         }
         internal void CancelInvoke() { Host.s_Invokes.RemoveAll(i => i.m_Owner == this); }
+        public void CancelInvoke(string methodName) { Host.s_Invokes.RemoveAll(i => i.m_Owner == this && i.m_Method == methodName); }
 
     }
 

@@ -164,6 +164,23 @@ namespace Game.Tests
             Assert.Contains("Amount \"1\"", g.Do("show UI Root/BottomMenu/Cards/NewCards"));
             g.Do("click UI Root/CollectDialog/Card/Collect");
             Assert.Contains("nothing shown", g.Do("show UI Root/CollectDialog"));
+
+            // A second tap during the tap animation still starts the rewards at the gold.
+            g.Do("click UI Root/Chests/Unlock");
+            g.Do("click UI Root/ChestUnlockDialog/TapToUnlock/Chest");
+            g.Do("click UI Root/ChestUnlockDialog/TapToUnlock/Chest");
+            g.Run(1f);
+            Assert.Contains("Amount \"+", g.Do("show UI Root/CollectDialog/Gold"));
+            g.Do("click UI Root/CollectDialog/Gold/Collect");
+            g.Do("click UI Root/CollectDialog/Card/Collect");
+
+            // A refusal that comes after the tap, as a slow server's does, leaves no dialog open.
+            Stored(g, Veteran).SilverKeys = 0;
+            ChestUnlockSequence unlock = GUIManager.instance.chestPanel.GetComponent<ChestUnlockSequence>();
+            unlock.OnChestUnlockStartClicked();
+            unlock.NextState();
+            g.Run(1f);
+            Assert.False(GUIManager.instance.collectDialog.activeSelf);
         }
 
         [Fact]
