@@ -320,7 +320,7 @@ public class CardInfoPanel : MonoBehaviour
 					movementSpeed.text = _currentUnitStat.MovementSpeed.ToString();
 				}
 				else if (_currentCommandStat != null) {
-					movementSpeed.text = _currentCommandStat.DeployCost.ToString();
+					movementSpeed.text = _currentCommandStat.Duration.ToString();
 				}
 			}
 

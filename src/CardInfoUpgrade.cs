@@ -656,9 +656,9 @@ public class CardInfoUpgrade : MonoBehaviour
 			_fromHealth = 0;
 		}
 
-		// For commands, the movement-speed slot carries DeployCost and the range slot carries
+		// For commands, the movement-speed slot carries Duration and the range slot carries
 		// CommandRadius.
-		_fromMovementSpeed = _currentUnitStat ? _currentUnitStat.MovementSpeed : _currentCommandStat.DeployCost;
+		_fromMovementSpeed = _currentUnitStat ? _currentUnitStat.MovementSpeed : _currentCommandStat.Duration;
 		_fromAttackRange = _weaponStat ? _weaponStat.range : _currentCommandStat.CommandRadius;
 		// Unit damage is per-shot damage times burst_amount. For example, 12 damage with a burst
 		// of 3 shows as 36.
@@ -674,7 +674,7 @@ public class CardInfoUpgrade : MonoBehaviour
 		{
 			_toNoA = _upgradeCommandStat.NumberOfAgents;
 			_toHealth = 0;
-			_toMovementSpeed = _upgradeCommandStat.DeployCost;
+			_toMovementSpeed = _upgradeCommandStat.Duration;
 		}
 
 		_toAttackRange = _upgradeWeaponStat ? _upgradeWeaponStat.range : _upgradeCommandStat.CommandRadius;
@@ -796,12 +796,25 @@ public class CardInfoUpgrade : MonoBehaviour
 			{//the player may have skipped a level or several by getting tons of xp
 				
 
-				// Level 10 is the cap. Past it the level and header stay put, but previousStatXP
-				// and the stats are still reloaded below.
+				// Level 10 is the cap. Past it the level, header, floor and stats stay put.
 				if(_cardLevel != 10)
 				{
 					_cardLevel++;					
 					ShowHeader(HeaderState.LEVELUP);
+
+					// The threshold just passed becomes the floor of the next level, so the bar
+					// restarts near zero. For example, crossing 500 makes the next level show
+					// (experience - 500) out of (RequiredXP - 500).
+					previousStatXP = _currentUnitStat ? _currentUnitStat.RequiredXP : _currentCommandStat.RequiredXP;
+
+					if(_upgradeUnit != null)
+					{
+						_currentUnitStat = CharacterModule.CharacterManager.GetCharacterStats(_upgradeUnit.Type, _cardRank, _cardLevel);
+					}
+					else if(_upgradeCommand != null)
+					{
+						_currentCommandStat = CommandModule.CommandManager.GetCommandStats(_upgradeCommand.Type, _cardRank, _cardLevel);
+					}
 				}
 
 				if(_cardLevel == 10)
@@ -811,20 +824,6 @@ public class CardInfoUpgrade : MonoBehaviour
 				else
 				{
 					_maxLevel = false;
-				}
-				
-				// The threshold just passed becomes the floor of the next level, so the bar
-				// restarts near zero. For example, crossing 500 makes the next level show
-				// (experience - 500) out of (RequiredXP - 500).
-				previousStatXP = _currentUnitStat ? _currentUnitStat.RequiredXP : _currentCommandStat.RequiredXP;
-
-				if(_upgradeUnit != null)
-				{
-					_currentUnitStat = CharacterModule.CharacterManager.GetCharacterStats(_upgradeUnit.Type, _cardRank, _cardLevel);
-				}
-				else if(_upgradeCommand != null)
-				{
-					_currentCommandStat = CommandModule.CommandManager.GetCommandStats(_upgradeCommand.Type, _cardRank, _cardLevel);
 				}
 			}
 			
@@ -947,8 +946,7 @@ public class CardInfoUpgrade : MonoBehaviour
 			}
 			else if(_playerCommand != null)
 			{
-				// Commands have no speed delta, since this slot holds their deploy cost.
-				foo = 0;
+				foo = Mathf.FloorToInt(_upgradeCommandStat.Duration - _currentMovementSpeed);
 			}
 			upgradeMovementSpeed.text = (foo == 0) ? string.Empty : foo.ToString();
 		}

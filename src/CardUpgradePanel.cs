@@ -135,6 +135,8 @@ public class CardUpgradePanel : CardScroller
         }
         stat = null;
         statCommand = null;
+        weaponStat = null;
+        weaponMergeStat = null;
         playerUnit = null;
         playerCommand = null;
     }
@@ -806,7 +808,7 @@ public class CardUpgradePanel : CardScroller
 						}
 						if (movementSpeed != null)
 						{
-							movementSpeed.text = !stat ? statCommand.DeployCost.ToString() : stat.MovementSpeed.ToString();
+							movementSpeed.text = !stat ? statCommand.Duration.ToString() : stat.MovementSpeed.ToString();
 						}
 					}
 					if (weaponStat != null || statCommand != null)
@@ -864,9 +866,7 @@ public class CardUpgradePanel : CardScroller
 							}
 							else if (mergeStatCommand)
 							{
-								// For commands this column shows the projected deploy cost itself,
-								// not a difference.
-								upMoveSpeed = mergeStatCommand.DeployCost;
+								upMoveSpeed = Mathf.FloorToInt(mergeStatCommand.Duration - statCommand.Duration);
 							}
 							upgradeMovementSpeed.text = upMoveSpeed == 0 ? string.Empty : (upMoveSpeed > 0 ? "+" : string.Empty) + upMoveSpeed;
 						}
@@ -896,7 +896,7 @@ public class CardUpgradePanel : CardScroller
 							}
 							else if (mergeStatCommand)
 							{
-								upDamage = mergeStatCommand.DamageOfAgents;
+								upDamage = mergeStatCommand.DamageOfAgents - statCommand.DamageOfAgents;
 							}
 							upgradeDamage.text = upDamage == 0 ? string.Empty : (upDamage > 0 ? "+" : string.Empty) + upDamage;
 						}

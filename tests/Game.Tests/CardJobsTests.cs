@@ -98,6 +98,8 @@ namespace Game.Tests
             Assert.Contains("Image [UnitIcon_MORTAR]", info);
             g.Do("click UI Root/CardInfo/Back");
             Assert.Equal(GUIManager.Panel.SquadSelection, GUIManager.CurrentPanel);
+            g.Do("click " + Deck + "Slot4/Card/Card");
+            Assert.Contains("Speed \"4\"", g.Do("show UI Root/CardInfo"));
         }
 
         [Fact]
@@ -132,6 +134,14 @@ namespace Game.Tests
             string result = g.Do("show UI Root/CardInfoUpgrade");
             Assert.Contains("Level \"Level 1\"", result);
             Assert.Contains("Star2 [Star]", result);
+
+            // A command ready for rank-up after that unit shows its own radius and damage.
+            PlayerCommandsModule.PlayerCommandsManager.LoadPlayerCommandsFromJSON(new JSONObject(
+                @"[{""_id"": ""c"", ""command_type"": ""NAVAL_BOMBARDMENT"", ""level"": 10, ""experience"": 2145, ""battle_deck_position"": 4}]"));
+            OpenUpgrade(g, Deck + "Slot4/Card/Card");
+            string stats = g.Do("show UI Root/CardUpgrade/Stats");
+            Assert.Contains("Range \"12\"", stats);
+            Assert.Contains("Damage \"87\"", stats);
         }
 
         [Fact]
