@@ -72,8 +72,8 @@ public class PlayerRank : MonoBehaviour
     {
         if(runningRefreshCoroutine != null)
         {
+            StopCoroutine(runningRefreshCoroutine);
             runningRefreshCoroutine = null;
-            StopCoroutine(RefreshRoutine());
         }
         if( rankLevelUPAnimator != null )
         {
@@ -124,10 +124,10 @@ public class PlayerRank : MonoBehaviour
 		ToGoldenKeys = ProfileManager.m_PlayerGoldenKeys;
 
         // StartCoroutine fails on an inactive object, so the animation only starts while it is
-        // shown.
-        if (gameObject && NGUITools.GetActive(gameObject))
+        // shown; a count-up already running goes on to the new values instead of a second one.
+        if (gameObject && NGUITools.GetActive(gameObject) && runningRefreshCoroutine == null)
 		{
-            StartCoroutine(RefreshRoutine());
+            runningRefreshCoroutine = StartCoroutine(RefreshRoutine());
 
         }
     }
