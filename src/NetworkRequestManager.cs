@@ -48,7 +48,7 @@ public class NetworkRequestManager : MonoBehaviour
 	{
 		Dictionary<string, string> header = ProfileManager.GetWWWHeader();
 		header.Add("Content-Type", "application/json");
-		header.Add("Content-Length", bundle.ToString().Length + string.Empty);
+		header.Add("Content-Length", ConvertJSONtoByteData(bundle).Length + string.Empty);
 		return header;
 	}
 }

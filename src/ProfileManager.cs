@@ -292,7 +292,7 @@ public class ProfileManager : MonoBehaviour
 
 			Dictionary<string, string> header = GetWWWHeader();
 			header.Add("Content-Type", "application/json");
-			header.Add("Content-Length", container.ToString().Length + string.Empty);
+			header.Add("Content-Length", Encoding.UTF8.GetByteCount(container.ToString()) + string.Empty);
 
 			UTF8Encoding encoding = new UTF8Encoding();
 			WWW www = new WWW(NetworkRequestManager.SERVER_URL + "/player/update/" + m_PlayerId, encoding.GetBytes(container.ToString()), header);

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 
 public class JSONObject
@@ -172,12 +173,13 @@ public class JSONObject
 
     public bool HasField(string name) { return IsObject && keys.Contains(name); }
 
-    // Compact JSON; strings are escaped, a string without a value is written "".
+    // Compact JSON; strings are escaped where JSON needs it, other characters go as they are (as the plug-in
+    // writes them), a string without a value is written "".
     public override string ToString()
     {
         using (var stream = new MemoryStream())
         {
-            using (var writer = new Utf8JsonWriter(stream))
+            using (var writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
                 Write(writer);
             return Encoding.UTF8.GetString(stream.ToArray());
         }

@@ -350,10 +350,10 @@ namespace Game.Tests
             g.Do("click UI Root/BottomMenu/Company");
             g.Run(1f);
             Assert.Contains("Message \"Welcome Tomas!\"", g.Do("show UI Root/CompanyChat/Messages"));
-            g.Do("type UI Root/CompanyChat/Message Hold the bridge");
+            g.Do("type UI Root/CompanyChat/Message Hold the bridge, Jürgen");
             g.Run(1f);
-            Assert.Contains(g.Server.State.Clans.First(c => c.Id == "c-wolves").Chat, m => m.Msg == "Hold the bridge" && m.SenderId == "p-officer");
-            Assert.Contains("Message \"Hold the bridge\"", g.Do("show UI Root/CompanyChat/Messages"));
+            Assert.Contains(g.Server.State.Clans.First(c => c.Id == "c-wolves").Chat, m => m.Msg == "Hold the bridge, Jürgen" && m.SenderId == "p-officer");
+            Assert.Contains("Message \"Hold the bridge, Jürgen\"", g.Do("show UI Root/CompanyChat/Messages"));
             // An outage fails a send and a poll; both go on after it, and a message posted before
             // the player's next one still comes in.
             g.Server.Stop();
