@@ -44,6 +44,13 @@ namespace Game.Tests
             Assert.Contains("PlayerName input \"Veteran\"", g.Do("show UI Root/Lobby"));
             Assert.Contains("Amount \"20000\"", g.Do("show UI Root/TopMenu/Gold"));
             Assert.Contains("nothing shown", g.Do("show UI Root/LoadingScreen"));
+
+            using GameHarness down = new GameHarness(Veteran);
+            Assert.True(down.RunUntil(() => ConfigData._requestedConfigs == 5, 30f));
+            down.Server.Stop();
+            down.Run(2f);
+            Assert.False(ProfileManager.Instance.Loaded);
+            Assert.False(TutorialManager.Instance.IsInTutorial());
         }
 
         [Fact]
