@@ -360,7 +360,7 @@ public class ProfileManager : MonoBehaviour
 			Debug.LogError("/player/renew_token error: " + www.error, 0);
 		}
 		JSONObject json = new JSONObject(www.text, -2, false, false);
-		if(json)
+		if(json && string.IsNullOrEmpty(www.error))
 		{
 			m_ServerToken = json.GetString("token", string.Empty);
 		}

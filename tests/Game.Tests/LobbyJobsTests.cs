@@ -63,6 +63,12 @@ namespace Game.Tests
             g.Run(1f);
             Assert.NotEqual(before, ProfileManager.m_ServerToken);
             Assert.Equal(Stored(g, Veteran).Token, ProfileManager.m_ServerToken);
+
+            g.Server.Stop();
+            g.Do("pause");
+            g.Do("resume");
+            g.Run(1f);
+            Assert.Equal(Stored(g, Veteran).Token, ProfileManager.m_ServerToken);
         }
 
         [Fact]
