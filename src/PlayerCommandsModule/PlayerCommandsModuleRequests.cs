@@ -130,9 +130,8 @@ namespace PlayerCommandsModule
             JSONObject json = new JSONObject(JSONObject.Type.OBJECT);
             json.AddField("enhance", upgradeCID);
 
-            // The JSON object is created as STRING type and filled with Add; "destroy" is always
-            // sent, even when empty.
-            JSONObject removableCommands = new JSONObject(JSONObject.Type.STRING);
+            // "destroy" is always sent, an empty array when no commands are sacrificed.
+            JSONObject removableCommands = new JSONObject(JSONObject.Type.ARRAY);
             foreach (string commandID in removableCIDs)
                 removableCommands.Add(commandID);
             json.AddField("destroy", removableCommands);

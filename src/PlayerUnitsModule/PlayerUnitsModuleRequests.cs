@@ -133,13 +133,13 @@ namespace PlayerUnitsModule
             JSONObject json = new JSONObject(JSONObject.Type.OBJECT);
             json.AddField("enhance", upgradeUID);
 
-            JSONObject removableUnits = new JSONObject(JSONObject.Type.STRING);
+            JSONObject removableUnits = new JSONObject(JSONObject.Type.ARRAY);
             
             foreach (string unitID in removableUIDs)
             {
                 removableUnits.Add(unitID);
             }
-            // "destroy" is always sent, even when there are no ids.
+            // "destroy" is always sent, an empty array when there are no ids.
             json.AddField("destroy", removableUnits);
 
             // "command" is left out entirely when there are no command ids.

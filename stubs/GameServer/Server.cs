@@ -326,7 +326,7 @@ namespace GameServer
             return v != null && v.TryGetValue(out b) ? b : def;
         }
 
-        /// <summary>An id list sent as an array; anything else (the client sends "" for none) is empty.</summary>
+        /// <summary>An id list sent as an array; anything else is empty.</summary>
         static List<string> Ids(JsonNode n)
         {
             string s;
