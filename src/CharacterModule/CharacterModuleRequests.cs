@@ -22,10 +22,12 @@ namespace CharacterModule
             if (req.isError)
             {
                 Debug.LogError(req.error);
+                req.Dispose();
                 yield break;
             }
 
             callback(req.downloadHandler.text);
+            req.Dispose();
         }
     }
 }

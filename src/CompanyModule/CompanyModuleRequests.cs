@@ -182,6 +182,7 @@ namespace CompanyModule
                     callback(req.downloadHandler.text);
                 }
             }
+            req.Dispose();
         }
         private static IEnumerator SearchCompanyCoRoutine(string companyID, Action<string> callback)
         {

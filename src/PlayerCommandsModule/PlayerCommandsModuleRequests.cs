@@ -58,6 +58,7 @@ namespace PlayerCommandsModule
                 Debug.LogError(req.error);
             else if (callback != null)
                 callback(req.downloadHandler.text);
+            req.Dispose();
         }
 
         /// <summary>
@@ -119,6 +120,7 @@ namespace PlayerCommandsModule
                 Debug.LogError(req.error);
             else if (callback != null)
                 callback(req.downloadHandler.text);
+            req.Dispose();
         }
 
         public static IEnumerator UpgradeCommand(string upgradeCID, List<string> removableCIDs, List<string> removableUIDs, System.Action<string> callback)

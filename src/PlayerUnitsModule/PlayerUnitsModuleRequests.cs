@@ -54,6 +54,7 @@ namespace PlayerUnitsModule
                 Debug.LogError(req.error);
             else if (callback != null)
                 callback(req.downloadHandler.text);
+            req.Dispose();
         }
 
         /// <summary>
@@ -123,6 +124,7 @@ namespace PlayerUnitsModule
                 Debug.LogError(req.error);
             else if (callback != null)
                 callback(req.downloadHandler.text);
+            req.Dispose();
         }
 
         public static IEnumerator UpgradeUnit(string upgradeUID, List<string> removableUIDs, List<string> removableCIDs, System.Action<string> callback)

@@ -74,7 +74,7 @@ namespace UnityEngine.Experimental.Networking
         public string text { get { return Encoding.UTF8.GetString(m_Data); } }
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         string m_Url, m_Method;
         byte[] m_Body;
@@ -104,5 +104,8 @@ namespace UnityEngine.Experimental.Networking
             if (downloadHandler != null) downloadHandler.m_Data = data;
             return new AsyncOperation();
         }
+
+        // Releases the request and its download handler, as the engine's Dispose does.
+        public void Dispose() { downloadHandler = null; }
     }
 }
