@@ -96,7 +96,7 @@ public class BattleMenu : MonoBehaviour {
 		if(response == null || response.matches == null) {
 			// A failed or empty reply retries the listing right away, with no delay or retry
 			// limit.
-			NGNetworkManager.instance.matchMaker.ListMatches(0, 20, "v" + NGNetworkManager.serverVersion + "--", OnMatchListReceived);
+			NGNetworkManager.instance.matchMaker.ListMatches(new ListMatchRequest { pageNum = 0, pageSize = 20, nameFilter = "v" + NGNetworkManager.serverVersion + "--", domain = NGNetworkManager.server_domain }, OnMatchListReceived);
 		} else {
 			NGNetworkManager.instance.TryToJoin(response);
 		}

@@ -154,8 +154,8 @@ public class ProfileManager : MonoBehaviour
 		if (_instance == this)
 		{
 			_instance = null;
+			OnProfileLoaded = null;
 		}
-		OnProfileLoaded = null;
 	}
 
 	private IEnumerator LoadPlayerData()
@@ -275,6 +275,10 @@ public class ProfileManager : MonoBehaviour
 	
 	private IEnumerator SavePlayerData()
 	{
+		while (_loading)
+		{
+			yield return null;
+		}
 		if (_loaded)
 		{
 			JSONObject bundle = new JSONObject(JSONObject.Type.OBJECT);

@@ -100,7 +100,7 @@ namespace PlayerUnitsModule
 
                 // Replaced in place without sorting again, so the order can go stale until the
                 // next full load.
-                _playerunits[i] = new PlayerUnit(obj);
+                _playerunits[i] = new PlayerUnit(obj) { _id = currentUpgrade };
                 break;
             }
 
