@@ -181,6 +181,7 @@ public class ProfileManager : MonoBehaviour
 		if (!string.IsNullOrEmpty(www.error))
 		{
 			Debug.LogError("Player data returned error on loading: " + www.error, 0);
+			_loading = false;
 			yield break;
 		}
 		else
