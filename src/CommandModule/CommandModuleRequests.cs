@@ -24,6 +24,7 @@ namespace CommandModule
             {
                 callback(req.downloadHandler.text);
             }
+            req.Dispose();
         }
     }
 }

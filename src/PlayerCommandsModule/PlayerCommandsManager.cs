@@ -120,7 +120,7 @@ namespace PlayerCommandsModule
 
                 // Only the matching entry is replaced, and the list is not sorted again, so a
                 // changed rank can leave it out of sort order.
-                _playerCommands[i] = new PlayerCommand(obj);
+                _playerCommands[i] = new PlayerCommand(obj) { _id = currentUpgrade };
                 break;
             }
 
