@@ -62,8 +62,8 @@ public class CaptureAreaComponent : NGNetworkBehaviour
     }
 
     protected WaitForSeconds m_Wait = new WaitForSeconds(5.0f);
-    protected WaitForSeconds m_Wait2 = new WaitForSeconds(1.0f);
-    protected WaitForSeconds m_Wait3 = new WaitForSeconds(5.0f);
+    protected WaitForSeconds m_FlagWait = new WaitForSeconds(1.0f);
+    protected WaitForSeconds m_SupplyWait = new WaitForSeconds(5.0f);
 
     public bool IsCapturing;
     public PointType CurrentType = PointType.None;
@@ -485,7 +485,7 @@ public class CaptureAreaComponent : NGNetworkBehaviour
                         MatchManager.instance.RemoveTeamPoints((m_currentTeamOwner != 0 ? 0 : 1), 2);
                     }
 
-                    yield return m_Wait2;
+                    yield return m_FlagWait;
                     break;
                 case PointType.Supply:
                     if (isServer && MatchManager.instance && MatchManager.instance.matchStarted &&
@@ -494,7 +494,7 @@ public class CaptureAreaComponent : NGNetworkBehaviour
                         MatchManager.instance.AddManPower(m_currentTeamOwner, GameConfig.CAPTURE_POINT_GENERATION); // Rewarding the owner team
                     }
 
-                    yield return m_Wait3;
+                    yield return m_SupplyWait;
                     break;
                 default:
                     yield return m_Wait;
