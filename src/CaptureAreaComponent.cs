@@ -340,13 +340,13 @@ public class CaptureAreaComponent : NGNetworkBehaviour
             }
         }
 
-        float return_CapturPower = 0;
+        float strongestPower = 0;
         for (int i = 0; i < contenderTeams.Count; i++)
         {
-            return_CapturPower = Mathf.Max(return_CapturPower, contenderTeams[i].CapturerPower);
+            strongestPower = Mathf.Max(strongestPower, contenderTeams[i].CapturerPower);
         }
 
-        return return_CapturPower;
+        return strongestPower;
     }
 
     protected CapturerTeamData GetCurrentTeamOwner()
