@@ -400,8 +400,8 @@ public class CharacterMovement : NGNetworkBehaviour {
 			Quaternion wantedRot = Quaternion.LookRotation(wantedDirection, Vector3.up);
 	        Quaternion currentRot = cachedTransform.rotation;
 
-	        float wantedY3 = wantedRot.eulerAngles.y;
-	        float currentY3 = currentRot.eulerAngles.y;
+	        float wantedY = wantedRot.eulerAngles.y;
+	        float currentY = currentRot.eulerAngles.y;
 	        
 	        float dt = Time.deltaTime;
 
@@ -411,13 +411,13 @@ public class CharacterMovement : NGNetworkBehaviour {
 	        _currentRotationVelocity += rotationAccelerationSpeed * dt;
 
 	        //calculate abs/real rotation movment
-	        float abs = Mathf.Abs((Mathf.DeltaAngle(currentY3, wantedY3)));
+	        float abs = Mathf.Abs((Mathf.DeltaAngle(currentY, wantedY)));
 	        float minEither = (rotationSpeed < abs) ? rotationSpeed : abs;
 	        if (_currentRotationVelocity > minEither)
 				_currentRotationVelocity = minEither;
 	        
 	        //lerp y
-	        float y = Mathf.LerpAngle(currentY3, wantedY3, dt * _currentRotationVelocity);
+	        float y = Mathf.LerpAngle(currentY, wantedY, dt * _currentRotationVelocity);
 	        
 	        //apply new rotation to character
 	        cachedTransform.rotation = Quaternion.Euler(0, y, 0);
