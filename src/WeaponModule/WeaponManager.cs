@@ -174,22 +174,22 @@ namespace WeaponModule
                 // for each level stats
                 for (int j = 0, jMax = w.level_stats == null ? 0 : w.level_stats.Length; j < jMax; j++)
                 {
-                    WeaponStat w2 = w.level_stats[j];
-                    if (!w2)
+                    WeaponStat levelStat = w.level_stats[j];
+                    if (!levelStat)
                     {
                         continue;
                     }
-                    if (w2.rank > 0 && w2.level > 0)
+                    if (levelStat.rank > 0 && levelStat.level > 0)
                     {
-                        if (w2.rank == rank && w2.level == level)
+                        if (levelStat.rank == rank && levelStat.level == level)
                         {
-                            return w2;
+                            return levelStat;
                         }
 
-                        if (w2.rank <= rank && w2.level <= level)
+                        if (levelStat.rank <= rank && levelStat.level <= level)
                         {
                             // add to potential list
-                            tmpList.Add(w2);
+                            tmpList.Add(levelStat);
                         }
                     }
                 }
