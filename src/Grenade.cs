@@ -32,7 +32,7 @@ public class Grenade : NGBehaviour
         if (!MatchManager.instance || !MatchManager.instance.matchStarted) return;
         if (explosionPrefab)
         {
-            GameObject explosion = (GameObject)Instantiate(explosionPrefab);
+            GameObject explosion = Instantiate(explosionPrefab);
             Transform my = explosion.transform;
             my.position = cachedTransform.position;
             ParticleSystem p = explosion.GetComponent<ParticleSystem>();

@@ -453,7 +453,7 @@ public class Squad : NGNetworkBehaviour, IHealth, ITeam
 
         for (var i = 0; i < count; ++i)
         {
-            var character = (GameObject)Instantiate(unitPrefab);
+            var character = Instantiate(unitPrefab);
 
             if (isBot)
             {
@@ -546,7 +546,7 @@ public class Squad : NGNetworkBehaviour, IHealth, ITeam
 
         for (var i = 0; i < count; ++i)
         {
-            var commandAgent = (GameObject)Instantiate(unitPrefab);
+            var commandAgent = Instantiate(unitPrefab);
 
             var rigidBody = commandAgent.GetComponent<Rigidbody>();
             if (rigidBody)
