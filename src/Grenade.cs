@@ -33,8 +33,7 @@ public class Grenade : NGBehaviour
         if (explosionPrefab)
         {
             GameObject explosion = Instantiate(explosionPrefab);
-            Transform my = explosion.transform;
-            my.position = cachedTransform.position;
+            explosion.transform.position = cachedTransform.position;
             ParticleSystem p = explosion.GetComponent<ParticleSystem>();
             if (p != null && !p.playOnAwake) p.Play();
             // The effect object is removed after five seconds whether or not its particles have
