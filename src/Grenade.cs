@@ -66,10 +66,10 @@ public class Grenade : NGBehaviour
         }
         if (grenadeTransform && rigidBody)
         {
-            Vector3 velocityTmp = rigidBody.velocity;
+            Vector3 velocity = rigidBody.velocity;
             // LookRotation needs a nonzero direction, so the rotation is left as is while at rest.
-            if (velocityTmp.sqrMagnitude > 0)
-                grenadeTransform.rotation = Quaternion.LookRotation(velocityTmp, Vector3.up);
+            if (velocity.sqrMagnitude > 0)
+                grenadeTransform.rotation = Quaternion.LookRotation(velocity, Vector3.up);
         }
     }
 }
