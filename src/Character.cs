@@ -677,14 +677,11 @@ public class Character : NGNetworkBehaviour, IHealth, IWeapon, ITeam
             neighbours.Add( instance );
         }
 
-        List<Squad> instances = neighbours;
-
         Vector3 separation = Vector3.zero;
         Vector3 alignment = Vector3.zero;
         Vector3 position = Vector3.zero;
         Vector3 cohesion = Vector3.zero;
 
-        float foo = 5;
         float minDistSquad = 2f;
         float minDistCharacter = 2.5f;
 
@@ -695,7 +692,7 @@ public class Character : NGNetworkBehaviour, IHealth, IWeapon, ITeam
         int cohesionCount = 0;
 
         // try to flock to other squads
-        foreach(Squad s in instances)
+        foreach(Squad s in neighbours)
         {
             if ( !s.isAlive )
                 continue;
