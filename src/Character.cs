@@ -421,9 +421,7 @@ public class Character : NGNetworkBehaviour, IHealth, IWeapon, ITeam
 
         int idx = 1 + ( squadSlot - 1 ) / 2;
 
-        var toReturn = new Vector3( 0f, 0f, ( sign * idx * length ) );
-
-        return toReturn;
+        return new Vector3( 0f, 0f, ( sign * idx * length ) );
     }
 
 
