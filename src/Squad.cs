@@ -665,11 +665,10 @@ public class Squad : NGNetworkBehaviour, IHealth, ITeam
 
         int playerTeam = team;
 
-        var squadLen = InterfaceInstances.healthInstances.Count;
         var agentRadius = agentStat.RadiusOfAgents;
         var agentStrength = agentStat.DamageOfAgents;
 
-        for (int i = 0, c = squadLen; i < c; ++i)
+        for (int i = 0, c = InterfaceInstances.healthInstances.Count; i < c; ++i)
         {
             var ho = InterfaceInstances.healthInstances[i];
             var nh = (ho as NGNetworkBehaviour);
