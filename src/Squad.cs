@@ -670,24 +670,24 @@ public class Squad : NGNetworkBehaviour, IHealth, ITeam
 
         for (int i = 0, c = InterfaceInstances.healthInstances.Count; i < c; ++i)
         {
-            var ho = InterfaceInstances.healthInstances[i];
-            var nh = (ho as NGNetworkBehaviour);
-            if (ho == null || nh == null)
+            var target = InterfaceInstances.healthInstances[i];
+            var targetBehaviour = (target as NGNetworkBehaviour);
+            if (target == null || targetBehaviour == null)
                 continue;
-            if (!ho.isAlive)
+            if (!target.isAlive)
                 continue;
-            var ht = (ho as ITeam);
-            if (ht == null || ht.team == playerTeam)
+            var targetTeam = (target as ITeam);
+            if (targetTeam == null || targetTeam.team == playerTeam)
                 continue;
-            var dis = ToolKit.Distance2D(nh.cachedTransform.position, pos);
+            var dis = ToolKit.Distance2D(targetBehaviour.cachedTransform.position, pos);
             if (dis < agentRadius)
             {
                 float dmg = agentStrength;
-                var character = ho as Character;
+                var character = target as Character;
                 if (agentStat && character)
                     dmg = GameConfig.GetDamage(dmg, agentStat.CommandType, character.characterType);
                 var applicable = Mathf.SmoothStep(0, dmg, 1 - (dis / agentRadius));
-                ho.TakeDamage(applicable);
+                target.TakeDamage(applicable);
             }
         }
     }
