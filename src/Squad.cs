@@ -72,8 +72,8 @@ public class Squad : NGNetworkBehaviour, IHealth, ITeam
         if (index > -1 && index < characterSlots.Length)
             return characterSlots[index];
         var angle = 30.0f;
-        var dangle = index * angle;
-        var v = new Vector3(Mathf.Sin(Mathf.Deg2Rad * dangle), 0, Mathf.Cos(Mathf.Deg2Rad * dangle));
+        var slotAngle = index * angle;
+        var v = new Vector3(Mathf.Sin(Mathf.Deg2Rad * slotAngle), 0, Mathf.Cos(Mathf.Deg2Rad * slotAngle));
         return v * 6.0f;
     }
 
