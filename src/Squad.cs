@@ -471,9 +471,9 @@ public class Squad : NGNetworkBehaviour, IHealth, ITeam
             cc.characterType = characterType;
 
             var pos = cachedTransform.position + cc.GetFormationPosition();
-            NavMeshHit ninfo;
-            if (NavMesh.SamplePosition(pos, out ninfo, 50.0f, -1))
-                pos = ninfo.position;
+            NavMeshHit navHit;
+            if (NavMesh.SamplePosition(pos, out navHit, 50.0f, -1))
+                pos = navHit.position;
 
             if (characterType == CharacterManager.CharacterTypes.PARATROOPER)
                 pos.y = 260f;
@@ -570,9 +570,9 @@ public class Squad : NGNetworkBehaviour, IHealth, ITeam
             ca.commandType = commandType;
 
             var pos = cachedTransform.position;
-            NavMeshHit ninfo;
-            if (NavMesh.SamplePosition(pos, out ninfo, 50.0f, -1))
-                pos = ninfo.position;
+            NavMeshHit navHit;
+            if (NavMesh.SamplePosition(pos, out navHit, 50.0f, -1))
+                pos = navHit.position;
 
             if (commandType == CommandManager.CommandTypes.NAVAL_BOMBARDMENT
                 || commandType == CommandManager.CommandTypes.MISSILE_STRIKE)
