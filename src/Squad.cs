@@ -968,19 +968,19 @@ public class Squad : NGNetworkBehaviour, IHealth, ITeam
 
     internal bool HideRangeIndicator()
     {
-        bool ret = false;
+        bool wasShown = false;
         for (var i = 0; i < characters.Count; i++)
         {
             var c = characters[i];
             if (c && c.rangeIndicator)
             {
-                if (!ret && !c.rangeIndicator.IsHidden())
-                    ret = true;
+                if (!wasShown && !c.rangeIndicator.IsHidden())
+                    wasShown = true;
                 c.rangeIndicator.HideBar();
             }
         }
 
-        return ret;
+        return wasShown;
     }
 
 
