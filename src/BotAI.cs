@@ -306,7 +306,7 @@ public class BotAI : NGNetworkBehaviour
 		{
 			// We have config
 			int sum = 0;
-			BotData.Unit u = null;
+			BotData.Unit chosenUnit = null;
 
 			for (int i = 0; i < data.Units.Count; i++)
 			{
@@ -327,18 +327,18 @@ public class BotAI : NGNetworkBehaviour
 					// The idea of this is to limit amount of different classes in the battle to 4 so that choosing units has more meaning
 					if (spawnedTypes.Count < 4 || spawnedTypes.Contains(unit.type))
 					{
-						u = unit;
+						chosenUnit = unit;
 					}
 				}
 
 				sum += w;
 			}
 
-			if (u != null)
+			if (chosenUnit != null)
 			{
-				type = u.type;
-				rank = u.rank;
-				level = u.level;
+				type = chosenUnit.type;
+				rank = chosenUnit.rank;
+				level = chosenUnit.level;
 
 				if (!spawnedTypes.Contains(type))
 				{
