@@ -43,8 +43,7 @@ public class BotConfig
 
     public BotData GetDefaultBotData()
     {
-        var result = GetBotData("Default");
-        return result;
+        return GetBotData("Default");
     }
 }
 
