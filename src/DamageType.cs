@@ -72,12 +72,12 @@ public class DamageType: MonoBehaviour {
     /// </summary>
     public static float CalculateStrength(Type attacker, Type defender)
     {
-        float damageType = 1.0f;
+        float multiplier = 1.0f;
 
         // If either side is untyped, the result is neutral regardless of the other.
         if (attacker == Type.None || defender == Type.None)
         {
-            return damageType;
+            return multiplier;
         }
 
         switch (attacker)
@@ -90,12 +90,12 @@ public class DamageType: MonoBehaviour {
             case Type.ArmorPlating:
                 if (defender == Type.Explosive)
                 {
-                    damageType = DAMAGE_INCREASE;
+                    multiplier = DAMAGE_INCREASE;
                 }
 
                 if (defender == Type.Piercing)
                 {
-                    damageType = DAMAGE_DECREASE;
+                    multiplier = DAMAGE_DECREASE;
                 }
                 break;
 
@@ -105,12 +105,12 @@ public class DamageType: MonoBehaviour {
             case Type.Piercing:
                 if (defender == Type.ArmorPlating)
                 {
-                    damageType = DAMAGE_INCREASE;
+                    multiplier = DAMAGE_INCREASE;
                 }
 
                 if (defender == Type.Explosive)
                 {
-                    damageType = DAMAGE_DECREASE;
+                    multiplier = DAMAGE_DECREASE;
                 }
                 break;
 
@@ -121,31 +121,31 @@ public class DamageType: MonoBehaviour {
             case Type.Explosive:
                 if (defender == Type.Piercing)
                 {
-                    damageType = DAMAGE_INCREASE;
+                    multiplier = DAMAGE_INCREASE;
                 }
 
                 if (defender == Type.ArmorPlating)
                 {
-                    damageType = DAMAGE_DECREASE;
+                    multiplier = DAMAGE_DECREASE;
                 }
                 break;
 
             case Type.Fire:
                 if (defender == Type.Chemical)
                 {
-                    damageType = DAMAGE_INCREASE;
+                    multiplier = DAMAGE_INCREASE;
                 }
                 break;
 
             case Type.Chemical:
                 if (defender == Type.Fire)
                 {
-                    damageType = DAMAGE_INCREASE;
+                    multiplier = DAMAGE_INCREASE;
                 }
                 break;
 
         }
-        return damageType;
+        return multiplier;
     }
 
     /// <summary>
