@@ -54,13 +54,13 @@ public class CoverPoint : NGBehaviour
 	/// <summary>
 	/// Out-of-range indices are silently ignored.
 	/// </summary>
-	internal void SetPoint(int index, bool _free)
+	internal void SetPoint(int index, bool isFree)
 	{
 		if (free == null || index < 0 || index >= free.Length)
 		{
 			return;
 		}
-		free[index] = _free;
+		free[index] = isFree;
 	}
 
 }
