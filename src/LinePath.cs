@@ -117,9 +117,9 @@ public class LinePath : MonoBehaviour
 
     internal void OnClone(GameObject original)
     {
-        LinePath tmp = original.GetComponent<LinePath>();
-        trail = tmp.trail;
-        squad = tmp.squad;
+        LinePath originalPath = original.GetComponent<LinePath>();
+        trail = originalPath.trail;
+        squad = originalPath.squad;
         dragCoordinates.Clear();
 
         if (trail != null && squad)
