@@ -178,7 +178,6 @@ public class LinePath : MonoBehaviour
 
         dragCoordinates.Add(start);
         Vector3 iteratorVec = start;
-        Vector3 vecCopy = end;
         // Steps dragPointDensity toward end until within 1.5 steps. For a distance of 10 the
         // points are 0, 3, 6, then end at 10, so the last gap is never more than 4.5.
         while (ToolKit.Distance2D(iteratorVec, end) > dragPointDensity * 1.5f)
@@ -193,7 +192,6 @@ public class LinePath : MonoBehaviour
             diffVec = new Vector3(iteratorVec.x, 1.0f, iteratorVec.z);
 			trail.spline.knots.Add(new Knot(diffVec));
         }
-        end = vecCopy;
 		trail.spline.knots.Add(new Knot(end));
         trail.spline.Parametrize();
 
@@ -237,7 +235,6 @@ public class LinePath : MonoBehaviour
                 if (dragCoordinates.Count > 0)
                 {
                     Vector3 iteratorVec = dragCoordinates[dragCoordinates.Count - 1];
-                    Vector3 vecCopy = finalDragPos;
                     // Fills the gap from the last point with the same spacing as SetupPath, so a
                     // fast drag still gives evenly spaced points.
                     while (ToolKit.Distance2D(iteratorVec, finalDragPos) > dragPointDensity * 1.5f)
@@ -251,7 +248,6 @@ public class LinePath : MonoBehaviour
                         diffVec = new Vector3(iteratorVec.x, 1.0f, iteratorVec.z);
                         haveUpdatedPoints = true;
                     }
-                    finalDragPos = vecCopy;
                 }
                 dragCoordinates.Add(finalDragPos);
                 finalDragPos.y = 1.0f;
