@@ -75,41 +75,41 @@ namespace CharacterModule
 
                 // A present sound list replaces the inherited one entirely, even when empty. The
                 // array is shared with previous, not copied.
-                JSONObject sa = stat.GetField("idle_sounds");
-                if (sa)
+                JSONObject soundList = stat.GetField("idle_sounds");
+                if (soundList)
                 {
-                    idleSoundClips = new AudioClip[sa.Count];
+                    idleSoundClips = new AudioClip[soundList.Count];
                     for (int i = 0; i < idleSoundClips.Length; ++i)
                     {
                         // Resources.Load returns null for a path it cannot find, so an entry in
                         // these arrays may be null.
-                        idleSoundClips[i] = Resources.Load<AudioClip>(sa[i].str);
+                        idleSoundClips[i] = Resources.Load<AudioClip>(soundList[i].str);
                     }
                 }
                 else if (previous != null)
                 {
                     idleSoundClips = previous.idleSoundClips;
                 }
-                sa = stat.GetField("move_sounds");
-                if (sa)
+                soundList = stat.GetField("move_sounds");
+                if (soundList)
                 {
-                    moveSoundClips = new AudioClip[sa.Count];
+                    moveSoundClips = new AudioClip[soundList.Count];
                     for (int i = 0; i < moveSoundClips.Length; ++i)
                     {
-                        moveSoundClips[i] = Resources.Load<AudioClip>(sa[i].str);
+                        moveSoundClips[i] = Resources.Load<AudioClip>(soundList[i].str);
                     }
                 }
                 else if (previous != null)
                 {
                     moveSoundClips = previous.moveSoundClips;
                 }
-                sa = stat.GetField("deploy_sounds");
-                if (sa)
+                soundList = stat.GetField("deploy_sounds");
+                if (soundList)
                 {
-                    deploySoundClips = new AudioClip[sa.Count];
+                    deploySoundClips = new AudioClip[soundList.Count];
                     for (int i = 0; i < deploySoundClips.Length; ++i)
                     {
-                        deploySoundClips[i] = Resources.Load<AudioClip>(sa[i].str);
+                        deploySoundClips[i] = Resources.Load<AudioClip>(soundList[i].str);
                     }
                 }
                 else if (previous != null)
