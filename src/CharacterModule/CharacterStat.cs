@@ -119,19 +119,19 @@ namespace CharacterModule
 
                 // Only level entries are walked here. Any level_stats inside a level entry builds
                 // its own nested array on that entry.
-                JSONObject la = stat.GetField("level_stats");
+                JSONObject levelList = stat.GetField("level_stats");
 
-                if (la)
+                if (levelList)
                 {
-                    level_stats = new CharacterStat[la.Count];
+                    level_stats = new CharacterStat[levelList.Count];
 
                     // Chains inheritance: level 0 inherits from the base stat, level 1 from level
                     // 0, and so on. Reordering the JSON array changes the values.
                     CharacterStat pstat = this;
 
-                    for (int i = 0, count = la.Count; i < count; ++i)
+                    for (int i = 0, count = levelList.Count; i < count; ++i)
                     {
-                        CharacterStat nstat = new CharacterStat(la[i], pstat);
+                        CharacterStat nstat = new CharacterStat(levelList[i], pstat);
                         level_stats[i] = nstat;
                         pstat = nstat;
                     }

@@ -35,14 +35,14 @@ namespace WeaponModule
             fire_interval = json.GetFloat("fire_interval", p.fire_interval);
             range = json.GetFloat("range", p.range);
 
-            JSONObject la = json.GetField("level_stats");
-            if (la)
+            JSONObject levelList = json.GetField("level_stats");
+            if (levelList)
             {
-                level_stats = new WeaponStat[la.Count];
+                level_stats = new WeaponStat[levelList.Count];
                 WeaponStat pstat = this;
-                for (int i = 0; i < la.Count; ++i)
+                for (int i = 0; i < levelList.Count; ++i)
                 {
-                    level_stats[i] = new WeaponStat(la[i], pstat);
+                    level_stats[i] = new WeaponStat(levelList[i], pstat);
                     pstat = level_stats[i];
                 }
             }
