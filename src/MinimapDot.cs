@@ -38,26 +38,26 @@ public class MinimapDot : NGBehaviour
 			}
 			
 			
-			Vector3 spawnPos = target.cachedTransform.position;
+			Vector3 dotPos = target.cachedTransform.position;
 			// Confine the radar to a square.
-			spawnPos.x = Mathf.Clamp(spawnPos.x, -playAreaSizeX, playAreaSizeX);
+			dotPos.x = Mathf.Clamp(dotPos.x, -playAreaSizeX, playAreaSizeX);
 			
-			spawnPos.z = Mathf.Clamp(spawnPos.z, -playAreaSizeY, playAreaSizeY);
+			dotPos.z = Mathf.Clamp(dotPos.z, -playAreaSizeY, playAreaSizeY);
 			
 			
 			
 			// World x and z are clamped to ±25, scaled to -1..1, then to ±115 UI units; world z
 			// becomes UI y. For example, x = 10 gives 46.
-			spawnPos.x = spawnPos.x/playAreaSizeX;
-			spawnPos.z = spawnPos.z/playAreaSizeY;
+			dotPos.x = dotPos.x/playAreaSizeX;
+			dotPos.z = dotPos.z/playAreaSizeY;
 			
-			spawnPos.y = spawnPos.z;
-			spawnPos.z = 0;
+			dotPos.y = dotPos.z;
+			dotPos.z = 0;
 			
-			spawnPos.x = spawnPos.x * mapAreaSizeX;
-			spawnPos.y = spawnPos.y * mapAreaSizeY;
+			dotPos.x = dotPos.x * mapAreaSizeX;
+			dotPos.y = dotPos.y * mapAreaSizeY;
 
-			cachedTransform.localPosition = spawnPos;
+			cachedTransform.localPosition = dotPos;
 		}
 	}
 
