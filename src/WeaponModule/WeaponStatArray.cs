@@ -19,11 +19,7 @@ namespace WeaponModule
 
             for (int i = 0; i < json.Count; i++)
             {
-                JSONObject j = json[i];
-
-                WeaponStat w = new WeaponStat(j, null);
-
-                weapons[i] = w;
+                weapons[i] = new WeaponStat(json[i], null);
             }
         }
     }
