@@ -156,9 +156,9 @@ public class DamageType: MonoBehaviour {
     {
         string loadEmblemPath = "unitdamagetypes_";
         string characterEmblem = "armorplating";
-        Type armor = WhichTypeAmI(characterType);
+        Type damageType = WhichTypeAmI(characterType);
         {
-            switch (armor)
+            switch (damageType)
             {
                 case Type.ArmorPlating:
                     characterEmblem = "armorplating";
@@ -190,9 +190,9 @@ public class DamageType: MonoBehaviour {
     /// </summary>
     public static Color GetColorOfEmblem(CharacterManager.CharacterTypes characterType)
     {
-        Type armor = WhichTypeAmI(characterType);
+        Type damageType = WhichTypeAmI(characterType);
         {
-            switch (armor)
+            switch (damageType)
             {
                 case Type.ArmorPlating:
 
