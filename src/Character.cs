@@ -908,9 +908,9 @@ public class Character : NGNetworkBehaviour, IHealth, IWeapon, ITeam
 
             if ( deathEffect )
             {
-                GameObject dfGo = Instantiate( deathEffect );
-                dfGo.transform.parent = cachedTransform;
-                dfGo.transform.ResetLocal();
+                GameObject deathEffectGo = Instantiate( deathEffect );
+                deathEffectGo.transform.parent = cachedTransform;
+                deathEffectGo.transform.ResetLocal();
             }
         }
     }
