@@ -67,8 +67,7 @@ public class CharacterMovement : NGNetworkBehaviour {
 			// Fraction of the path covered, 0 to 1; the leader and members compare this to keep
 			// spacing.
 			float currentWaypointDistance = GetDistanceTravelled(currentWaypoint, cachedTransform.position);
-			float valueNormalized = currentWaypointDistance / pathLength;
-			return valueNormalized;
+			return currentWaypointDistance / pathLength;
     	}
     }
 
@@ -350,8 +349,7 @@ public class CharacterMovement : NGNetworkBehaviour {
 			// Point is moved to the collider's center height so only horizontal containment
 			// counts.
 			pointY.y = coll.bounds.center.y;
-			bool contained = coll.bounds.Contains(pointY);
-			if (contained) return true;
+			if (coll.bounds.Contains(pointY)) return true;
 			closestPoint = coll.ClosestPointOnBounds(point);
 		}
 
