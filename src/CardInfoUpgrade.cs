@@ -886,7 +886,7 @@ public class CardInfoUpgrade : MonoBehaviour
 			return;
 		}
 
-		int foo = 0;
+		int delta = 0;
 
 		if(health != null)
 		{
@@ -918,50 +918,50 @@ public class CardInfoUpgrade : MonoBehaviour
 			{
 				// The green delta is the distance still left to the target, so it shrinks to empty
 				// as the tween reaches the upgraded value.
-				foo = Mathf.FloorToInt(_upgradeUnitStat.MaxHealth - _currentHealth);
+				delta = Mathf.FloorToInt(_upgradeUnitStat.MaxHealth - _currentHealth);
 			}
 			else if(_playerCommand != null)
 			{
-				foo = _upgradeCommandStat.NumberOfAgents - _currentNoA;
+				delta = _upgradeCommandStat.NumberOfAgents - _currentNoA;
 			}
-			upgradeHealth.text = (foo == 0) ? string.Empty : foo.ToString();
+			upgradeHealth.text = (delta == 0) ? string.Empty : delta.ToString();
 		}
 		if(upgradeAttackRange != null)
 		{
 			if(_playerUnit != null)
 			{
-				foo = Mathf.FloorToInt(_upgradeWeaponStat.range - _currentAttackRange);
+				delta = Mathf.FloorToInt(_upgradeWeaponStat.range - _currentAttackRange);
 			}
 			else if(_playerCommand != null)
 			{
-				foo = Mathf.FloorToInt(_upgradeCommandStat.CommandRadius - _currentAttackRange);
+				delta = Mathf.FloorToInt(_upgradeCommandStat.CommandRadius - _currentAttackRange);
 			}
-			upgradeAttackRange.text = (foo == 0) ? string.Empty : foo.ToString();
+			upgradeAttackRange.text = (delta == 0) ? string.Empty : delta.ToString();
 		}
 		if(upgradeMovementSpeed != null)
 		{
 			if(_playerUnit != null)
 			{
-				foo = Mathf.FloorToInt(_upgradeUnitStat.MovementSpeed - _currentMovementSpeed);
+				delta = Mathf.FloorToInt(_upgradeUnitStat.MovementSpeed - _currentMovementSpeed);
 			}
 			else if(_playerCommand != null)
 			{
-				foo = Mathf.FloorToInt(_upgradeCommandStat.Duration - _currentMovementSpeed);
+				delta = Mathf.FloorToInt(_upgradeCommandStat.Duration - _currentMovementSpeed);
 			}
-			upgradeMovementSpeed.text = (foo == 0) ? string.Empty : foo.ToString();
+			upgradeMovementSpeed.text = (delta == 0) ? string.Empty : delta.ToString();
 		}
 		if(upgradeDamage != null)
 		{
 			if(_playerUnit != null)
 			{
-				foo = Mathf.FloorToInt(_upgradeWeaponStat.damage * _upgradeWeaponStat.burst_amount - _currentDamage);
+				delta = Mathf.FloorToInt(_upgradeWeaponStat.damage * _upgradeWeaponStat.burst_amount - _currentDamage);
 			}
 			else if(_playerCommand != null)
 			{
-				foo = _upgradeCommandStat.DamageOfAgents - Mathf.FloorToInt(_currentDamage);
+				delta = _upgradeCommandStat.DamageOfAgents - Mathf.FloorToInt(_currentDamage);
 			}
 			// Damage deltas of zero or below are shown as empty.
-			upgradeDamage.text = (foo == 0) ? string.Empty : (foo <= 0) ? string.Empty : foo.ToString();
+			upgradeDamage.text = (delta == 0) ? string.Empty : (delta <= 0) ? string.Empty : delta.ToString();
 		}
 		
 		if(levelLabel)
