@@ -329,15 +329,15 @@ public class CardInfoUpgrade : MonoBehaviour
 		}
 	}
 
-	internal void StartUpgradingUnit(PlayerUnitsModule.PlayerUnit oldPlayer, PlayerUnitsModule.PlayerUnit upgradeUnit)
+	internal void StartUpgradingUnit(PlayerUnitsModule.PlayerUnit oldUnit, PlayerUnitsModule.PlayerUnit upgradeUnit)
 	{
-		if(oldPlayer == null || upgradeUnit == null)
+		if(oldUnit == null || upgradeUnit == null)
 		{
 			return;
 		}
 		
-		_playerUnit = oldPlayer;
-		InitUnitStats(oldPlayer.Type, oldPlayer.Level, oldPlayer.Rank);
+		_playerUnit = oldUnit;
+		InitUnitStats(oldUnit.Type, oldUnit.Level, oldUnit.Rank);
 		_upgradeUnit = upgradeUnit;
 		_upgradeUnitStat = CharacterModule.CharacterManager.GetCharacterStats(upgradeUnit.Type, upgradeUnit.Rank, upgradeUnit.Level);
 		if(_upgradeUnitStat == null)

@@ -17,7 +17,7 @@ public class CardUpgradePanel : CardScroller
     protected WeaponStat weaponMergeStat;
 
     protected PlayerUnitsModule.PlayerUnit playerUnit;
-    protected PlayerUnitsModule.PlayerUnit oldPlayer;
+    protected PlayerUnitsModule.PlayerUnit oldUnit;
 
     protected CommandModule.CommandStat statCommand;
     protected CommandModule.CommandStat mergeStatCommand;
@@ -921,7 +921,7 @@ public class CardUpgradePanel : CardScroller
         {
             // The pre-upgrade card is kept so the result screen has the "before" side of the
             // comparison.
-            oldPlayer = playerUnit;
+            oldUnit = playerUnit;
         }
         else if(playerCommand)
         {
@@ -998,7 +998,7 @@ public class CardUpgradePanel : CardScroller
             {
                 if (tempPlayerUnit != null)
                 {
-                    cInfo.StartUpgradingUnit(oldPlayer, tempPlayerUnit);
+                    cInfo.StartUpgradingUnit(oldUnit, tempPlayerUnit);
                 }
                 else if (tempPlayerCommand != null)
                 {
