@@ -267,10 +267,10 @@ namespace PlayerCommandsModule
 		{
 			for (int i = 0; i < _playerCommands.Count; i++)
 			{
-				PlayerCommand upgrade = _playerCommands[i];
+				PlayerCommand command = _playerCommands[i];
 				// A position of -1 means the card is not in the battle deck.
-				if (upgrade != null && upgrade.Type == type && upgrade._battleDeckPosition != -1)
-					return upgrade;
+				if (command != null && command.Type == type && command._battleDeckPosition != -1)
+					return command;
 			}
 			return null;
 		}

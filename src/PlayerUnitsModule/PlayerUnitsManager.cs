@@ -160,8 +160,8 @@ namespace PlayerUnitsModule
 			{
 				for (int i = 0; i < obj.Count; i++)
 				{
-					PlayerUnit upgrade = new PlayerUnit(obj[i]);
-					_playerunits.Add(upgrade);
+					PlayerUnit unit = new PlayerUnit(obj[i]);
+					_playerunits.Add(unit);
 				}
 			}
             _playerunits.Sort(PlayerUnit.Sort);
