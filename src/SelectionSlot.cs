@@ -15,7 +15,7 @@ public class SelectionSlot : UIDragDropContainer
     public SelectionSlots parentSlot;
 	internal bool selected;
     private int slotIndex = 0;
-    private PlayerUnit _currentPlayer = null;
+    private PlayerUnit _currentUnit = null;
     private PlayerCommand _currentCommand = null;
     private int widgetDepth;
 
@@ -26,24 +26,24 @@ public class SelectionSlot : UIDragDropContainer
 	/// </summary>
 	public bool SetSlot(string newCardID, bool init = false)
     {
-        PlayerCommand localPlayerCommand = null;
-        var localPlayer = PlayerUnitsManager.GetPlayerUnit(newCardID);
+        PlayerCommand newCommand = null;
+        var newUnit = PlayerUnitsManager.GetPlayerUnit(newCardID);
         // A command is looked up only when no unit has this ID, so units take precedence.
-        if (localPlayer == null) { localPlayerCommand = PlayerCommandsManager.GetPlayerCommand(newCardID);}
+        if (newUnit == null) { newCommand = PlayerCommandsManager.GetPlayerCommand(newCardID);}
 
-        if (localPlayer != null || localPlayerCommand != null)
+        if (newUnit != null || newCommand != null)
         {
             if (!init)
             {
-                if (localPlayer != null) {PlayerUnitsManager.UpdateBattleDeck(localPlayer, _currentPlayer, slotIndex);}
-                else if (localPlayerCommand != null) {PlayerCommandsManager.UpdateBattleDeck(localPlayerCommand, _currentCommand, slotIndex);}
+                if (newUnit != null) {PlayerUnitsManager.UpdateBattleDeck(newUnit, _currentUnit, slotIndex);}
+                else if (newCommand != null) {PlayerCommandsManager.UpdateBattleDeck(newCommand, _currentCommand, slotIndex);}
             }
         }
 
         cardID = newCardID;
         
-        if(localPlayer != null) { _currentPlayer = localPlayer; } 
-        else if (localPlayerCommand != null) { _currentCommand = localPlayerCommand; }
+        if(newUnit != null) { _currentUnit = newUnit; } 
+        else if (newCommand != null) { _currentCommand = newCommand; }
 
         // An occupied slot keeps its collider off until ClearSlot turns it back on.
         if (cachedCollider != null) { cachedCollider.enabled = false; }
@@ -57,15 +57,15 @@ public class SelectionSlot : UIDragDropContainer
         {
             // Units are tried before commands, matching SetSlot. The command entry is removed only
             // when no unit resolves.
-            if(_currentPlayer == null) { _currentPlayer = PlayerUnitsManager.GetPlayerUnit(cardID); } 
+            if(_currentUnit == null) { _currentUnit = PlayerUnitsManager.GetPlayerUnit(cardID); } 
 
-            if (_currentPlayer != null)
+            if (_currentUnit != null)
             {
-                PlayerUnitsManager.UpdateBattleDeck(null, _currentPlayer, slotIndex);
+                PlayerUnitsManager.UpdateBattleDeck(null, _currentUnit, slotIndex);
             }
-            if (_currentPlayer == null && _currentCommand == null) { _currentCommand = PlayerCommandsManager.GetPlayerCommand(cardID); } 
+            if (_currentUnit == null && _currentCommand == null) { _currentCommand = PlayerCommandsManager.GetPlayerCommand(cardID); } 
 
-            if (_currentPlayer == null && _currentCommand != null)
+            if (_currentUnit == null && _currentCommand != null)
             {
                 PlayerCommandsManager.UpdateBattleDeck(null, _currentCommand, slotIndex);
             }
@@ -78,7 +78,7 @@ public class SelectionSlot : UIDragDropContainer
     public void ClearSlot()
     {
         cardID = string.Empty;
-        _currentPlayer = null;
+        _currentUnit = null;
         _currentCommand = null; 
 
         if (cardRootObj != null)
