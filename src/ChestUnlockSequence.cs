@@ -381,7 +381,7 @@ public class ChestUnlockSequence : MonoBehaviour
             // Rewarded cards are always shown at level 1.
             int level               = 1;
 			int gold 				= jItem.GetInt("gold", 0);
-            int tokens              = jItem.GetInt("golden_keys", 0);
+            int goldenKeys          = jItem.GetInt("golden_keys", 0);
             
             // A unit reward takes precedence; the command is only shown when no unit was given.
             if(unitType != CharacterManager.CharacterTypes.NONE)
@@ -417,7 +417,7 @@ public class ChestUnlockSequence : MonoBehaviour
 				m_CollectGoldAmountLabel.text = "+" + gold.ToString ();
 			}
 			if (m_CollectKeysAmountLabel) {
-				m_CollectKeysAmountLabel.text = "+" + tokens.ToString ();
+				m_CollectKeysAmountLabel.text = "+" + goldenKeys.ToString ();
 			}
 
             // Analytics for chest opening
@@ -438,7 +438,7 @@ public class ChestUnlockSequence : MonoBehaviour
 
             string premiumItemId = "KEY";
             string premiumItemName = "Gold key";
-            int premiumItemAmount = tokens;
+            int premiumItemAmount = goldenKeys;
             IAPProductCurrency premiumItem = new IAPProductCurrency(premiumItemId, premiumItemName, premiumItemAmount);
 
             string unitId = "Unit";
