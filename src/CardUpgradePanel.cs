@@ -974,8 +974,7 @@ public class CardUpgradePanel : CardScroller
 			// The preview sends 0 XP after a rank-up, since the card restarts at level 1. The
 			// exception is the capped rank 6, level 10 case with enough XP, which sends that
 			// level's RequiredXP; without a rank-up the merged total is sent.
-			int expTmp = (rankLvlUP && mergeLevel == 10 && mergeRank == 6 && (mergeStat != null || mergeStatCommand != null) && mergeXPTotal >= (!mergeStat ? mergeStatCommand.RequiredXP : mergeStat.RequiredXP)) ? (!mergeStat ? mergeStatCommand.RequiredXP : mergeStat.RequiredXP) : (rankLvlUP ? 0 : mergeXPTotal);
-			data.AddField("experience", expTmp);
+			data.AddField("experience", (rankLvlUP && mergeLevel == 10 && mergeRank == 6 && (mergeStat != null || mergeStatCommand != null) && mergeXPTotal >= (!mergeStat ? mergeStatCommand.RequiredXP : mergeStat.RequiredXP)) ? (!mergeStat ? mergeStatCommand.RequiredXP : mergeStat.RequiredXP) : (rankLvlUP ? 0 : mergeXPTotal));
             data.AddField("level", mergeLevel);
             data.AddField("rank", mergeRank);
             
