@@ -111,11 +111,11 @@ public class ChestMenu : MonoBehaviour
 					};
 					
 					// Place new chest item into scrolling grid
-					Transform uiParent = uiPrefab.transform;
+					Transform itemTransform = uiPrefab.transform;
 					// Reparenting keeps the world scale, so localScale is reset to one to undo any
 					// scale the grid applies.
-					uiParent.parent = m_ChestGrid.transform;
-					uiParent.localScale = Vector3.one;
+					itemTransform.parent = m_ChestGrid.transform;
+					itemTransform.localScale = Vector3.one;
 				}
 			}
 		}
@@ -235,15 +235,14 @@ public class ChestMenu : MonoBehaviour
 		}
 
 		// Set description, cost and cost icon
-        string contentText = chestItem.m_ContentDescription;
         // Both '*' and newline act as separators, so "a*b\nc" fills three labels with "a", "b" and
         // "c".
-        string[] newString = contentText.Split('*', '\n');
+        string[] contentLines = chestItem.m_ContentDescription.Split('*', '\n');
 
-        for (int i = 0; i < newString.Length && i < m_descriptionLabels.Length; i++)
+        for (int i = 0; i < contentLines.Length && i < m_descriptionLabels.Length; i++)
         {
             if (m_descriptionLabels[i] != null)
-                m_descriptionLabels[i].text = newString[i];
+                m_descriptionLabels[i].text = contentLines[i];
         }
 		
 		if (m_ItemCostLabel) {
