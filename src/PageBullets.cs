@@ -25,7 +25,7 @@ public class PageBullets : MonoBehaviour
 		
 		for(int i = bullets.Count; i < count; i++)
 		{
-			GameObject newBullet = Instantiate(bulletPrefab) as GameObject;
+			GameObject newBullet = Instantiate(bulletPrefab);
 			newBullet.name = i.ToString();
 			Transform t = newBullet.transform;
 
