@@ -253,7 +253,7 @@
 
           JSONObject json = new JSONObject(data);
 
-          if ((bool)json)
+          if (json)
           {
               this.m_CompanyTopList.Clear();
               this.m_PlayerTopList.Clear();
@@ -605,7 +605,7 @@
       {
           // Update collider for player and company list
           BoxCollider collider = m_TopGrid.gameObject.GetComponent<BoxCollider>();
-          if ((bool)collider)
+          if (collider)
           {
               Vector3 size = collider.size;
               float height = _leaderboardItemOffset * _topListLimit;
@@ -619,10 +619,10 @@
       private void ResetScrollViewPosition()
       {
           UIDragScrollView dragScrollView = m_TopGrid.GetComponent<UIDragScrollView>();
-          if ((bool)dragScrollView && (bool)dragScrollView.scrollView)
+          if (dragScrollView && dragScrollView.scrollView)
           {
               SpringPanel springPanel = dragScrollView.scrollView.gameObject.GetComponent<SpringPanel>();
-              if ((bool)springPanel)
+              if (springPanel)
               {
                   springPanel.target = _springTargetPosition;
                   springPanel.enabled = true;
@@ -639,7 +639,7 @@
           item.name = "Item_" + position;
 
           LeaderboardItem leaderItem = item.GetComponent<LeaderboardItem>();
-          if ((bool)leaderItem)
+          if (leaderItem)
           {
               leaderItem.m_Position = index;
               if (type != RequestType.COMPANIES)
@@ -662,7 +662,7 @@
           item.name = "Item_" + position;
 
           LeaderboardItem leaderItem = item.GetComponent<LeaderboardItem>();
-          if ((bool)leaderItem)
+          if (leaderItem)
           {
               leaderItem.m_Position = index;
               if (type != RequestType.COMPANIES)

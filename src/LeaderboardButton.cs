@@ -11,7 +11,7 @@
 
       internal void Deactivate()
       {
-          if ((bool)_underlineSprite)
+          if (_underlineSprite)
           {
               if (NGUITools.GetActive(_underlineSprite) == true)
               {
@@ -19,7 +19,7 @@
               }
           }
 
-          if ((bool)_selectedLabel)
+          if (_selectedLabel)
           {
               if (NGUITools.GetActive(_selectedLabel) == true)
               {
@@ -27,7 +27,7 @@
               }
           }
 
-          if ((bool)_unselectedLabel)
+          if (_unselectedLabel)
           {
               if (NGUITools.GetActive(_unselectedLabel) == false)
               {
@@ -38,7 +38,7 @@
 
       internal void Activate()
       {
-          if ((bool)_underlineSprite)
+          if (_underlineSprite)
           {
               if (NGUITools.GetActive(_underlineSprite) == false)
               {
@@ -46,7 +46,7 @@
               }
           }
 
-          if ((bool)_selectedLabel)
+          if (_selectedLabel)
           {
               if (NGUITools.GetActive(_selectedLabel) == false)
               {
@@ -54,7 +54,7 @@
               }
           }
 
-          if ((bool)_unselectedLabel)
+          if (_unselectedLabel)
           {
               if (NGUITools.GetActive(_unselectedLabel))
               {

@@ -38,12 +38,12 @@
 
       void OnEnable()
       {
-          if ((bool)m_BadgeSprite)
+          if (m_BadgeSprite)
           {
               m_BadgeSprite.spriteName = string.Empty;
           }
 
-          if ((bool)m_RankSprite)
+          if (m_RankSprite)
           {
               m_RankSprite.spriteName = string.Empty;
           }
@@ -53,7 +53,7 @@
 
       public void SetCompanyData(Company c)
       {
-          if ((bool)_companyInfoButton)
+          if (_companyInfoButton)
           {
               _companyInfoButton._company = c;
           }
@@ -65,7 +65,7 @@
       /// </summary>
       private void OnLeaderboardUpdated()
       {
-          if ((bool)gameObject && NGUITools.GetActive(gameObject))
+          if (gameObject && NGUITools.GetActive(gameObject))
           {
               StartCoroutine(Refresh());
           }
@@ -102,7 +102,7 @@
           }
 
 
-          if ((bool)m_Leaderboard)
+          if (m_Leaderboard)
           {
               // The player list wins whenever both lists are non-empty, so a company item can show
               // player data if the player list was not cleared.
@@ -123,7 +123,7 @@
       {
           // Rows the server sent without an id are stored with an empty id, so they hide this
           // item's children instead of showing placeholder text.
-          if (player == null || (UnityEngine.Object)m_PositionLabel == null || player.id == string.Empty)
+          if (player == null || m_PositionLabel == null || player.id == string.Empty)
           {
               NGUITools.SetActiveChildren(gameObject, false);
               return;
@@ -142,7 +142,7 @@
           //is not a company, then destory button
           UnityEngine.Object.Destroy(m_NameLabel.gameObject.GetComponent<CheckCompanyInfoButton>());
 
-          if ((bool)m_RankSprite)
+          if (m_RankSprite)
           {
               m_RankSprite.spriteName = ProfileManager.GetRankIconNameForXP(player.xp);
           }
@@ -165,7 +165,7 @@
 
       private void PopulateFromCompanyItem(LeaderboardCompany company)
       {
-          if (company == null || !(bool)m_PositionLabel || company._id == string.Empty)
+          if (company == null || !m_PositionLabel || company._id == string.Empty)
           {
               NGUITools.SetActiveChildren(gameObject, false);
               return;
@@ -179,7 +179,7 @@
           m_NameLabel.text = company._name;
           m_ScoreLabel.text = company._score.ToString();
 
-          if ((bool)m_BadgeSprite)
+          if (m_BadgeSprite)
           {
               m_BadgeSprite.spriteName = company._badge;
           }
