@@ -632,7 +632,7 @@
 
       private void AddToplistItem(int position, int index, RequestType type)
       {
-          GameObject item = UnityEngine.Object.Instantiate(_leaderboardItemPrefab) as GameObject;
+          GameObject item = UnityEngine.Object.Instantiate(_leaderboardItemPrefab);
           item.transform.SetParent(m_TopGrid.gameObject.transform);
           item.transform.localScale = new Vector3(1f, 1f, 1f);
           item.transform.localPosition = new Vector3(0f, _leaderboardItemOffset * index, 0f);
@@ -655,7 +655,7 @@
 
       private void AddPlayerPositionItem(int position, int index, RequestType type)
       {
-          GameObject item = UnityEngine.Object.Instantiate(_leaderboardItemPrefab) as GameObject;
+          GameObject item = UnityEngine.Object.Instantiate(_leaderboardItemPrefab);
           item.transform.SetParent(m_PlayerGrid.gameObject.transform);
           item.transform.localScale = new Vector3(1f, 1f, 1f);
           item.transform.localPosition = new Vector3(0f, _leaderboardItemOffset * index, 0f);

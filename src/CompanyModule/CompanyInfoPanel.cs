@@ -101,7 +101,7 @@ namespace CompanyModule
             {
                 for (int i = 0; i < company._members.Count; i++)
                 {
-                    GameObject newItem = GameObject.Instantiate(_memberItemRes) as GameObject;
+                    GameObject newItem = GameObject.Instantiate(_memberItemRes);
                     if (newItem)
                     {
                         newItem.transform.SetParent(_list.transform, false);

@@ -70,7 +70,7 @@ namespace CompanyModule
                 }
                 else
                 {
-                    GameObject newItem = GameObject.Instantiate(_searchItemRes) as GameObject;
+                    GameObject newItem = GameObject.Instantiate(_searchItemRes);
                     if (newItem)
                     {
                         CompanySearchItem visItem = newItem.GetComponent<CompanySearchItem>();

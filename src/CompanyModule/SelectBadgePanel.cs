@@ -24,7 +24,7 @@ namespace CompanyModule
                 _itemList = new List<BadgeListItem>();
                 for (int i = 0; i < _badgeAtlasRef.spriteList.Count; i++)
                 {
-                    GameObject go = Instantiate(_badgeListItemRes) as GameObject;
+                    GameObject go = Instantiate(_badgeListItemRes);
                     BadgeListItem item = go.GetComponent<BadgeListItem>();
                     _grid.AddChild(go.transform);
                     go.transform.localScale = Vector3.one;
