@@ -227,17 +227,17 @@ namespace CompanyModule
         /// </summary>
         internal static Company CreateCompanyFromJson(JSONObject company)
         {
-            Company Roster = new Company();
-            Roster._name = company["name"].str;
-            Roster._icon = company["badge"].str;
+            Company newCompany = new Company();
+            newCompany._name = company["name"].str;
+            newCompany._icon = company["badge"].str;
             if (company.keys.Contains("description"))
             {
-                Roster._description = company["description"].str;
+                newCompany._description = company["description"].str;
             }
-            Roster._score = (int)company["score"].n;
-            Roster._scoreReq = (int)company["score_requirement"].n;
-            Roster._type = company["type"].str;
-            Roster._id = company["_id"].str;
+            newCompany._score = (int)company["score"].n;
+            newCompany._scoreReq = (int)company["score_requirement"].n;
+            newCompany._type = company["type"].str;
+            newCompany._id = company["_id"].str;
 
             if (company.keys.Contains("members") && company["members"].IsArray)
             {
@@ -261,15 +261,15 @@ namespace CompanyModule
                     clanMember._score = (int)member["score"].n;
 
                     // Each member keeps a reference back to its team.
-                    clanMember._company = Roster;
+                    clanMember._company = newCompany;
 
-                    Roster._members.Add(clanMember);
+                    newCompany._members.Add(clanMember);
                 }
                 // Sorts members by score, highest first (see CompanyMember.CompareTo).
-                Roster._members.Sort();
+                newCompany._members.Sort();
             }
 
-            return Roster;
+            return newCompany;
         }
 
         internal static void UpdateCompanyInformation()
