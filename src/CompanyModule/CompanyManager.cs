@@ -131,11 +131,11 @@ namespace CompanyModule
             }
         }
 
-        private static void LoadSuggestedCompanies(string companyID)
+        private static void LoadSuggestedCompanies(string searchTerm)
         {
             if (NetworkRequestManager.Instance)
             {
-                CompanyModuleRequests.SearchCompany(NetworkRequestManager.Instance, companyID, OnCompanySearched);
+                CompanyModuleRequests.SearchCompany(NetworkRequestManager.Instance, searchTerm, OnCompanySearched);
             }
         }
 

@@ -43,9 +43,9 @@ namespace CompanyModule
         {
             manager.StartCoroutine(KickCompanyMemberCoRoutine(member, callback));
         }
-        public static void SearchCompany(this NetworkRequestManager manager, string companyID, Action<string> callback)
+        public static void SearchCompany(this NetworkRequestManager manager, string searchTerm, Action<string> callback)
         {
-            manager.StartCoroutine(SearchCompanyCoRoutine(companyID, callback));
+            manager.StartCoroutine(SearchCompanyCoRoutine(searchTerm, callback));
         }
         public static void LeaveCompany(this NetworkRequestManager manager, Action<string> callback)
         {
@@ -184,7 +184,7 @@ namespace CompanyModule
             }
             req.Dispose();
         }
-        private static IEnumerator SearchCompanyCoRoutine(string companyID, Action<string> callback)
+        private static IEnumerator SearchCompanyCoRoutine(string searchTerm, Action<string> callback)
         {
             while (ProfileManager.Instance == null || !ProfileManager.Instance.Loaded)
             {
@@ -194,7 +194,7 @@ namespace CompanyModule
             JSONObject bundleData = new JSONObject(JSONObject.Type.OBJECT);
             // The search term is sent as "item" and may be an empty string when the input field is
             // missing or blank.
-            bundleData.AddField("item", companyID);
+            bundleData.AddField("item", searchTerm);
 
             JSONObject postData = new JSONObject(JSONObject.Type.OBJECT);
             postData.AddField("bundle", bundleData);
