@@ -53,8 +53,7 @@ namespace CompanyModule
             // Ranks are appended, not replaced, so calling this twice duplicates every rank.
             GameConfig.OnGameConfigLoaded -= LoadCompanyRanksInfo;
 
-            string dataType = "COMPANY_RANKS";
-            JSONObject ranks = GameConfig.GetConfigValue(dataType, new JSONObject());
+            JSONObject ranks = GameConfig.GetConfigValue("COMPANY_RANKS", new JSONObject());
             if (ranks.IsArray)
             {
                 for (int i = 0; i < ranks.Count; i++)
