@@ -721,11 +721,11 @@
           return (m_PlayerTopList.Count > 0);
       }
 
-      private void ShowLoadingUI(bool b)
+      private void ShowLoadingUI(bool show)
       {
-          NGUITools.SetActive(m_LoadingLabel, b);
-          NGUITools.SetActive(m_LoadingIndicator, b);
-          NGUITools.SetActive(m_TopGrid.gameObject, !b);
-          NGUITools.SetActive(m_PlayerGrid.gameObject, !b);
+          NGUITools.SetActive(m_LoadingLabel, show);
+          NGUITools.SetActive(m_LoadingIndicator, show);
+          NGUITools.SetActive(m_TopGrid.gameObject, !show);
+          NGUITools.SetActive(m_PlayerGrid.gameObject, !show);
       }
   } // public class Leaderboard : MonoBehaviour
