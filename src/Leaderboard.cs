@@ -446,13 +446,13 @@
                           continue;
                       }
 
-                      JSONObject p = json["position"][i];
+                      JSONObject entry = json["position"][i];
 
-                      string playerIdentifier = p["id"].str;
-                      int playerPosition = (int)p["position"].n;
-                      string playerName = p["name"].str;
-                      int playerScore = (int)p["score"].n;
-                      int playerxp = (int)p["xp"].n;
+                      string playerIdentifier = entry["id"].str;
+                      int playerPosition = (int)entry["position"].n;
+                      string playerName = entry["name"].str;
+                      int playerScore = (int)entry["score"].n;
+                      int playerxp = (int)entry["xp"].n;
 
                       m_PlayerTopList.Add(new LeaderboardPlayer(playerIdentifier, playerPosition, playerName, playerScore, playerxp));
                       if (json["toplist"].Count == _topListLimit)
