@@ -4,18 +4,18 @@ namespace CompanyModule
 {
     public class CompanySearchItem : MonoBehaviour
     {
-        internal void SetData(Company c)
+        internal void SetData(Company company)
         {
             // Member count is shown against a fixed 50, as in "Members 12/50".
-            _icon.spriteName = c._icon;
+            _icon.spriteName = company._icon;
 
-            _name.text = c._name;
-            _score.text = c._score.ToString();
-            _members.text = "Members " + c._members.Count +"/50";
+            _name.text = company._name;
+            _score.text = company._score.ToString();
+            _members.text = "Members " + company._members.Count +"/50";
 
             if(_infoButton)
             {
-                _infoButton._company = c;
+                _infoButton._company = company;
             }
 
             // The label depends on the local player's group state, not on the listed group.
