@@ -78,8 +78,8 @@
               }
               else if (m_Leaderboard.isCompanyToplist())
               {
-                  LeaderboardCompany c = m_Leaderboard.GetLeaderboardCompanyAt(m_Position);
-                  PopulateFromCompanyItem(c);
+                  LeaderboardCompany company = m_Leaderboard.GetLeaderboardCompanyAt(m_Position);
+                  PopulateFromCompanyItem(company);
               }
           }
 
