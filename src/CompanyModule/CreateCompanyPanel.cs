@@ -272,16 +272,16 @@ namespace CompanyModule
 
         public void OnNameChange()
         {
-            bool _createStatus = CheckName() && CheckCost();
+            bool canSubmit = CheckName() && CheckCost();
 
             if(_createButton != null)
             {
-                _createButton.GetComponent<UIButton>().isEnabled = _createStatus;
+                _createButton.GetComponent<UIButton>().isEnabled = canSubmit;
             }
 
             if(_updateButton != null)
             {
-                _updateButton.GetComponent<UIButton>().isEnabled = _createStatus;
+                _updateButton.GetComponent<UIButton>().isEnabled = canSubmit;
             }
         }
 
