@@ -336,7 +336,6 @@
                                       companyDescription = string.Empty;
                                       companyType = string.Empty;
 
-                                      List<CompanyMember> companyMembers = new List<CompanyMember>();
                                       if (json["toplist"][i].HasField("id") == false)
                                       {
                                           m_CompanyTopList.Add(new LeaderboardCompany(companyIdentifier,
@@ -496,7 +495,6 @@
                           companyDescription = string.Empty;
                           companyType = string.Empty;
 
-                          List<CompanyMember> companyMembers = new List<CompanyMember>();
                           if (json["position"][i].HasField("id") == false)
                           {
                               m_CompanyTopList.Add(new LeaderboardCompany(companyIdentifier,
@@ -585,7 +583,6 @@
                           {
                               AddPlayerPositionItem(companyPosition, (i + _companiesInToplist), type);
                           }
-                          companyMembers.Clear();
                       }
 
                       m_PlayerGrid.onCustomSort = Leaderboard.LeaderboardSortByPosition;
