@@ -27,13 +27,13 @@
       {
           // Removing before adding keeps a second Start call from subscribing this item twice to
           // the shared static event.
-          Leaderboard.OnLeaderboardUpdated -= new Action(OnLeaderboardUpdated);
-          Leaderboard.OnLeaderboardUpdated += new Action(OnLeaderboardUpdated);
+          Leaderboard.OnLeaderboardUpdated -= OnLeaderboardUpdated;
+          Leaderboard.OnLeaderboardUpdated += OnLeaderboardUpdated;
       }
 
       private void OnDestroy()
       {
-          Leaderboard.OnLeaderboardUpdated -= new Action(OnLeaderboardUpdated);
+          Leaderboard.OnLeaderboardUpdated -= OnLeaderboardUpdated;
       }
 
       void OnEnable()
