@@ -51,11 +51,11 @@
           StartCoroutine(Refresh());
       } // void OnEnable()
 
-      public void SetCompanyData(Company c)
+      public void SetCompanyData(Company company)
       {
           if (_companyInfoButton)
           {
-              _companyInfoButton._company = c;
+              _companyInfoButton._company = company;
           }
       }
 
