@@ -110,7 +110,7 @@ public class GameConfig
             {
                 if (j_value.IsNumber)
                 {
-                    BASE_SUPPLY_REGEN = (float)j_value.n;
+                    BASE_SUPPLY_REGEN = j_value.n;
                 }
             }
             else if (k.CompareTo("BASE_SUPPLY_CAP") == 0)
