@@ -138,8 +138,7 @@ public class GameConfig
             {
                 // Reads the same field as j_value. InitializeDamageMatrix rebuilds the whole
                 // matrix, so a later row replaces an earlier one.
-                JSONObject value = row.GetField("value");
-                InitializeDamageMatrix(value);
+                InitializeDamageMatrix(row.GetField("value"));
             }
             else
             {
