@@ -974,7 +974,8 @@ public class CardUpgradePanel : CardScroller
 			// The preview sends 0 XP after a rank-up, since the card restarts at level 1. The
 			// exception is the capped rank 6, level 10 case with enough XP, which sends that
 			// level's RequiredXP; without a rank-up the merged total is sent.
-			data.AddField("experience", (rankLvlUP && mergeLevel == 10 && mergeRank == 6 && (mergeStat != null || mergeStatCommand != null) && mergeXPTotal >= (!mergeStat ? mergeStatCommand.RequiredXP : mergeStat.RequiredXP)) ? (!mergeStat ? mergeStatCommand.RequiredXP : mergeStat.RequiredXP) : (rankLvlUP ? 0 : mergeXPTotal));
+			int experience = (rankLvlUP && mergeLevel == 10 && mergeRank == 6 && (mergeStat != null || mergeStatCommand != null) && mergeXPTotal >= (!mergeStat ? mergeStatCommand.RequiredXP : mergeStat.RequiredXP)) ? (!mergeStat ? mergeStatCommand.RequiredXP : mergeStat.RequiredXP) : (rankLvlUP ? 0 : mergeXPTotal);
+			data.AddField("experience", experience);
             data.AddField("level", mergeLevel);
             data.AddField("rank", mergeRank);
             
