@@ -650,7 +650,7 @@ public class MatchManager : NGNetworkBehaviour
             return;
         }
 
-        int losingTeam = GetWinningTeam();
+        int winningTeam = GetWinningTeam();
         int win = (int)GameConfig.GetConfigValue("XP_FOR_WIN_DEFAULT", 25f);
         int loss = (int)GameConfig.GetConfigValue("XP_FOR_LOSS_DEFAULT", 5f);
 
@@ -673,7 +673,7 @@ public class MatchManager : NGNetworkBehaviour
         int goldKey = 0;
         int silverKey = 0;
 
-        bool win1 = losingTeam == Squad.playerInstance.team;
+        bool playerWon = winningTeam == Squad.playerInstance.team;
         if (m_CampaignBattleData != null)
         {
             winCost = 0;
@@ -686,7 +686,7 @@ public class MatchManager : NGNetworkBehaviour
             goldKey = m_CampaignBattleData.WinGoldenKeys;
             silverKey = m_CampaignBattleData.WinSilverKeys;
 
-            if (win1 && ProfileManager.m_CampaignProgress < m_CampaignBattleData.BattleIndex)
+            if (playerWon && ProfileManager.m_CampaignProgress < m_CampaignBattleData.BattleIndex)
             {
                 ProfileManager.m_CampaignProgress = m_CampaignBattleData.BattleIndex;
             }
@@ -697,12 +697,12 @@ public class MatchManager : NGNetworkBehaviour
             silverKey = (int)GameConfig.GetConfigValue("SILVER_KEYS_FOR_PVP_WIN", 0);
         }
 
-        ProfileManager.m_LastResultGold = win1 ? gold : 0;
-        ProfileManager.m_LastResultSilverKeys = win1 ? silverKey : 0;
-        ProfileManager.m_LastResultGoldenKeys = win1 ? goldKey : 0;
-        ProfileManager.m_LastResultMedals = Mathf.RoundToInt(win1 ? winCost : -loseCost);
-        ProfileManager.m_LastResultXP = win1 ? win : loss;
-        ProfileManager.m_LastResultWin = win1;
+        ProfileManager.m_LastResultGold = playerWon ? gold : 0;
+        ProfileManager.m_LastResultSilverKeys = playerWon ? silverKey : 0;
+        ProfileManager.m_LastResultGoldenKeys = playerWon ? goldKey : 0;
+        ProfileManager.m_LastResultMedals = Mathf.RoundToInt(playerWon ? winCost : -loseCost);
+        ProfileManager.m_LastResultXP = playerWon ? win : loss;
+        ProfileManager.m_LastResultWin = playerWon;
 
         ProfileManager.m_PlayerMedals = Mathf.Max(0, ProfileManager.m_PlayerMedals + ProfileManager.m_LastResultMedals);
 
@@ -736,7 +736,7 @@ public class MatchManager : NGNetworkBehaviour
 
         }
 
-		AnalyticsEventSender.SendBattleEndEvent(m_CampaignBattleData == null, matchId, playerAmount, botAmount, win1 ? "WIN" : "LOSS", (int)battleDuration, NGNetworkManager.instance.IsHosting ? "HOST" : "GUEST", isCampaignBattle, campaignId);
+		AnalyticsEventSender.SendBattleEndEvent(m_CampaignBattleData == null, matchId, playerAmount, botAmount, playerWon ? "WIN" : "LOSS", (int)battleDuration, NGNetworkManager.instance.IsHosting ? "HOST" : "GUEST", isCampaignBattle, campaignId);
 
         // only send event for the first time
         if (isCampaignBattle)
@@ -749,7 +749,7 @@ public class MatchManager : NGNetworkBehaviour
 
         resultSequence = false;
 
-        GUIManager.instance.ChangeTo(win1 ? GUIManager.Panel.VictoryScreen : GUIManager.Panel.DefeatScreen);
+        GUIManager.instance.ChangeTo(playerWon ? GUIManager.Panel.VictoryScreen : GUIManager.Panel.DefeatScreen);
     }
 
     internal void ClearInvalidMatch()
