@@ -715,11 +715,11 @@ public class MatchManager : NGNetworkBehaviour
         ProfileManager.m_PlayerSilverKeys += ProfileManager.m_LastResultSilverKeys;
 
         // send analytics
-        IAPProductCurrency gold1 = new IAPProductCurrency("GOLD", "Gold", ProfileManager.m_LastResultGold);
-        IAPProductCurrency gold2 = new IAPProductCurrency("KEY", "Gold key", ProfileManager.m_LastResultGoldenKeys);
+        IAPProductCurrency goldCurrency = new IAPProductCurrency("GOLD", "Gold", ProfileManager.m_LastResultGold);
+        IAPProductCurrency goldenKeyCurrency = new IAPProductCurrency("KEY", "Gold key", ProfileManager.m_LastResultGoldenKeys);
 
         AnalyticsEventSender.SendIAPEvent(NGNetworkManager.instance._matchCategory == MatchCategory.CampaignMatch ? "Campaign reward" : "Match reward",
-            "TRADE", string.Empty, string.Empty, gold1, gold2, new IAPProductCurrency("KEY", "Silver key", ProfileManager.m_LastResultSilverKeys));
+            "TRADE", string.Empty, string.Empty, goldCurrency, goldenKeyCurrency, new IAPProductCurrency("KEY", "Silver key", ProfileManager.m_LastResultSilverKeys));
 
         ProfileManager.Instance.SavePlayer();
 
