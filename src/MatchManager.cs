@@ -295,32 +295,32 @@ public class MatchManager : NGNetworkBehaviour
 
 
         Transform[] objs = FindObjectsOfType<Transform>();
-        foreach (Transform transform in objs)
+        foreach (Transform marker in objs)
         {
-            if (transform.name.Contains("SupplyDepot")
-                || transform.name.Contains("SupplyPoint")
-                || transform.name.Contains("VictoryPoint"))
+            if (marker.name.Contains("SupplyDepot")
+                || marker.name.Contains("SupplyPoint")
+                || marker.name.Contains("VictoryPoint"))
             {
                 GameObject clone = Instantiate(Resources.Load("Characters/CapturePointArea")) as GameObject;
                 CaptureAreaComponent comp = clone.GetComponent<CaptureAreaComponent>();
 
-                if (transform.transform.parent.name == "Depots")
+                if (marker.transform.parent.name == "Depots")
                 {
                     comp.CurrentType = CaptureAreaComponent.PointType.Energy;
                 }
-                else if (transform.transform.parent.name == "Points")
+                else if (marker.transform.parent.name == "Points")
                 {
                     comp.CurrentType = CaptureAreaComponent.PointType.Supply;
                 }
 				
-				if (transform.name == "VictoryPoint")
+				if (marker.name == "VictoryPoint")
 				{
 					comp.CurrentType = CaptureAreaComponent.PointType.Flag;
 				}
 
                 Transform captureAreaTransform = clone.transform;
-                captureAreaTransform.position = transform.position;
-                captureAreaTransform.name = captureAreaTransform.name + " " + transform.name;
+                captureAreaTransform.position = marker.position;
+                captureAreaTransform.name = captureAreaTransform.name + " " + marker.name;
 
                 NetworkServer.Spawn(clone);
             }
