@@ -871,18 +871,18 @@ public class MatchManager : NGNetworkBehaviour
             ? Quaternion.Euler(0f, 90, 0f)
             : Quaternion.Euler(0f, -90, 0f);
 
-        GameObject gameObject = (GameObject)Instantiate(((NetworkManager)NGNetworkManager.instance).playerPrefab, position, rot);
-        gameObject.name = "BotSquad_" + characterType;
+        GameObject squadObject = (GameObject)Instantiate(((NetworkManager)NGNetworkManager.instance).playerPrefab, position, rot);
+        squadObject.name = "BotSquad_" + characterType;
 
         if (isBot)
         {
-            gameObject.AddComponent<BotAI>();
+            squadObject.AddComponent<BotAI>();
 
-            NetworkIdentity ni = gameObject.GetComponent<NetworkIdentity>();
+            NetworkIdentity ni = squadObject.GetComponent<NetworkIdentity>();
             ni.localPlayerAuthority = false;
         }
 
-        Squad squad = gameObject.GetComponent<Squad>();
+        Squad squad = squadObject.GetComponent<Squad>();
         squad.playerIndex = playerIndex;
         squad.isBot = isBot;
 
@@ -892,12 +892,12 @@ public class MatchManager : NGNetworkBehaviour
 
         if (isBot)
         {
-            NetworkServer.Spawn(gameObject);
+            NetworkServer.Spawn(squadObject);
         }
         else
         {
             // set owner here
-            NetworkServer.SpawnWithClientAuthority(gameObject, connectionToClient);
+            NetworkServer.SpawnWithClientAuthority(squadObject, connectionToClient);
         }
 
         squad.CmdTeamChange(playerIndex);
@@ -907,7 +907,7 @@ public class MatchManager : NGNetworkBehaviour
         {
             squad.SetSelected(true);
         }
-        SquadMovement sm = gameObject.GetComponent<SquadMovement>();
+        SquadMovement sm = squadObject.GetComponent<SquadMovement>();
         if(sm)
             sm.wantedSquadPosition = waypoint;
     }
