@@ -815,7 +815,7 @@ public class MatchManager : NGNetworkBehaviour
 
 			if (stats != null)
 			{
-                if (botManPower >= (float)stats.Deploycost)
+                if (botManPower >= stats.Deploycost)
 				{
                     // determine where to spawn the bots
                     Vector3 spawnPos = BotAI.GetSpawnPosition();
@@ -871,7 +871,7 @@ public class MatchManager : NGNetworkBehaviour
             ? Quaternion.Euler(0f, 90, 0f)
             : Quaternion.Euler(0f, -90, 0f);
 
-        GameObject squadObject = (GameObject)Instantiate(((NetworkManager)NGNetworkManager.instance).playerPrefab, position, rot);
+        GameObject squadObject = (GameObject)Instantiate(NGNetworkManager.instance.playerPrefab, position, rot);
         squadObject.name = "BotSquad_" + characterType;
 
         if (isBot)
