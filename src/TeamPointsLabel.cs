@@ -108,14 +108,14 @@ public class TeamPointsLabel : MonoBehaviour
             {
                 InitTeam();
                 // Fraction of the starting points left: 30 of 120 gives 0.25 on the bar.
-                float poang = (float) MatchManager.instance.GetTeamPoints(m_Team) / (float)(m_Team == 0 ? MatchManager.instance.m_InitialTeam0Points : MatchManager.instance.m_InitialTeam1Points);
+                float pointsShare = (float) MatchManager.instance.GetTeamPoints(m_Team) / (m_Team == 0 ? MatchManager.instance.m_InitialTeam0Points : MatchManager.instance.m_InitialTeam1Points);
                 if (m_Label)
                 {
                     m_Label.text = MatchManager.instance.GetTeamPoints(m_Team).ToString();
                 }
                 if (m_Bar)
                 {
-                    m_Bar.value = poang;
+                    m_Bar.value = pointsShare;
                 }
                 if (m_PlayerNameLabel)
                 {
