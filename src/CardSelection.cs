@@ -115,19 +115,19 @@ public class CardSelection : MonoBehaviour {
 	}
 
 	void SpawnUnit(PlayerUnit unit, Vector2 pos) {
-		var _wordPos = ScreenToWorldPlane(pos);
-		var _spawnPos = _wordPos;
+		var _worldPos = ScreenToWorldPlane(pos);
+		var _spawnPos = _worldPos;
 		// Paratroopers drop where released; other units start at the team's edge and move to the
 		// released point.
 		if(unit.Type != CharacterManager.CharacterTypes.PARATROOPER) {
-			_spawnPos = FindNearestSpawnPos(_wordPos);
+			_spawnPos = FindNearestSpawnPos(_worldPos);
 		}
-		Squad.playerInstance.SpawnSquadAt(unit, _spawnPos, _wordPos);
+		Squad.playerInstance.SpawnSquadAt(unit, _spawnPos, _worldPos);
 	}
 	void SpawnCommand(PlayerCommand command, Vector2 pos){
 	
-		var _wordPos = ScreenToWorldPlane(pos);
-		var _spawnPos = _wordPos;
+		var _worldPos = ScreenToWorldPlane(pos);
+		var _spawnPos = _worldPos;
 		
 		Squad.playerInstance.SpawnCommandAt(command, _spawnPos);
 	}
@@ -137,15 +137,15 @@ public class CardSelection : MonoBehaviour {
 	/// origin.
 	/// </summary>
 	internal Vector3 ScreenToWorldPlane(Vector3 pos) {
-		var _wordPos = Vector3.zero;
+		var _worldPos = Vector3.zero;
 
 		Plane plane = new Plane(Vector3.up, Vector3.zero);
 		var ray = Camera.main.ScreenPointToRay(pos);
 		float distance;
 		if (plane.Raycast(ray, out distance)) {
-			_wordPos = ray.GetPoint(distance);
+			_worldPos = ray.GetPoint(distance);
 		}
-		return _wordPos;
+		return _worldPos;
 	}
 
 	internal Vector3 FindNearestSpawnPos(Vector3 pos) {
