@@ -127,9 +127,8 @@ public class CardSelection : MonoBehaviour {
 	void SpawnCommand(PlayerCommand command, Vector2 pos){
 	
 		var _worldPos = ScreenToWorldPlane(pos);
-		var _spawnPos = _worldPos;
 		
-		Squad.playerInstance.SpawnCommandAt(command, _spawnPos);
+		Squad.playerInstance.SpawnCommandAt(command, _worldPos);
 	}
 
 	/// <summary>
@@ -152,7 +151,6 @@ public class CardSelection : MonoBehaviour {
 		// Team 0 spawns at x = -50, any other team or no player squad at x = 50; y and z come from
 		// the drop point.
 		var _dirToCenter = !Squad.playerInstance || Squad.playerInstance.team != 0 ? -1 : 1;
-		var _spawnPos = new Vector3(_dirToCenter > 0 ? -50f : 50f, pos.y, pos.z);
-		return _spawnPos;
+		return new Vector3(_dirToCenter > 0 ? -50f : 50f, pos.y, pos.z);
 	}
 }
