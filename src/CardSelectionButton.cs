@@ -244,9 +244,9 @@ public class CardSelectionButton : UIDragDropItem {
 			if(_nextDeployAvailable < (!_stats ? _statsCommand.Cooldown : _stats.DeployDelay)) {
 				_widget.alpha = 0.5f;
 				// Fill shows progress, e.g. 3 s into a 10 s delay gives 0.3.
-				var _alpha = _nextDeployAvailable/(!_stats ? _statsCommand.Cooldown : _stats.DeployDelay);
-				_image.fillAmount = _alpha;
-				_bgImage.fillAmount = _alpha;
+				var _fill = _nextDeployAvailable/(!_stats ? _statsCommand.Cooldown : _stats.DeployDelay);
+				_image.fillAmount = _fill;
+				_bgImage.fillAmount = _fill;
 
 					if(_deployCountdown) {
 						if(!_deployCountdown.GetActive()) {
