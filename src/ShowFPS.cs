@@ -37,13 +37,13 @@ public class ShowFPS : MonoBehaviour
         {
 
             // Elapsed seconds with their fraction, so 1999 ms counts as 1.999.
-            float watchFrameElapsedMilliSec = watch.ElapsedMilliseconds / 1000f;
+            float watchFrameElapsedSec = watch.ElapsedMilliseconds / 1000f;
 
             var rendererFps = (Time.renderedFrameCount - lastUpdateFrame);
 
-            if (watchFrameElapsedMilliSec > 0)
+            if (watchFrameElapsedSec > 0)
             {
-                currentFPS = Mathf.RoundToInt((float)rendererFps / watchFrameElapsedMilliSec);
+                currentFPS = Mathf.RoundToInt((float)rendererFps / watchFrameElapsedSec);
             }
             else
             {
