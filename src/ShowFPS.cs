@@ -39,11 +39,11 @@ public class ShowFPS : MonoBehaviour
             // Elapsed seconds with their fraction, so 1999 ms counts as 1.999.
             float watchFrameElapsedSec = watch.ElapsedMilliseconds / 1000f;
 
-            var rendererFps = (Time.renderedFrameCount - lastUpdateFrame);
+            var renderedFrames = (Time.renderedFrameCount - lastUpdateFrame);
 
             if (watchFrameElapsedSec > 0)
             {
-                currentFPS = Mathf.RoundToInt((float)rendererFps / watchFrameElapsedSec);
+                currentFPS = Mathf.RoundToInt(renderedFrames / watchFrameElapsedSec);
             }
             else
             {
