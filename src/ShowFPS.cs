@@ -81,12 +81,12 @@ public class ShowFPS : MonoBehaviour
 
 		// This is the black copy offset by one pixel, drawn first to act as a shadow under the
 		// white text.
-		Rect latestPosition = new Rect(screenWidth - size.x, 1.0f, size.x, size.y);
+		Rect shadowPosition = new Rect(screenWidth - size.x, 1.0f, size.x, size.y);
         Rect normalPosition = new Rect(screenWidth - 1.0f - size.x, 0.0f, size.x, size.y);
 
 
         GUI.contentColor = Color.black;
-		GUI.Label (latestPosition, text);
+		GUI.Label (shadowPosition, text);
         GUI.contentColor = Color.white;
 		GUI.Label (normalPosition, text);
     }
