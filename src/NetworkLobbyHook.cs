@@ -8,13 +8,13 @@ public class NetworkLobbyHook : LobbyHook
     public override void OnLobbyServerSceneLoadedForPlayer(NetworkManager manager, UnityEngine.GameObject lobbyPlayer, UnityEngine.GameObject gamePlayer)
     {
         LobbyPlayer lobby = lobbyPlayer.GetComponent<LobbyPlayer>();
-        Squad s = gamePlayer.GetComponent<Squad>();
-        s.playerIndex = lobby.playerIndex;
-        s._team = lobby.playerIndex;
-        s.name = "Squad_" + lobby.playerName;
-        s.playerName = lobby.playerName;
-        s.playerXP = lobby.playerXP;
-        s.isAuthorSquad = true;
+        Squad squad = gamePlayer.GetComponent<Squad>();
+        squad.playerIndex = lobby.playerIndex;
+        squad._team = lobby.playerIndex;
+        squad.name = "Squad_" + lobby.playerName;
+        squad.playerName = lobby.playerName;
+        squad.playerXP = lobby.playerXP;
+        squad.isAuthorSquad = true;
 
         // Index 0 fills slot 0. Any other index fills slot 1.
         if (lobby.playerIndex == 0)
