@@ -17,10 +17,10 @@ public class PreBattleAnimActivator : MonoBehaviour
         // Falls back to a child named "BattleStart" when no object was assigned.
         if (battleStart ==null)
         {
-            Transform t = transform.FindChild("BattleStart");
-            if (t != null)
+            Transform battleStartTransform = transform.FindChild("BattleStart");
+            if (battleStartTransform != null)
             {
-                battleStart = t.gameObject;
+                battleStart = battleStartTransform.gameObject;
             }
         }
 	}
