@@ -204,9 +204,7 @@ public class AudioManager : MonoBehaviour
 		{
 			// When the pool is empty a new source is made and the counter goes up, e.g. 64 becomes
 			// 65. The source joins the pool when it is returned, so the pool only grows.
-			AudioSource pooledSource = CreatePooledAudioSource ( ++MAX_AUDIOSOURCES );
-
-			return pooledSource;
+			return CreatePooledAudioSource ( ++MAX_AUDIOSOURCES );
 		}
 
 
