@@ -78,9 +78,9 @@ public class BattleMenu : MonoBehaviour {
 
 		AnalyticsEventSender.MatchmakingStarted();
 
-		var _netMatch = NGNetworkManager.instance;
-		if(_netMatch.matchMaker == null) {
-			_netMatch.StartMatchMaker();
+		var _netManager = NGNetworkManager.instance;
+		if(_netManager.matchMaker == null) {
+			_netManager.StartMatchMaker();
 		}
 		var req = new ListMatchRequest();
 		req.pageNum = 0;
@@ -89,7 +89,7 @@ public class BattleMenu : MonoBehaviour {
 		// versions are not matched.
 		req.nameFilter = "v" + NGNetworkManager.serverVersion + "--";
 		req.domain = NGNetworkManager.server_domain;
-		_netMatch.matchMaker.ListMatches (req, OnMatchListReceived);
+		_netManager.matchMaker.ListMatches (req, OnMatchListReceived);
 	}
 
 	void OnMatchListReceived(ListMatchResponse response) {
