@@ -52,14 +52,14 @@ namespace CommandModule
                 _commandRadius = stat.GetFloat("command_radius", previous == null ? _commandRadius : previous._commandRadius);
                 _radiusOfAgents = stat.GetFloat("radius_of_agents", previous == null ? _radiusOfAgents : previous._radiusOfAgents);
 
-                JSONObject la = stat.GetField("level_stats");
-                if (la)
+                JSONObject levelList = stat.GetField("level_stats");
+                if (levelList)
                 {
-                    level_stats = new CommandStat[la.Count];
+                    level_stats = new CommandStat[levelList.Count];
                     CommandStat pstat = this;
-                    for (int i = 0, count = la.Count; i < count; ++i)
+                    for (int i = 0, count = levelList.Count; i < count; ++i)
                     {
-                        CommandStat nstat = new CommandStat(la[i], pstat);
+                        CommandStat nstat = new CommandStat(levelList[i], pstat);
                         level_stats[i] = nstat;
                         pstat = nstat;
                     }
